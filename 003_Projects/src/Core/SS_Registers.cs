@@ -1,0 +1,5 @@
+using Peldenor.Sensor.CommLib;
+
+namespace Peldenor.Sensor.SmartSensor
+{
+}

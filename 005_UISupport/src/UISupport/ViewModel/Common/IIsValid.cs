@@ -1,0 +1,8 @@
+namespace Peldenor.UISupport
+{
+    public interface INumericUpdownViewModel
+    {
+        int GetPrecision();
+    }
+
+}

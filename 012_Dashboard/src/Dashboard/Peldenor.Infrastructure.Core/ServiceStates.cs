@@ -1,0 +1,15 @@
+namespace Peldenor.Infrastructure.Core
+{
+    public enum ServiceStates
+    {
+        READY,
+
+        STARTED,
+
+        STOPPED,
+
+        FAILED,
+
+        UNKNOWN
+    }
+}

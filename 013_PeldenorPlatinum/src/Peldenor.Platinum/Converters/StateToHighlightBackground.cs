@@ -1,0 +1,71 @@
+namespace Peldenor.Platinum
+{
+    using System;
+    using System.Windows.Data;
+    using System.Windows.Media;
+
+    /// <summary>
+    /// The state to highlight background.
+    /// </summary>
+    public class StateToHighlightBackground : IValueConverter
+    {
+        /// <summary>
+        /// The convert.
+        /// </summary>
+        /// <param name="value">
+        /// The value.
+        /// </param>
+        /// <param name="targetType">
+        /// The target type.
+        /// </param>
+        /// <param name="parameter">
+        /// The parameter.
+        /// </param>
+        /// <param name="culture">
+        /// The culture.
+        /// </param>
+        /// <returns>
+        /// The System.Object.
+        /// </returns>
+        /// <exception cref="NotImplementedException">
+        /// Not implemented exception
+        /// </exception>
+        public object Convert(
+            object value,
+            Type targetType,
+            object parameter,
+            System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// The convert back.
+        /// </summary>
+        /// <param name="value">
+        /// The value.
+        /// </param>
+        /// <param name="targetType">
+        /// The target type.
+        /// </param>
+        /// <param name="parameter">
+        /// The parameter.
+        /// </param>
+        /// <param name="culture">
+        /// The culture.
+        /// </param>
+        /// <returns>
+        /// The System.Object.
+        /// </returns>
+        public object ConvertBack(
+            object value,
+            Type targetType,
+            object parameter,
+            System.Globalization.CultureInfo culture)
+        {
+            int currMode = (int)value;
+
+            return new SolidColorBrush(Colors.LightGreen);
+        }
+    }
+}

@@ -1,0 +1,111 @@
+namespace Peldenor.Platinum
+{
+    using System;
+
+    public class CEthernetControl
+    {
+        private UInt16 _eth_protocol;
+        private UInt16 _eth_recognition_character;
+        private UInt16 _eth_data_flow;
+        private UInt16 _eth_echo_mode;
+        private float _eth_continuous_data_perio;
+        private UInt16 _eth_data_format_status;
+        private UInt16 _eth_data_format_reading;
+        private UInt16 _eth_data_format_peak;
+        private UInt16 _eth_data_format_valley;
+        private UInt16 _eth_data_format_unit;
+        private UInt16 _eth_line_feed;
+        private UInt16 _eth_separation_char;
+        private UInt16 _eth_device_address;
+        private UInt16 _eth_modbus_mode;
+        private UInt16 _eth_modbus_eof;
+
+        public UInt16 ETH_PROTOCOL
+        {
+            get { return _eth_protocol; }
+            set { _eth_protocol = value; }
+        }
+
+        public UInt16 ETH_RECOGNITION_CHARACTER
+        {
+            get { return _eth_recognition_character; }
+            set { _eth_recognition_character = value; }
+        }
+
+        public UInt16 ETH_DATA_FLOW
+        {
+            get { return _eth_data_flow; }
+            set { _eth_data_flow = value; }
+        }
+
+        public UInt16 ETH_ECHO_MODE
+        {
+            get { return _eth_echo_mode; }
+            set { _eth_echo_mode = value; }
+        }
+        public float ETH_CONTINUOUS_DATA_PERIO
+        {
+            get { return _eth_continuous_data_perio; }
+            set { _eth_continuous_data_perio = value; }
+        }
+        public UInt16 ETH_DATA_FORMAT_STATUS
+        {
+            get { return _eth_data_format_status; }
+            set { _eth_data_format_status = value; }
+        }
+
+        public UInt16 ETH_DATA_FORMAT_READING
+        {
+            get { return _eth_data_format_reading; }
+            set { _eth_data_format_reading = value; }
+        }
+
+        public UInt16 ETH_DATA_FORMAT_PEAK
+        {
+            get { return _eth_data_format_peak; }
+            set { _eth_data_format_peak = value; }
+        }
+
+        public UInt16 ETH_DATA_FORMAT_VALLEY
+        {
+            get { return _eth_data_format_valley; }
+            set { _eth_data_format_valley = value; }
+        }
+
+        public UInt16 ETH_DATA_FORMAT_UNIT
+        {
+            get { return _eth_data_format_unit; }
+            set { _eth_data_format_unit = value; }
+        }
+
+        public UInt16 ETH_LINE_FEED
+        {
+            get { return _eth_line_feed; }
+            set { _eth_line_feed = value; }
+        }
+
+        public UInt16 ETH_SEPARATION_CHAR
+        {
+            get { return _eth_separation_char; }
+            set { _eth_separation_char = value; }
+        }
+
+        public UInt16 ETH_DEVICE_ADDRESS
+        {
+            get { return _eth_device_address; }
+            set { _eth_device_address = value; }
+        }
+
+        public UInt16 ETH_MODBUS_MODE
+        {
+            get { return _eth_modbus_mode; }
+            set { _eth_modbus_mode = value; }
+        }
+
+        public UInt16 ETH_MODBUS_EOF
+        {
+            get { return _eth_modbus_eof; }
+            set { _eth_modbus_eof = value; }
+        }
+    }
+}

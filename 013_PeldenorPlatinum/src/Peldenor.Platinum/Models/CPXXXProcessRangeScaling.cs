@@ -1,0 +1,9 @@
+namespace Peldenor.Platinum
+{
+    /// <summary>
+    /// The c process range scaling.
+    /// </summary>
+    public class CProcessRangeScaling
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Peldenor.UISupport;
+using System.ComponentModel;
+
+namespace Peldenor.SmartSensor
+{
+    [DisplayName("Function Block Configuration")]
+    public class FunctionBlockViewModel : ConfigurableViewModel
+    {
+        public FunctionBlockViewModel(DeviceViewModel vm)
+            : base(vm)
+        {
+        }
+    }
+}

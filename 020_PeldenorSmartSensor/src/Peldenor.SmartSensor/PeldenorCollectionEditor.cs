@@ -1,0 +1,19 @@
+using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
+
+namespace Peldenor.SmartSensor
+{
+    /// <summary>
+    /// Customized editor for custom collection.
+    /// </summary>
+    public class PeldenorCollectionEditor : CollectionEditor
+    {
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        public PeldenorCollectionEditor()
+        {
+            // Set the customized editor.
+            this.Editor = new Xceed.Wpf.Toolkit.CollectionControlButton();
+        }
+    }
+}

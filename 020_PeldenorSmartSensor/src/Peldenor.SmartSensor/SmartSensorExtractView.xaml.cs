@@ -1,0 +1,13 @@
+namespace Peldenor.SmartSensor
+{
+    /// <summary>
+    /// Interaction logic for SmartSensorExtractView.xaml
+    /// </summary>
+    public partial class SmartSensorExtractView
+    {
+        public SmartSensorExtractView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Peldenor.SmartSensor;
+
+namespace Peldenor.SmartSensor
+{
+    public class TimerState
+    {
+        public int Counter;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public enum Brightness
+    {
+        LOW,
+        MEDIUM,
+        HIGH
+    }
+}

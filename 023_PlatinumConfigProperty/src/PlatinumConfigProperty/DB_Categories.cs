@@ -1,0 +1,11 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public enum DB_Categories
+    {       
+        CONFIGURATION,
+        TUNING,
+        SIMULATOR,
+        PROFILE,
+        SEGMENT
+    }
+}

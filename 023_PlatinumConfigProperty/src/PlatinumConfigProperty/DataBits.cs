@@ -1,0 +1,8 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public enum DataBits
+    {
+        Bit7,
+        Bit8
+    }
+}

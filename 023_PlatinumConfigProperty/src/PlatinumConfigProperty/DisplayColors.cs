@@ -1,0 +1,11 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public enum DisplayColors
+    {
+        NODISPLAY,
+        GREEN,
+        RED,
+        AMBER,
+        NOCHANGE,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public enum EndActions
+    {
+        STOP,
+        HOLD,
+        LINK
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public enum EnumExcitationVoltage
+    {
+        EXCITATION_VOLTAGE = 1472
+    }
+}

@@ -1,0 +1,9 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public enum EnumProcessRangeScaling_DB_POINT_1
+    {
+        DB_POINT_1_MANUAL_LIVE = 896, DB_POINT_1_MANUAL_READING_1 = 898, DB_POINT_1_MANUAL_INPUT_1 = 900, 
+        DB_POINT_1_MANUAL_READING_2 = 902, DB_POINT_1_MANUAL_INPUT_2 = 904, DB_POINT_1_LIVE_READING_1 = 906, 
+        DB_POINT_1_LIVE_INPUT_1 = 908, DB_POINT_1_LIVE_READING_2 = 910, DB_POINT_1_LIVE_INPUT_2 = 912
+    }
+}

@@ -1,0 +1,17 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public enum EnumSafety
+    {
+        SAFETY_DELAYED_POWER_ON_RUN = 0x02C0,
+        SAFETY_DELAYED_OPER_RUN = 0x02C1,
+        SAFETY_SETPOINT_LIMIT_LOW = 0x02C2,
+        SAFETY_SETPOINT_LIMIT_HIGH = 0x02C4,
+        LOOP_BREAK_ENABLE = 0x02C6,
+        LOOP_BREAK_TIME = 0x02C8,
+        OPEN_CIRCUIT_ENABLE = 0x02CA,
+        PASSWORD_INIT_ENABLE = 0x02D0,
+        PASSWORD_INIT = 0x02D2,
+        PASSWORD_PROGRAM_ENABLE = 0x02D4,
+        PASSWORD_PROGRAM = 0x02D6
+    }
+}

@@ -1,0 +1,8 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public enum EnumUserCal
+    {
+        TCAL_TYPE = 0x0250, SET_ICE_POINT, SET_TCAL_1_POINT, SET_TCAL_2_POINT_LOW = 0x0254, SET_TCAL_2_POINT_HIGH = 0x0256,
+        TCAL_ICE_POINT_OFFSET = 0x0258, TCAL_1_POINT_OFFSET = 0x025A, TCAL_2_POINT_OFFSET = 0x025C, TCAL_2_POINT_GAIN = 0x025E
+    }
+}

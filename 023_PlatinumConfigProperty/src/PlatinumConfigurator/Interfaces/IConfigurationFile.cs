@@ -1,0 +1,8 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public interface IConfigurationFile
+    {
+        string ConfigurationType { get; set; }
+        IFileHeader HEADER { get; set; }
+    }
+}

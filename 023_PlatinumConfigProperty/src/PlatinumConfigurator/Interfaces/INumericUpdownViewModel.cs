@@ -1,0 +1,8 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public interface INumericUpdownViewModel
+    {
+        bool IsEnabled { get; set; }
+        int GetPrecision();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldenor.Configuration.Platinum
+{
+    public interface IViewModelCollection
+    {
+        int GetSelectedIndex(string propName, string propValue);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Peldenor.Configuration.SmartSensor
+{
+    public enum SmartInterfaceDataBits
+    {
+        Bit7 = 0,
+        Bit8
+    }
+}

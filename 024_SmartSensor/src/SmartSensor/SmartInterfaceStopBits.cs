@@ -1,0 +1,8 @@
+namespace Peldenor.Configuration.SmartSensor
+{
+    public enum SmartInterfaceStopBits
+    {
+        One = 0,
+        Two
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldenor.Configuration.SmartSensor
+{
+    public class TimerState
+    {
+        public int Counter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldenor.Daq.Triggers
+{
+	/// <summary>
+	/// A method for checking state.
+	/// </summary>
+	internal delegate bool TrackerCheckCallback();
+}

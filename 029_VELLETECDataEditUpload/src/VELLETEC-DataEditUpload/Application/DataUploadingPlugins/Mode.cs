@@ -1,0 +1,9 @@
+namespace Peldenor.ZALVATIA.Datatool
+{
+    public enum Mode
+    {
+        Above,
+        Below,
+        OutOfRange
+    }
+}

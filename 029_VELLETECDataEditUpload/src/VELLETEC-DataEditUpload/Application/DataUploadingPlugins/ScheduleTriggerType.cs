@@ -1,0 +1,10 @@
+namespace Peldenor.ZALVATIA.Datatool
+{
+    public enum ScheduleTriggerType
+    {
+        Onetime,
+        Daily,
+        Weekly,
+        Monthly
+    }
+}

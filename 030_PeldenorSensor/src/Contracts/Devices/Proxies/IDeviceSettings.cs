@@ -1,0 +1,8 @@
+namespace Peldenor.Sensor
+{
+    public interface IDeviceSettings
+    {
+        bool Save(string path);
+        IDeviceSettings Load(string path);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Peldenor.Sensor
+{
+    public class zwSeriesContants
+    {
+        public const int ALL_START_ADDRESS = 200;
+    }
+}

@@ -1,0 +1,22 @@
+namespace Peldenor.Sensor
+{
+    public enum ConnectionType
+    {
+        USB,
+        RS232,
+        RS485,
+        TCP,
+        Bluetooth,
+        USBSerial,
+        Offline,
+    };
+    public enum DataExtractType
+    {
+        ExtractNew,
+        ExtractRange,
+        ExtractAll,
+        ClearAll,
+        DeviceReset
+    }
+
+}

@@ -1,0 +1,9 @@
+namespace Peldenor.Sensor
+{
+    public enum SensorDeviceMetaDirectReadWrite
+    {
+        None,
+        ReadOnly,
+        ReadWrite
+    }
+}

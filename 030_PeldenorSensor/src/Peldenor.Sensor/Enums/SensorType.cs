@@ -1,0 +1,8 @@
+namespace Peldenor.Sensor
+{
+    public enum SensorType : byte
+    {
+        Auto,
+        Unknown = 0xFF
+    }
+}

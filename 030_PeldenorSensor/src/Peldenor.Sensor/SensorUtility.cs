@@ -1,0 +1,83 @@
+namespace Peldenor.Sensor
+{
+    public enum OMDaqRegisters
+    {
+        START_DATA_LOGGING = 0,
+        STOP_DATA_LOGGING,
+        HALT_DATA_LOGGING,
+        TEST_DEVICE,
+        SET_CHANNEL_ONOFF,
+        SET_CHENNEL_TYPE,
+        SET_CHENNEL_SINGLE_END,
+        SET_CHENNEL_DIFFERENTIAL,
+        SET_CHENNEL_MODE,
+        SET_CHANNEL_RANGE,
+        SET_CHANNEL_UNIT,
+        SET_CHANNEL_RATE,
+        SET_CHANNEL_OFFSET,
+        SET_CHANNEL_SCALE,
+        SET_CHANNEL_LOGGING_TIME,
+        SET_CHANNEL_LOGGING_FREQ,
+        SET_CHANNEL_TRIGGER,
+        GET_SERIEAL_NUMBER,
+        GET_FIRMWARE_VERSION,
+        GET_DEVICE_MODEL_NUM,
+        GET_CHANNEL_SETTINGS,
+        GET_CJ_COMPENSATION,
+        GET_CJ_OFFSET,
+        GET_CURRENT_SENSE,
+        ENABLE_CALIBRATION,
+        SET_CHANNEL_LOW_CAL_POINT,
+        SET_CHANNEL_HIGH_CAL_POINT,
+        SET_CJ_N_OFFSET,
+        CJ_DEFAULT,
+        READ_CHANNEL
+
+        
+    }
+
+	public enum OMDaqXLRegisters
+	{
+		ModelNumber = 500,
+		BatteryPercentage = 501,
+		AC_DC_Status = 502,
+		Chanel1Reading = 530,
+		Chanel2Reading = 532,
+		Chanel3Reading = 534,
+		Chanel4Reading = 536,
+		Chanel5Reading = 538,
+		Chanel6Reading = 540,
+		Chanel7Reading = 542,
+		Chanel8Reading = 544,
+		Chanel9Reading = 546,
+		Chanel10Reading = 548,
+		Chanel11Reading = 550,
+		Chanel12Reading = 552,
+		Chanel13Reading = 554,
+		Chanel14Reading = 556,
+		Chanel15Reading = 558,
+		Chanel16Reading = 560,
+		DigitalChannel1 = 562,
+		DigitalChannel2 = 564,
+		DigitalChannel3 = 566,
+		DigitalChannel4 = 568,
+		CurrentChannel = 580,
+		ChannelType = 581,
+        ChannelUnits = 582,
+		MAFSamples = 583,
+		InputRangeHigh = 584,
+		InputRangeLow = 586,
+		DisplayRangeHigh = 588,
+		DisplayRangeLow = 590,
+		KFactor = 592,
+		ChannelOffset = 594,
+		DeleteChannel = 596,
+		LogDataFormat = 630,
+		LogFileSaveLocation = 631,
+		SampleRate = 632,
+		LogRate = 633,
+		LogMode = 634,
+		Excitation24V = 635
+	}
+
+}
