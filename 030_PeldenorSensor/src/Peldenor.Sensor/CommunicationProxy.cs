@@ -124,7 +124,7 @@ namespace Peldenor.Sensor
 
                 byte[] cmd = _encoder.Encode(register, type, data);
                 _commChannel.FrameAssembler.LastCommandIndex = _encoder.GetCommandWord();
-                ret = _commChannel.Transact(cmd, cmd.Length, out response, _encoder.ExpectedRspPacketLength);
+                ret = _commChannel.Transact(cmd, cmd.Length, ref response, _encoder.ExpectedRspPacketLength);
                 LastTransactionTime = DateTime.Now;
 
                 if(LoggingHandler != null)
@@ -134,7 +134,7 @@ namespace Peldenor.Sensor
 
                 if (response != null && response.Length > 0)
                 {
-                    ret = _encoder.Decode(response, type, out data);
+                    ret = _encoder.Decode(response, type, ref data);
                 }
                 else
                     ret = (int)ProtocolError.NORSP_ERROR;
@@ -174,7 +174,7 @@ namespace Peldenor.Sensor
                 var cmd = _encoder.Encode(register, type, data);
 
                 _commChannel.FrameAssembler.LastCommandIndex = _encoder.GetCommandWord();
-                ret = _commChannel.Transact(cmd, cmd.Length, out response, _encoder.ExpectedRspPacketLength);
+                ret = _commChannel.Transact(cmd, cmd.Length, ref response, _encoder.ExpectedRspPacketLength);
 
                 if (LoggingHandler != null)
                 {
@@ -184,7 +184,7 @@ namespace Peldenor.Sensor
                 LastTransactionTime = DateTime.Now;
                 if (response != null && response.Length > 0)
                 {
-                    ret = _encoder.Decode(response, type, out data);
+                    ret = _encoder.Decode(response, type, ref data);
                 }
                 else
                     ret = (int)ProtocolError.NORSP_ERROR;
@@ -222,7 +222,7 @@ namespace Peldenor.Sensor
                
                 var cmd = _encoder.Encode<T>(Convert.ToInt32(addr), value, length, offset);
                 _commChannel.FrameAssembler.LastCommandIndex = _encoder.GetCommandWord();
-                int test = _commChannel.Transact(cmd, cmd.Length, out response, _encoder.ExpectedRspPacketLength);
+                int test = _commChannel.Transact(cmd, cmd.Length, ref response, _encoder.ExpectedRspPacketLength);
 
                 LastTransactionTime = DateTime.Now;
 
@@ -234,7 +234,7 @@ namespace Peldenor.Sensor
                 ret = test;
                 if (response != null && response.Length > 0)
                 {
-                    ret = _encoder.Decode<T>(response, out value);
+                    ret = _encoder.Decode<T>(response, ref value);
                 }
                 else
                     ret = (int)ProtocolError.NORSP_ERROR;
@@ -271,7 +271,7 @@ namespace Peldenor.Sensor
                 _encoder.CommandSelector = RWNvm ? (int)CommandType.NVMWithUpdate : (int)CommandType.RAMOnlyUpdate;
                 var cmd = _encoder.Encode<T>(Convert.ToInt32(addr), value, 0, offset);
                 _commChannel.FrameAssembler.LastCommandIndex = _encoder.GetCommandWord();
-                ret = _commChannel.Transact(cmd, cmd.Length, out response, _encoder.ExpectedRspPacketLength);
+                ret = _commChannel.Transact(cmd, cmd.Length, ref response, _encoder.ExpectedRspPacketLength);
 
                 if (LoggingHandler != null)
                 {
@@ -281,7 +281,7 @@ namespace Peldenor.Sensor
                 LastTransactionTime = DateTime.Now;
                 if (response != null && response.Length > 0)
                 {
-                    ret = _encoder.Decode<T>(response, out value);
+                    ret = _encoder.Decode<T>(response, ref value);
                 }
                 else
                     ret = (int)ProtocolError.NORSP_ERROR;
@@ -309,7 +309,7 @@ namespace Peldenor.Sensor
                 byte[] response = null;
                 byte[] cmdBytes = ASCIIEncoder.Encode(cmd);
                 
-                _commChannel.Transact(cmdBytes, cmdBytes.Length, out response, -1);
+                _commChannel.Transact(cmdBytes, cmdBytes.Length, ref response, -1);
 
                 LastTransactionTime = DateTime.Now;
 

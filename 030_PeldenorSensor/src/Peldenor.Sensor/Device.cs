@@ -11,21 +11,10 @@ using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.Collections.Concurrent;
 using Peldenor.Sensor.Utils;
-using Peldenor.Sensor.Models;
 using System.Collections;
 
 namespace Peldenor.Sensor
 {
-    public enum PassiveConnectionType
-    {
-        TCP,
-        UDP
-    }
-
-    public delegate void DeviceAddHandler(object sender, Device dev);
-
-    public delegate void DeviceDeleteHandler(object sender, Device dev);
-
     public abstract class DeviceMetaProvider
     {
         public List<DeviceDescripter> DeviceDescripters

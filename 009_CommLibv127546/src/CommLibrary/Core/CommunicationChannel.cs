@@ -82,6 +82,8 @@ namespace Peldenor.Sensor.CommLib
         /// <summary>
         /// Gets if the communication channel has been opened
         /// </summary>
+        public virtual bool IsChannelConnected() => IsConnected;
+
         public virtual bool IsConnected
         {
             get { return _isConnected; }
@@ -127,7 +129,7 @@ namespace Peldenor.Sensor.CommLib
             return null;
         }
 
-        public virtual int Transact(byte[] snddata,int sndSize,ref byte[] rspData,int rspSize)
+        public virtual int Transact(byte[] snddata,int sndSize,ref byte[] rspData,int rspSize = -1)
         {
             return 0;
         }

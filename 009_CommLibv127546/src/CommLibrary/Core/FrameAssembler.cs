@@ -4,7 +4,9 @@ using System.Collections.Generic;
 
 namespace Peldenor.Sensor.CommLib
 {
-    public class BaseFrameAssembler : IFrameAssembler
+    public class BaseFrameAssembler : FrameAssembler {}
+
+    public class FrameAssembler : IFrameAssembler
     {
         protected const int _maxFrameSize = 8096;
         protected int _framingBufferPosition;

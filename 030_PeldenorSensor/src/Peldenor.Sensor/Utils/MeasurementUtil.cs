@@ -1,5 +1,3 @@
-using Peldenor.Sensor.Commons;
-using Peldenor.Sensor.Commons.Contracts;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1712,7 +1712,20 @@ namespace Peldenor.Sensor
 
         protected virtual List<RegisterDescripter> GetAvailableRegisters()
         {
+            return GetAvailablePullTable();
+        }
+
+        protected virtual List<RegisterDescripter> GetAvailablePullTable()
+        {
             return new List<RegisterDescripter>();
+        }
+
+        public virtual void SetCommandEncoder()
+        {
+        }
+
+        public virtual void SetFrameAssembler()
+        {
         }
 
         public AlarmDef GetAlarmDef(string source, string channel)

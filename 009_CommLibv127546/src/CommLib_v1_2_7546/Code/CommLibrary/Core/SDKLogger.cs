@@ -16,6 +16,8 @@ namespace Peldenor.Sensor
         /// </summary>
         public LoggingHandler WarningLogHandler { get; set; }
 
+        public LoggingHandler InfoLogHandler { get; set; }
+
         public static SDKLogger Instance
         {
             get
@@ -40,6 +42,14 @@ namespace Peldenor.Sensor
             if (this.ErrorLogHandler != null)
             {
                 this.ErrorLogHandler(msg);
+            }
+        }
+
+        public void Info(string msg)
+        {
+            if (this.InfoLogHandler != null)
+            {
+                this.InfoLogHandler(msg);
             }
         }
 
