@@ -106,6 +106,11 @@ namespace Peldenor.iServer2
 
         #region Private
 
+        private int Read<T>(int register, out T value, int length = 0, CommandResponseType response = CommandResponseType.SingleValue)
+        {
+            return Read<int, T>(register, out value, length == 0 && response == CommandResponseType.MultipleBytes ? 16 : length);
+        }
+
         void IniDevice()
         {
             MetaProvider = iServer2DeviceMetaProvider.Instance;
@@ -261,7 +266,7 @@ namespace Peldenor.iServer2
                     {
                         measurementType =
                             MeasurementUtil.Instance.GetStandardMeasurementType(measurementCode.ToString());
-                        var stdUnit = MeasurementUtil.Instance.GetStandardUnit(measurementType);
+                        var stdUnit = MeasurementUtil.Instance.GetStandardUnit(measurementType, string.Empty);
                         if (!string.IsNullOrEmpty(stdUnit))
                         {
                             meta.MeasurementSupported = true;

@@ -109,7 +109,7 @@ namespace Peldenor.iServer2
         {
             var modes = new Dictionary<ConnectionType, CommParams>();
 
-            modes.Add((ConnectionType)(int)ConnectionInterface.TCPIP, new TCPCommParams
+            modes.Add(ConnectionType.TCP, new TCPCommParams
             {
                 DeviceAddress = "192.168.1.200",
                 CommandTimeout = 3000,

@@ -1,0 +1,64 @@
+using System.Linq;
+using Peldenor.Sensor;
+using Xunit;
+
+namespace Peldenor.Drivers.Tests
+{
+    public class ModbusDriverTests
+    {
+        [Fact]
+        public void GenericModbusReadsDescriptorRegisterAndReportsException()
+        {
+            using (var peer = Peer.ModbusTcp())
+            {
+                peer.SetFloat(0, 12.5f);
+                var dev = Drive.Create(GenericDevice.GenericDeviceMetaProvider.Instance, "modbus", peer.Port);
+                Assert.Equal(12.5f, Drive.Measure(dev)["Value1"][0].Value);
+                peer.SetFloat(0, -3.25f);
+                Assert.Equal(-3.25f, Drive.Measure(dev)["Value1"][0].Value);
+                // A Modbus exception reply is a read error: the channel is left out of the readings.
+                peer.ExceptionRegs.Add(0);
+                Assert.Equal(2, dev.Read<int, float>(0, out float v));
+                Assert.False(Drive.Measure(dev).ContainsKey("Value1"));
+            }
+        }
+
+        [Fact]
+        public void GenericAsciiSendsCommandAndParsesReply()
+        {
+            using (var peer = Peer.Ascii(cmd => cmd == "READ" ? "+21.75\r\n" : "?\r\n"))
+            {
+                var dev = Drive.Create(GenericDevice.GenericDeviceMetaProvider.Instance, "ascii", peer.Port);
+                Assert.Equal(21.75f, Drive.Measure(dev)["Value1"][0].Value);
+            }
+        }
+
+        [Fact]
+        public void iServer2ReadsFirmwareProbeNamesUnitsAndValues()
+        {
+            using (var peer = Peer.ModbusTcp())
+            {
+                peer.SetUInt32(114, 0x01020304);
+                peer.Regs[435] = 2;                      // probe 1: two channels
+                peer.SetString(120, "Lab iServer", 16);
+                peer.SetString(592, "Probe A", 16);
+                peer.SetString(496, "Inlet", 16);
+                peer.SetString(504, "Outlet", 16);
+                peer.Regs[441] = 0; peer.Regs[442] = 0;  // measurement type codes
+                peer.SetString(568, "C", 4);
+                peer.SetString(570, "C", 4);
+                peer.SetFloat(408, 20.5f);
+                peer.SetFloat(410, 30.5f);
+                var dev = Drive.Create(iServer2.iServer2DeviceMetaProvider.Instance, "Probes", peer.Port);
+                dev.ReadDeviceMeta();
+                Assert.Equal("1.2.3.4", dev.GetDeviceState().Firmware);
+                var alias = dev.AliasPopulatedFromDeviceAtRuntime(dev.Settings);
+                Assert.Equal("Lab iServer", alias.AliasName);
+                Assert.Equal(new[] { "Probe1_CH1", "Probe1_CH2" }, alias.AliasChannels.Select(c => c.Channel).ToArray());
+                var r = Drive.Measure(dev);
+                Assert.Equal(20.5f, r["Probe1_CH1"][0].Value);
+                Assert.Equal(30.5f, r["Probe1_CH2"][0].Value);
+            }
+        }
+    }
+}
