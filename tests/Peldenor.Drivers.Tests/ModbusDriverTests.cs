@@ -60,5 +60,22 @@ namespace Peldenor.Drivers.Tests
                 Assert.Equal(30.5f, r["Probe1_CH2"][0].Value);
             }
         }
-    }
+    
+        [Fact]
+        public void OMDaqXLReadsAnalogAndDigitalChannels()
+        {
+            using (var peer = Peer.ModbusTcp())
+            {
+                peer.SetFloat(530, 1.5f);
+                peer.SetFloat(560, 16.5f);
+                peer.SetFloat(562, 1f);
+                var dev = Drive.Create(OMDaqXL.OMDAQ_XLMetaProvider.Instance, "om_daq_xl", peer.Port);
+                var r = Drive.Measure(dev);
+                Assert.Equal(20, r.Count);
+                Assert.Equal(1.5f, r["Channel01"][0].Value);
+                Assert.Equal(16.5f, r["Channel16"][0].Value);
+                Assert.Equal(1f, r["DChannel01"][0].Value);
+            }
+        }
+}
 }

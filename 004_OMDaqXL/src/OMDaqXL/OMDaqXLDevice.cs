@@ -19,21 +19,21 @@ namespace Peldenor.OMDaqXL
 
         public static Dictionary<int, MeasurementUnits> UnitsTable = new Dictionary<int, MeasurementUnits>()
         {
-            {1, MeasurementUnits.voltage},
-            {4, MeasurementUnits.millivoltsPerG},
-            {5, MeasurementUnits.mTorr },
-            {8, MeasurementUnits.millimetersOfMercury},
-            {9, MeasurementUnits.milliBars},
-            {10, MeasurementUnits.millimetersOfWater},
-            {12, MeasurementUnits.atmosphere },
+            {1, MeasurementUnits.V},
+            {4, MeasurementUnits.mV},
+            {5, MeasurementUnits.UNKNOWN },
+            {8, MeasurementUnits.mmHg},
+            {9, MeasurementUnits.mbar},
+            {10, MeasurementUnits.UNKNOWN},
+            {12, MeasurementUnits.UNKNOWN },
             {13, MeasurementUnits.bar },
-            {15, MeasurementUnits.pascal },
-            {16, MeasurementUnits.kiloPascal },
-            {19, MeasurementUnits.poundPerSquareInchGauge },
-            {21, MeasurementUnits.poundPerSquareInch },
-            {49, MeasurementUnits.gram },
-            {149, MeasurementUnits.psi4 },
-            {146, MeasurementUnits.pascalGauge },
+            {15, MeasurementUnits.Pa },
+            {16, MeasurementUnits.kPa },
+            {19, MeasurementUnits.psi },
+            {21, MeasurementUnits.psi },
+            {49, MeasurementUnits.UNKNOWN },
+            {149, MeasurementUnits.psi },
+            {146, MeasurementUnits.Pa },
         };
 
 
@@ -72,6 +72,8 @@ namespace Peldenor.OMDaqXL
                         Type = "System.Single",
                         Register = (int)OMDaqXLRegisters.Chanel1Reading + 2 * i,
                         AllowUnitChange = true,
+                        ValueType = "float",
+                        Enabled = true,
                     }
                     );
             }
@@ -85,6 +87,8 @@ namespace Peldenor.OMDaqXL
                         Type = "System.Single",
                         Register = (int)OMDaqXLRegisters.DigitalChannel1 + 2 * i,
                         AllowUnitChange = true,
+                        ValueType = "float",
+                        Enabled = true,
                     }
                     );
             }

@@ -25,9 +25,9 @@ namespace Peldenor.OMDaqXL
             var list = new List<DeviceDescripter>();
             var d = new DeviceDescripter
             {
-                Model = "OMDAQ_XL",
-                Family = "DAQ",
-                Type = "Peldenor.OMDaqXL.OMDaqDevice",
+                Model = "om_daq_xl",
+                Family = "daq",
+                Type = "Peldenor.OMDaqXL.OMDaqXLDevice",
                 AssemblyName = "Peldenor.OMDaqXL",
                 OPCNodeType = "Peldenor.Infrastructure.Core.PeldenorOPC.SensingEndDeviceState",
                 OPCAssemblyName = "Peldenor.Infrastructure.Core",

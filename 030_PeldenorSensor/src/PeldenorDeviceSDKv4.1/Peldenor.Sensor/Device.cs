@@ -194,6 +194,11 @@ namespace Peldenor.Sensor
                     {
                         Settings.DevicePullDefs.RegisterRequestList = ObjectUtil.Clone(this.Proxy.Encoder.GetRegiserDescripters());
                     }
+                    if (Settings.DevicePullDefs.RegisterRequestList == null || Settings.DevicePullDefs.RegisterRequestList.Count == 0)
+                    {
+                        var pullTable = GetAvailablePullTable();
+                        Settings.DevicePullDefs.RegisterRequestList = pullTable == null ? new List<RegisterDescripter>() : ObjectUtil.Clone(pullTable);
+                    }
                 }
                 if (Settings.Sensors == null)
                 {
