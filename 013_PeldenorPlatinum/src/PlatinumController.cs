@@ -149,10 +149,10 @@ namespace Peldenor.Platinum
         {
             List<RegisterDescripter> cl = new List<RegisterDescripter>();
 
-            cl.Add(new RegisterDescripter() { Register = 528, Unit = "", Name = "ProcessValue", Type = "System.Single", AllowUnitChange = true });
-            cl.Add(new RegisterDescripter() { Register = 544, Unit = "", Name = "SetPoint1", Type = "System.Single", AllowUnitChange = true });
-            cl.Add(new RegisterDescripter() { Register = 546, Unit = "", Name = "SetPoint2", Type = "System.Single", AllowUnitChange = true });
-            cl.Add(new RegisterDescripter() { Register = 554, Unit = "", Name = "ControlValue", Type = "System.Single", AllowUnitChange = true });
+            cl.Add(new RegisterDescripter() { Register = 528, Unit = "", Name = "ProcessValue", Type = "System.Single", AllowUnitChange = true, ValueType = "float", Enabled = true });
+            cl.Add(new RegisterDescripter() { Register = 544, Unit = "", Name = "SetPoint1", Type = "System.Single", AllowUnitChange = true, ValueType = "float", Enabled = true });
+            cl.Add(new RegisterDescripter() { Register = 546, Unit = "", Name = "SetPoint2", Type = "System.Single", AllowUnitChange = true, ValueType = "float", Enabled = true });
+            cl.Add(new RegisterDescripter() { Register = 554, Unit = "", Name = "ControlValue", Type = "System.Single", AllowUnitChange = true, ValueType = "float", Enabled = true });
 
             return cl;
         }

@@ -77,5 +77,24 @@ namespace Peldenor.Drivers.Tests
                 Assert.Equal(1f, r["DChannel01"][0].Value);
             }
         }
+
+        [Fact]
+        public void PlatinumReadsValuesFirmwareAndWritesSetPoint()
+        {
+            using (var peer = Peer.ModbusTcp())
+            {
+                peer.SetUInt32(514, 0x02010003);
+                peer.SetFloat(528, 75.25f);
+                peer.SetFloat(544, 80f);
+                var dev = Drive.Create(Platinum.PlatinumMetaProvider.Instance, "platinum", peer.Port);
+                dev.ReadDeviceMeta();
+                Assert.Equal("2.1.0.3", dev.GetDeviceState().Firmware);
+                var r = Drive.Measure(dev);
+                Assert.Equal(75.25f, r["ProcessValue"][0].Value);
+                Assert.Equal(80f, r["SetPoint1"][0].Value);
+                Assert.True(dev.WriteDeviceParams("SetPoint1", "", 90.5f));
+                Assert.Equal(90.5f, peer.GetFloat(738));
+            }
+        }
 }
 }
