@@ -96,5 +96,32 @@ namespace Peldenor.Drivers.Tests
                 Assert.Equal(90.5f, peer.GetFloat(738));
             }
         }
+
+        [Fact]
+        public void SmartSensorReadsFirmwareSensorNamesAndValuesOverRtu()
+        {
+            using (var peer = Peer.ModbusRtu())
+            {
+                peer.SetUInt32(0xF002, 0x03230001);
+                peer.Regs[0xF00D] = 0x0200;               // two sensors, no outputs
+                peer.SetString(0xF070, "Greenhouse", 16);
+                peer.SetString(0xF700, "Air", 16);
+                peer.SetString(0xF708, "Soil", 16);
+                peer.Regs[0xF030] = 0x0100; peer.Regs[0xF034] = 0x0100;   // TEMPERATURE
+                peer.Regs[0xF032] = 0x4300; peer.Regs[0xF036] = 0x4300;   // "C"
+                peer.SetFloat(0xF01E, 21.5f);
+                peer.SetFloat(0xF020, 18.25f);
+                var dev = Drive.Create(SmartSensor.SmartSensorMetaProvider.Instance, "smartsensor", peer.Port);
+                dev.ReadDeviceMeta();
+                Assert.Equal("3.35.0.1", dev.GetDeviceState().Firmware);
+                var alias = dev.AliasPopulatedFromDeviceAtRuntime(dev.Settings);
+                Assert.Equal("Greenhouse", alias.AliasName);
+                Assert.Equal(new[] { "Air", "Soil" }, alias.AliasChannels.Select(c => c.Alias).ToArray());
+                var r = Drive.Measure(dev);
+                Assert.Equal(21.5f, r["Channel0"][0].Value);
+                Assert.Equal(18.25f, r["Channel1"][0].Value);
+                Assert.Equal("Temperature", r["Channel0"][0].Meta.Type);
+            }
+        }
 }
 }

@@ -19,8 +19,8 @@ namespace Peldenor.SmartSensor
         public SmartSensorDevice() : base()
         {
             this.MetaProvider = SmartSensorMetaProvider.Instance;
-            _deviceStates.SensorDeviceMetaDirectReadWrite = SensorDeviceMetaDirectReadWrite.Write;
-            this.Meta.SensorDeviceMetaDirectReadWrite = SensorDeviceMetaDirectReadWrite.Write;
+            _deviceStates.SensorDeviceMetaDirectReadWrite = SensorDeviceMetaDirectReadWrite.ReadWrite;
+            this.Meta.SensorDeviceMetaDirectReadWrite = SensorDeviceMetaDirectReadWrite.ReadWrite;
         }
 
         public SmartSensorDevice(DeviceSettings settings, CommunicationProxy proxy = null, DeviceDescripter meta = null)
@@ -29,8 +29,8 @@ namespace Peldenor.SmartSensor
             this.MetaProvider = SmartSensorMetaProvider.Instance;
             if (Settings.CommParams.TransactionTimeout == 0) { Settings.CommParams.TransactionTimeout = 100; }
             if (Settings.DevicePullDefs.RegisterRequestList == null) { Settings.DevicePullDefs.RegisterRequestList = new List<RegisterDescripter>(); }
-            _deviceStates.SensorDeviceMetaDirectReadWrite = SensorDeviceMetaDirectReadWrite.Write;
-            this.Meta.SensorDeviceMetaDirectReadWrite = SensorDeviceMetaDirectReadWrite.Write;
+            _deviceStates.SensorDeviceMetaDirectReadWrite = SensorDeviceMetaDirectReadWrite.ReadWrite;
+            this.Meta.SensorDeviceMetaDirectReadWrite = SensorDeviceMetaDirectReadWrite.ReadWrite;
         }
 
         #endregion
@@ -82,7 +82,7 @@ namespace Peldenor.SmartSensor
             if (string.IsNullOrEmpty(param?.DeviceRuntimeName))
             { return false; }
 
-            if (this.Meta.SensorDeviceMetaDirectReadWrite == SensorDeviceMetaDirectReadWrite.Write && !string.IsNullOrEmpty(param.DeviceRuntimeName))
+            if (this.Meta.SensorDeviceMetaDirectReadWrite == SensorDeviceMetaDirectReadWrite.ReadWrite && !string.IsNullOrEmpty(param.DeviceRuntimeName))
             {
                 try
                 {
@@ -207,7 +207,7 @@ namespace Peldenor.SmartSensor
                         {
                             measureMent = MeasurementUtil.Instance.GetStandardMeasurementType(measurementType.ToString());
                             if (!String.IsNullOrEmpty(MeasurementUtil.Instance.GetStandardUnit(measureMent, string.Empty))
-                                && !measureMent.Equals(MeasurementTypes.NotSpecified.ToString()))
+                                && !measureMent.Equals(MeasurementTypes.Unknown.ToString()))
                             {
                                 metaData.MeasurementSupported = true;
                                 metaData.MeasurementMetaExt.Type = measureMent;
