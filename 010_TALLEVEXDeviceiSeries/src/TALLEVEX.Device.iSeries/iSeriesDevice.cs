@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Peldenor.Sensor;
-using Peldenor.Sensor.Data;
-using Peldenor.Sensor.PersistentStorage;
 using Peldenor.Sensor.CommLib;
 using Peldenor.Sensor.Utils;
-using Peldenor.Sensor.Filters;
 
 namespace Peldenor.iSeries
 {
@@ -35,7 +32,9 @@ namespace Peldenor.iSeries
                     Unit = "",
                     Name = "ProcessValue",
                     Type = "System.Single",
-                    AllowUnitChange = true
+                    AllowUnitChange = true,
+                    ValueType = "float",
+                    Enabled = true
                 });
             }
 
@@ -47,7 +46,7 @@ namespace Peldenor.iSeries
         public override void ReadDeviceMeta()
         {
             string fw = "";
-            Read(register: (int)iSeriesRegisters.FW_VERSION, out fw);
+            Read((int)iSeriesRegisters.FW_VERSION, out fw);
             if (!string.IsNullOrEmpty(fw))
             {
                 Meta.UpdateDescAttr("Firmware", fw);

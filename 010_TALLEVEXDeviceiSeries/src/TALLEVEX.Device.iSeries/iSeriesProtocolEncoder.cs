@@ -21,7 +21,7 @@ namespace Peldenor.iSeries
         /// </summary>
         public iSeriesDeviceProtocolEncoder()
         {
-            _protocol = ProtocolType.ASCII;
+            _protocol = ProtocolType.iSeries;
         }
 
         /// <summary>

@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Peldenor.Sensor;
-using Peldenor.Sensor.Data;
-using Peldenor.Sensor.PersistentStorage;
 using Peldenor.Sensor.CommLib;
 using Peldenor.Sensor.Utils;
-using Peldenor.Sensor.Filters;
-using Peldenor.Sensor.Calibration;
-using Peldenor.Sensor.Validation;
-using Peldenor.Sensor.CommLib.Filters;
 using Peldenor.iSeries;
 
 namespace Peldenor.iSeries
@@ -39,7 +33,9 @@ namespace Peldenor.iSeries
                     Unit = "RelativeHumidity",
                     Name = "Humidity",
                     Type = "System.Single",
-                    AllowUnitChange = true
+                    AllowUnitChange = true,
+                    ValueType = "float",
+                    Enabled = true
                 });
                 Settings.DevicePullDefs.RegisterRequestList.Add(new RegisterDescripter()
                 {
@@ -47,7 +43,9 @@ namespace Peldenor.iSeries
                     Unit = "Fahrenheit",
                     Name = "Temperature",
                     Type = "System.Single",
-                    AllowUnitChange = true
+                    AllowUnitChange = true,
+                    ValueType = "float",
+                    Enabled = true
                 });
                 Settings.DevicePullDefs.RegisterRequestList.Add(new RegisterDescripter()
                 {
@@ -55,7 +53,9 @@ namespace Peldenor.iSeries
                     Unit = "Fahrenheit",
                     Name = "Dewpoint",
                     Type = "System.Single",
-                    AllowUnitChange = true
+                    AllowUnitChange = true,
+                    ValueType = "float",
+                    Enabled = true
                 });
             }
         }
@@ -67,8 +67,8 @@ namespace Peldenor.iSeries
             if (Settings.DevicePullDefs.RegisterRequestList == null)
                 Settings.DevicePullDefs.RegisterRequestList = new List<RegisterDescripter>();
 
-            Meta.DescriptiveAttr.Add("Model", Settings.Model);
-            Meta.DescriptiveAttr.Add("Family", Settings.Family);
+            Meta.UpdateDescAttr("Model", Settings.Model);
+            Meta.UpdateDescAttr("Family", Settings.Family);
                 
         }
 
@@ -76,7 +76,7 @@ namespace Peldenor.iSeries
         {
 
             string fw = "";
-            Read(register: (int)ithRegisters.VERSION, out fw);
+            Read((int)iSeriesRegisters.FW_VERSION, out fw);
             if (!string.IsNullOrEmpty(fw))
             {
                 Meta.UpdateDescAttr("Firmware", fw);

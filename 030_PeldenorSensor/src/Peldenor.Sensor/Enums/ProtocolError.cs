@@ -10,6 +10,7 @@ namespace Peldenor.Sensor
     {
         NONE = 0,
         Invalid_Response,
-        Invalid_Register
+        Invalid_Register,
+        GENERIC_ERROR
     }
 }
