@@ -37,5 +37,35 @@ namespace Peldenor.Drivers.Tests
                 Assert.Equal(22.5f, Drive.Measure(ith)["Temperature"][0].Value);   // 72.5 F in standard units
             }
         }
-    }
+    
+        [Fact]
+        public void PressureReadsValueMetaAndRoundTripsConfig()
+        {
+            var conf = new System.Collections.Generic.Dictionary<string, string> { { "IFILTER", "3" }, { "MFILTER", "2" }, { "RATE", "10" }, { "AVG", "4" }, { "UADR", "0" }, { "TERM", "1" }, { "ANAEN", "0" } };
+            var label = new System.Collections.Generic.Dictionary<string, string> { { "IFILTER", "I = " }, { "MFILTER", "M = " }, { "RATE", "RATE =" }, { "AVG", "AVG = " }, { "UADR", "UADR = " }, { "TERM", "TERM = " }, { "ANAEN", "ANAEN = " } };
+            using (var peer = Peer.Ascii(cmd =>
+            {
+                var a = cmd.Split(' ');
+                if (cmd == "ENQ") return "SN12345\r\nFW 1.07\r\nOK 0 1 PSI\r\n";
+                if (cmd == "P") return "14.696 PSI\r\n";
+                if (!conf.ContainsKey(a[0])) return "ERR\r\n";
+                if (a.Length > 1) conf[a[0]] = a[1];
+                return label[a[0]] + conf[a[0]] + "\r\n";
+            }))
+            {
+                var dev = Drive.Create(Pressure.PressureMetaProvider.Instance, "generic", peer.Port, endPoint: 0);
+                Assert.Contains("\"IIRFilter\":3", dev.GetAdditionalDeviceConfig());
+                dev.ReadDeviceMeta();
+                Assert.Equal("FW 1.07", dev.GetDeviceState().Firmware);
+                var reading = Drive.Measure(dev)["Reading"][0];
+                Assert.Equal("Pa", reading.Meta.Units);          // psi reported by ENQ, converted to the standard unit
+                Assert.InRange(reading.Value, 101000f, 101700f);
+                Assert.True(dev.SetAdditionalDeviceConfig("{\"IIRFilter\":5,\"MVGFilter\":2,\"TransducerUpdateRate\":20,\"AVGPoints\":4,\"DeviceID\":0,\"EnableAnalog\":false,\"EnableTerminator\":true}"));
+                Assert.Equal("5", conf["IFILTER"]);
+                var again = Drive.Create(Pressure.PressureMetaProvider.Instance, "generic", peer.Port, endPoint: 0);
+                Assert.Contains("\"IIRFilter\":5", again.GetAdditionalDeviceConfig());
+                Assert.Contains("\"TransducerUpdateRate\":20", again.GetAdditionalDeviceConfig());
+            }
+        }
+}
 }

@@ -101,7 +101,7 @@ namespace Peldenor.Pressure
                 if (lines.Length > 2)
                 {
                     var args = lines[2].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    MeasurementTypes _type = MeasurementTypes.UNKNOWN;
+                    string _type = MeasurementTypes.Unknown.ToString();
                     if (args.Length > 3)
                     {
                         string _unit = args[3];
@@ -109,31 +109,31 @@ namespace Peldenor.Pressure
                         {
                             case "PA":
                                 _unit = "Pa";
-                                _type = MeasurementTypes.PRESSURE;
+                                _type = MeasurementTypes.Pressure.ToString();
                                 break;
                             case "PSI":
                                 _unit = "psi";
-                                _type = MeasurementTypes.PRESSURE;
+                                _type = MeasurementTypes.Pressure.ToString();
                                 break;
                             case "TORR":
                                 _unit = "torr";
-                                _type = MeasurementTypes.PRESSURE;
+                                _type = MeasurementTypes.Pressure.ToString();
                                 break;
                             case "INHG":
                                 _unit = "inHg";
-                                _type = MeasurementTypes.PRESSURE;
+                                _type = MeasurementTypes.Pressure.ToString();
                                 break;
                             case "LB":
                                 _unit = "Pound";
-                                _type = MeasurementTypes.FORCE;
+                                _type = MeasurementTypes.Weight.ToString();
                                 break;
                             case "KG":
                                 _unit = "Kg";
-                                _type = MeasurementTypes.FORCE;
+                                _type = MeasurementTypes.Weight.ToString();
                                 break;
                             case "TON":
                                 _unit = "Ton";
-                                _type = MeasurementTypes.FORCE;
+                                _type = MeasurementTypes.Weight.ToString();
                                 break;
                         }
                         Settings.DevicePullDefs.RegisterRequestList[0].Unit = _unit;
@@ -396,6 +396,7 @@ namespace Peldenor.Pressure
                                                                                 {
                                                                                     Register = (int)PressureDeviceRegisters.FW_VERSION,
                                                                                     CmdString = "ENQ",
+                                                                                    Name = "Firmware",
                                                                                     Offset = 0,
                                                                                 }
                                                                             },
@@ -465,14 +466,15 @@ namespace Peldenor.Pressure
         {
             var confdesc = new DeviceDescripter
             {
-                Family = "Pressure",
-                Model = "Generic",
+                Family = "pressure",
+                Model = "generic",
                 // Make sure the following Type String is same as which is defined in PressureDevice class.
                 Type = "Peldenor.Pressure.PressureDevice",
                 AssemblyName = "Peldenor.Pressure",
                 OPCNodeType = "Peldenor.Infrastructure.Core.PeldenorOPC.SensingEndDeviceState",
                 OPCAssemblyName = "Peldenor.Infrastructure.Core",
-                CommType = "RS485"
+                CommType = "RS485",
+                RegisterDescripters = new List<RegisterDescripter> { new RegisterDescripter { Register = (int)PressureDeviceRegisters.READ_INPUT, CmdString = "P", Name = "Reading", Unit = "UNKNOWN", Type = "System.Single", ValueType = "float", Enabled = true, AllowUnitChange = true } }
             };
 
             return new List<DeviceDescripter> { confdesc };
@@ -484,7 +486,7 @@ namespace Peldenor.Pressure
         private PressureDeviceRegisters _register;
         public PressureDeviceProtocolEncoder()
         {
-            _protocol = ProtocolType.ASCII;
+            _protocol = ProtocolType.Pressure;
         }
 
         private byte[] Encode(int register)

@@ -91,6 +91,12 @@ namespace Peldenor.Sensor
         public bool Enabled { get; set; } 
 
         /// <summary>
+        ///  Measurement type and units read from the device (when it reports them)
+        /// </summary>
+        [DataMember]
+        public MeasurementMeta MMeta { get; set; }
+
+        /// <summary>
         /// Clone a register description
         /// </summary>
         /// <param name="obj"></param>
