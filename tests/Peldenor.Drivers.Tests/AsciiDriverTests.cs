@@ -67,5 +67,35 @@ namespace Peldenor.Drivers.Tests
                 Assert.Contains("\"TransducerUpdateRate\":20", again.GetAdditionalDeviceConfig());
             }
         }
+
+        [Fact]
+        public void ZWRecReadsEndDevicesStatesAndOfflineDevice()
+        {
+            string temp = "23.5";
+            using (var peer = Peer.Ascii(cmd =>
+            {
+                switch (cmd)
+                {
+                    case "ERDGALL": return "ED01 12 0 " + temp + " C 45.0 %RH\r\nED02 7 0 Lost C\r\n\r\n";
+                    case "EQNGALL": return "ED01 Kitchen 0 00 1.2.3\r\nED02 Garage 0 10 1.2.0\r\n\r\n";
+                    case "EQPGALL": return "ED01 60 3000 -40 98 1234 0\r\nED02 60 2900 -80 50 1235 0\r\n\r\n";
+                    default: return "ERR\r\n";
+                }
+            }))
+            {
+                var dev = Drive.Create(ZWRec.ZWRECMetaProvider.Instance, "zwrec", peer.Port);
+                Assert.NotNull(Drive.Call(dev, "QueryConnectedDevicesMeta"));
+                var r = Drive.Measure(dev);
+                Assert.Equal(new[] { 23.5f, 45f }, r["ED01"].Select(m => m.Value).ToArray());
+                Assert.True(float.IsNaN(r["ED02"][0].Value));
+                var twin = ((System.Collections.Generic.List<object>)dev.GetDeviceTwinData()).Skip(1).ToDictionary(o => (string)Drive.Prop(o, "Name"), o => (DeviceStates)Drive.Prop(o, "DState"));
+                Assert.Equal("Online", twin["ED01"].Status);
+                Assert.Equal("Kitchen", twin["ED01"].DeviceName);
+                Assert.Equal(3f, twin["ED01"].BatteryLevel);
+                Assert.Equal("Offline", twin["ED02"].Status);
+                temp = "24.0";
+                Assert.Equal(24f, Drive.Measure(dev)["ED01"][0].Value);
+            }
+        }
 }
 }

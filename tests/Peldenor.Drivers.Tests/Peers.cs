@@ -217,6 +217,13 @@ namespace Peldenor.Drivers.Tests
             return (Dictionary<string, List<MeasuredValue>>)m.Invoke(dev, null);
         }
 
+        public static object Call(Device dev, string method)
+        {
+            return dev.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(dev, null);
+        }
+
+        public static object Prop(object o, string name) => o.GetType().GetProperty(name).GetValue(o);
+
         public static void Assert(bool ok, string what)
         {
             if (!ok) throw new Exception(what);

@@ -17,7 +17,7 @@ namespace Peldenor.ZWRec
         public zwSeriesCommandEncoder(IDevice device)
             : base(device)
         {
-            _protocol = ProtocolType.Zigwag;
+            _protocol = ProtocolType.zwSeries;
             ConnectedDeviceStatus = new Dictionary<string, bool>();
         }
 

@@ -369,7 +369,7 @@ namespace Peldenor.ZWRec
                 return endpointState;
 
             endpointState.AlarmCleared = Alarms
-                .Where(qq => qq.Key.Contains(key) && qq.Value.AlarmCategory == AlarmCategory.Alarmed)?
+                .Where(qq => qq.Key.Contains(key) && qq.Value.AlarmCategory == AlarmCategory.Alarm)?
                 .Select(ss => ss.Key)
                 .Count()==0;
 
