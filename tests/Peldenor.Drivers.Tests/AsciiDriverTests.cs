@@ -97,5 +97,32 @@ namespace Peldenor.Drivers.Tests
                 Assert.Equal(24f, Drive.Measure(dev)["ED01"][0].Value);
             }
         }
+
+        [Fact]
+        public void UWTCRec12DecodesPushedRadioFrames()
+        {
+            using (var peer = Peer.Ascii(_ => null))
+            {
+                var dev = Drive.Create(UWTCRec12MetaProvider.Instance, "uwtc_rec12", peer.Port);
+                Assert.True(peer.WaitClient());
+                // 7E len(12) 81 src(0x1234) rssi opt type='6' M1=750 M2=770 (77.0 F ambient) batt=3000 mV, checksum
+                var frame = new byte[] { 0x7E, 0, 12, 0x81, 0x12, 0x34, 0x28, 0, (byte)'6', 0x02, 0xEE, 0x03, 0x02, 0x0B, 0xB8, 0 };
+                peer.Push(frame.Take(7).ToArray());
+                System.Threading.Thread.Sleep(50);
+                peer.Push(frame.Skip(7).ToArray());                      // a frame split over two reads
+                System.Collections.Generic.List<MeasuredValue> ms = null;
+                for (int i = 0; i < 100 && ms == null; i++)
+                {
+                    System.Threading.Thread.Sleep(20);
+                    Drive.Measure(dev).TryGetValue("4660", out ms);
+                }
+                Assert.NotNull(ms);
+                Assert.Equal(25f, ms[0].Value, 3);
+                Assert.Equal(750f, ms[1].Value);
+                var meta = (System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>>)Drive.Call(dev, "QueryConnectedDevicesMeta");
+                Assert.Equal("3", meta["4660"]["BatteryLevel"]);
+                Assert.Equal("UWTC_MWTC", meta["4660"]["Model"]);
+            }
+        }
 }
 }

@@ -41,6 +41,18 @@ namespace Peldenor.Drivers.Tests
         public static Peer ModbusRtu() => new Peer(p => p.ServeModbus(rtu: true));
         public static Peer Ascii(Func<string, string> reply) => new Peer(p => s => p.ServeLine(s, reply));
 
+        /// <summary>Writes unsolicited bytes to every connected client (push devices).</summary>
+        public void Push(byte[] data)
+        {
+            lock (_clients) foreach (var c in _clients) c.GetStream().Write(data, 0, data.Length);
+        }
+
+        public bool WaitClient(int ms = 3000)
+        {
+            for (int i = 0; i < ms / 20; i++) { lock (_clients) if (_clients.Count > 0) return true; Thread.Sleep(20); }
+            return false;
+        }
+
         private void Accept()
         {
             try

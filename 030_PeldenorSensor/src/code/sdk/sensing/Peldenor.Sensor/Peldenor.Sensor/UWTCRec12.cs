@@ -63,7 +63,7 @@ namespace Peldenor.Sensor
                     string tkey = string.Format("{0}.{1}", key, i);
                     if (_measurementPoints.ContainsKey(combkey))
                     {
-                        if (measuredValue.Meta.Units == MeasurementUnits.UNKNOWN)
+                        if (measuredValue.Meta.Units == "Unknown")
                         {
                             foreach (RegisterDescripter rd in Settings.DevicePullDefs.RegisterRequestList)
                             {
@@ -91,14 +91,14 @@ namespace Peldenor.Sensor
                             Alarmed = false,
                             AllowSelect = false
                         };
-                        if (measuredValue.Meta.Units == MeasurementUnits.UNKNOWN)
+                        if (measuredValue.Meta.Units == "Unknown")
                         {
                             foreach (RegisterDescripter rd in Settings.DevicePullDefs.RegisterRequestList)
                             {
                                 if (tkey == rd.Name)
                                 {
                                     mp.Unit = rd.Unit;
-                                    MeasurementMeta meta = MeasurementUtil.GetMeasurementMeta(mp.Unit);
+                                    MeasurementMeta meta = MeasurementUtil.Instance.GetMeasurementMeta(mp.Unit);
                                     measuredValue.Meta = meta;
                                     break;
                                 }
@@ -202,6 +202,11 @@ namespace Peldenor.Sensor
                 }
             } 
             return _measurementPoints.Values.ToList();
+        }
+
+        public override void SetCommandEncoder()
+        {
+            Proxy?.SetEncoder(new UWTCRec12CommandEncoder());
         }
 
         public override void SetFrameAssembler()

@@ -5,6 +5,11 @@ namespace Peldenor.Sensor
 {
     public class UWTCRec12CommandEncoder : ProtocolEncoder
     {
+        public UWTCRec12CommandEncoder()
+        {
+            _protocol = ProtocolType.UWTCREC12;
+        }
+
         public override int Decode<T>(byte[] data, ref T output)
         {
             try
@@ -37,8 +42,8 @@ namespace Peldenor.Sensor
                     Value = (Measure2 / 10f - 32f) * 5f / 9f,
                     Meta = new MeasurementMeta()
                     {
-                        Type = MeasurementTypes.Temperature,
-                        Units = MeasurementUnits.Celsius
+                        Type = MeasurementTypes.Temperature.ToString(),
+                        Units = "C"
                     }
                 };
                 MeasuredValue Measurement = new MeasuredValue()
@@ -47,8 +52,8 @@ namespace Peldenor.Sensor
                     Value = Measure1,
                     Meta = new MeasurementMeta()
                     {
-                        Type = MeasurementTypes.UNKNOWN,
-                        Units = MeasurementUnits.UNKNOWN
+                        Type = MeasurementTypes.Unknown.ToString(),
+                        Units = "Unknown"
                     }
                 };
                 fd.Measurements.Add(Temperture);
@@ -58,7 +63,7 @@ namespace Peldenor.Sensor
                 fd.Meta.Add("SignalStrength", SingleSignalStreangth.ToString());
                 fd.Meta.Add("Model", sensorType.ToString());
 
-                output = ConvertUtil.ConvertType<T>(fd);
+                output = (T)(object)fd;
 
                 return 1;
             }
