@@ -33,6 +33,14 @@ namespace Peldenor.Sensor.CommLib
         [Browsable(false)]
         public bool AsyncRead { get; set; }
 
+        [Browsable(false)]
+        public bool UserDefined { get; set; }
+
+        public static CommParams Clone(CommParams commParams)
+        {
+            return ObjectUtil.Clone(commParams);
+        }
+
         public override string ToString()
         {
             return string.Empty;

@@ -9,6 +9,8 @@ namespace Peldenor.Sensor
         Bluetooth,
         USBSerial,
         Offline,
+        IP,
+        REST,
     };
     public enum DataExtractType
     {
