@@ -52,6 +52,15 @@ namespace Peldenor.UISupport
         public string Type { get; set; }
 
         public int Flag { get; set; }
+
+        public int SensorIndex { get; set; }
+
+        /// <summary>
+        /// The status text (alarms) of the channel, and whether the status can be cleared from the panel.
+        /// </summary>
+        public string StatusType { get; set; }
+
+        public bool StatusClearVisible { get; set; }
     }
 
     public class DeviceAttributeItemViewModel : ViewModel

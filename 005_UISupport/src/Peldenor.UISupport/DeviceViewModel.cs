@@ -137,6 +137,13 @@ namespace Peldenor.UISupport
 
         public bool SupportDataExtract { get; set; }
 
+        public bool SupportFactoryReset { get; set; }
+
+        /// <summary>
+        /// True when the configuration was loaded after a password login.
+        /// </summary>
+        public bool IsLoadOnLogin { get; set; }
+
         public ProgressStatus ProgressStatus { get; set; } = new ProgressStatus();
 
         #endregion
