@@ -1,5 +1,6 @@
 using Peldenor.Sensor;
 using Peldenor.Sensor.CommLib;
+using Peldenor.UISupport;
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -248,8 +249,8 @@ namespace Peldenor.DeviceManager
                 string rtn = string.Empty;
                 if (!string.IsNullOrEmpty(this._baudRate))
                     rtn = this._baudRate;
-                else if (Constants.BaudRate.ToArray().Length > 0)
-                    rtn = Constants.BaudRate.ToArray()[0];
+                else if (Predefinitions.BaudRate.ToArray().Length > 0)
+                    rtn = Predefinitions.BaudRate.ToArray()[0];
                 return rtn;
             }
             set
@@ -398,7 +399,7 @@ namespace Peldenor.DeviceManager
                 case "EndPointAddress":
                     return new TypeConverter.StandardValuesCollection(DeviceManagement.DefaultEndPoints.ToArray());
                 case "BaudRate":
-                    return new TypeConverter.StandardValuesCollection(Constants.BaudRate.ToArray());
+                    return new TypeConverter.StandardValuesCollection(Predefinitions.BaudRate.ToArray());
                 default:
                     return null;
             }

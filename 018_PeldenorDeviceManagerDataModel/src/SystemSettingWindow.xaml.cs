@@ -35,7 +35,7 @@ namespace Peldenor.DeviceManager
                         dynVm.RefreshDynamicProperties();
                     }
                 }
-                _selectedDvm.Init();
+                _selectedDvm?.Init();
             }
             Close();
         }

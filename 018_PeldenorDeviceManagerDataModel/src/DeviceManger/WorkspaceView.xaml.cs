@@ -41,6 +41,16 @@ namespace Peldenor.DeviceManager
             (DataContext as WorkspaceViewModel).StartPortDiscovery();
         }
 
+        private void AddDeviceClick(object sender, RoutedEventArgs e)
+        {
+            (DataContext as WorkspaceViewModel)?.AddNewDevice();
+        }
+
+        private void DeleteDeviceClick(object sender, RoutedEventArgs e)
+        {
+            (DataContext as WorkspaceViewModel)?.DeleteDevice();
+        }
+
         private void btnSettings_Click(object sender, RoutedEventArgs e)
         {
             var vm = DataContext as WorkspaceViewModel;

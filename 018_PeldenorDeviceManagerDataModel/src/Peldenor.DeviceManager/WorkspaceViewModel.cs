@@ -2,6 +2,8 @@
 
 namespace Peldenor.DeviceManager
 {
+    using Peldenor.DeviceManager.Common;
+    using Peldenor.Resources;
     using Peldenor.Sensor;
     using Peldenor.Sensor.CommLib;
     using Peldenor.Sensor.Utils;
@@ -479,7 +481,7 @@ namespace Peldenor.DeviceManager
                             break;
 
                         // Create a view model with the device settings
-                        var type = model.Assembly.GetTypes().First(t => t.Name.Contains("DeviceViewModel"));
+                        var type = model.ViewModelType;
 
                         App.Container.logViewer.VM.LoggerInformation("DiscoverDevice", "Trying to create an instance [" + type.Name + "] having device address "+setting.GetDeviceID() );
                         var dvm = Activator.CreateInstance(type, new Object[] { setting , App.Container.logViewer.VM }) as DeviceViewModel;
@@ -626,7 +628,7 @@ namespace Peldenor.DeviceManager
 
             try
             {
-                if ( oModel.SelectedConnection != ConnectionType.REST )
+                if ( oModel.SelectedConnection != ConnectionType.REST && oModel.SelectedConnection != ConnectionType.IP )
                 {
                     string str = ValidatedDeviceToAdd(oModel.CommunicationParams.DeviceAddress, oModel.CommunicationParams.EndPointAddress);
                     if (!string.IsNullOrEmpty(str)){

@@ -95,7 +95,7 @@ namespace Peldenor.DeviceManager.Common
                 Protocol = DeviceVMDef.Protocol
             };
             settings.CommParams.UserDefined = true;
-            Type vmType = DeviceVMDef.Assembly.GetTypes().First(t => t.Name.Contains("DeviceViewModel"));
+            Type vmType = DeviceVMDef.ViewModelType;
             if (_existingProxy != null)
                 _deviceViewModel = Activator.CreateInstance(vmType, _existingProxy, DeviceVMDef.Protocol, App.Container.logViewer.VM) as DeviceViewModel;
             else
