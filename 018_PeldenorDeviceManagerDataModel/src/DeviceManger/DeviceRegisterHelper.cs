@@ -1,6 +1,7 @@
 using Peldenor.Logger;
 using Peldenor.Sensor;
 using Peldenor.Sensor.CommLib;
+using Peldenor.Sensor.Utils;
 using Peldenor.UISupport;
 using System;
 using System.Collections.Generic;
