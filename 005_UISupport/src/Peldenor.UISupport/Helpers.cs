@@ -7,6 +7,13 @@ namespace Peldenor.UISupport
     public static class VersionManager
     {
         /// <summary>
+        /// Smart Sensor core versions from which the device offers more (16-character names; newer extraction).
+        /// </summary>
+        public static readonly Version SmartSensorSupportedCoreVersion3_0_0_0 = new Version(3, 0, 0, 0);
+
+        public static readonly Version SmartSensorSupportedCoreVersion3_35_0_0 = new Version(3, 35, 0, 0);
+
+        /// <summary>
         /// A version held in 4 bytes, major byte first (as ConvertUtil.VersionToString reads it).
         /// </summary>
         public static Version ConvertToVersion(uint version)
