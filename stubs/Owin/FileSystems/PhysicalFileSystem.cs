@@ -1,0 +1,31 @@
+// Stand-in for Microsoft.Owin.FileSystems (package Microsoft.Owin.FileSystems): a folder on disk, given relative to
+// the program's folder, possibly with Windows separators (@".\Web", @".\firmware").
+using System;
+using System.IO;
+
+namespace Microsoft.Owin.FileSystems
+{
+    public interface IFileSystem
+    {
+        bool TryGetFileInfo(string subpath, out FileInfo fileInfo);
+    }
+
+    public class PhysicalFileSystem : IFileSystem
+    {
+        public PhysicalFileSystem(string root)
+        {
+            string full = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, root.Replace('\\', '/')));
+            Root = full.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+        }
+
+        public string Root { get; private set; }
+
+        // subpath is a request path such as "/type/1.2/fw.bin"; files outside Root are never found.
+        public bool TryGetFileInfo(string subpath, out FileInfo fileInfo)
+        {
+            string full = Path.GetFullPath(Path.Combine(Root, subpath.TrimStart('/')));
+            fileInfo = full.StartsWith(Root, StringComparison.Ordinal) && File.Exists(full) ? new FileInfo(full) : null;
+            return fileInfo != null;
+        }
+    }
+}
