@@ -14,7 +14,8 @@ namespace Peldenor.LicensePack
             Historian,
             Productivity, 
             Connectivity,
-            Enterprise
+            Enterprise,
+            Professional
         }
 
         static CultureInfo LOCAL_CULTURE_INFO = new CultureInfo("en-US");

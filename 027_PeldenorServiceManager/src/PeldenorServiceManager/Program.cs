@@ -50,7 +50,7 @@ namespace Peldenor.Infrastructure.ServiceManager
 
             if (args.Length != 0 && args[0] == "-c")
             {
-                string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\run.ico";
+                string path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "run.ico");
 
 
 
@@ -70,8 +70,14 @@ namespace Peldenor.Infrastructure.ServiceManager
                 tray.ContextMenu = trayMenu;
 
                 processHandle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-                WinShell = GetShellWindow();
-                WinDesktop = GetDesktopWindow();
+                try
+                {
+                    WinShell = GetShellWindow();
+                    WinDesktop = GetDesktopWindow();
+                }
+                catch (Exception) // user32 does not exist off Windows
+                {
+                }
 
 
                 //Start the actual service.
@@ -124,14 +130,14 @@ namespace Peldenor.Infrastructure.ServiceManager
                 RestoreMenu.Enabled = false;
                 HideMenu.Enabled = true;
 
-                SetParent(processHandle, WinDesktop);
+                try { SetParent(processHandle, WinDesktop); } catch (Exception) { }
             }
             else
             {
                 RestoreMenu.Enabled = true;
                 HideMenu.Enabled = false;
 
-                SetParent(processHandle, WinShell);
+                try { SetParent(processHandle, WinShell); } catch (Exception) { }
             }
         }
     }

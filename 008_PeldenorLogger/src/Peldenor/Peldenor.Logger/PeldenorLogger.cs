@@ -21,7 +21,7 @@ namespace Peldenor.Logger
 
                     var roller = new RollingFileAppender
                     {
-                        File = @".\logs\peldenor.app.log.txt",
+                        File = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "logs", "peldenor.app.log.txt"),
                         Layout = patternLayout,
                         RollingStyle = RollingFileAppender.RollingMode.Size,
                         AppendToFile = true,
@@ -94,7 +94,7 @@ namespace Peldenor.Logger
 
                     var roller = new RollingFileAppender
                     {
-                        File = @".\logs\PeldenorLayerNLayerNGateway.txt",
+                        File = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "logs", "PeldenorLayerNLayerNGateway.txt"),
                         Layout = patternLayout,
                         RollingStyle = RollingFileAppender.RollingMode.Size,
                         AppendToFile = true,

@@ -118,7 +118,7 @@ namespace Peldenor.Infrastructure.Core
 
             string sort = @"{$sort:{DeviceID: 1}}";
 
-            var result = coll.Aggregate(new[] { BsonDocument.Parse(match), BsonDocument.Parse(group), BsonDocument.Parse(project), BsonDocument.Parse(sort) }).ToList();
+            var result = coll.Aggregate<BsonDocument>(new[] { BsonDocument.Parse(match), BsonDocument.Parse(group), BsonDocument.Parse(project), BsonDocument.Parse(sort) }).ToList();
             return result.ToJson();
         }
 

@@ -2,7 +2,6 @@ namespace Peldenor.Infrastructure.ServiceManager
 {
     using log4net;
     using Newtonsoft.Json;
-    using Peldenor.Cloud.ModelsNet;
     using Peldenor.Infrastructure.Core;
     using Peldenor.Logger;
     using Peldenor.LicensePack;
@@ -528,14 +527,14 @@ namespace Peldenor.Infrastructure.ServiceManager
                 DeviceStates st = d.GetDeviceState();
                 List<DeviceEvent> devStates = new List<DeviceEvent>();
                 
-                if (st.Status == DeviceStatus.connectionError.ToString() || st.Status == DeviceStatus.communicationError.ToString())
+                if (st.Status == DeviceStatus.Offline.ToString() || st.Status == DeviceStatus.Fault.ToString())
                 {
                     deviceList.Add(d.ID);
                 }
 
                 foreach (string src in d.Alarms.Keys)
                 {
-                    if (d.Alarms[src].AlarmCategory == AlarmCategory.OutOfRange)
+                    if (d.Alarms[src].AlarmCategory == AlarmCategory.Alarm)
                     {
                         alarmList.Add(string.Format("{0}.{1}", d.ID, src));
                     }
@@ -634,7 +633,7 @@ namespace Peldenor.Infrastructure.ServiceManager
                 return Json(new { Accepted = true });
             }
             IDevice dev = service.Devices[alias.DeviceID];
-            if (dev.Meta.SensorDeviceMetaDirectReadWrite == SensorDeviceMetaDirectReadWrite.deivceMetaDirectReadChangeRequireMetaSettingAndRestart)
+            if (dev.Meta.SensorDeviceMetaDirectReadWrite == SensorDeviceMetaDirectReadWrite.ReadWrite)
             {
                 dev.SetAdditionalDeviceConfig(content);
             }

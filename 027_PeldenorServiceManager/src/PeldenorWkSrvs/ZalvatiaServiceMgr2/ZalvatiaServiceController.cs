@@ -5,7 +5,6 @@ using System.Web.Http.Results;
 using Microsoft.Owin;
 using Owin;
 using Peldenor.Infrastructure.Core;
-using Peldenor.Cloud;
 using System.IO.Ports;
 using System.Windows.Forms;
 
@@ -28,7 +27,6 @@ using Microsoft.Owin.FileSystems;
 using Newtonsoft.Json.Converters;
 using MongoDB.Bson;
 using MongoDB.Bson.Serialization;
-using Peldenor.Cloud.ModelsNet;
 using log4net;
 
 

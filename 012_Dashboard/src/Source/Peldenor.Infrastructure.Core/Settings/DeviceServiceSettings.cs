@@ -23,7 +23,7 @@ namespace Peldenor.Infrastructure.Core
             _ntfServerSettings = new NotificationServerSettings();
             _ntfSettings = new NotificationSettings();
             _pushReserverSettings = new Peldenor.Sensor.PassiveDataReceiverSettings();
-            _pushReserverSettings.Protocol = Peldenor.Sensor.ProtocolType.PassiveReceiver;
+            _pushReserverSettings.Protocol = Peldenor.Sensor.ProtocolType.DataReceiver;
 
             _pushReserverSettings.Port = int.Parse(GlobalParameters.Instance.PassiveReceiverPort, System.Globalization.NumberStyles.Any,System.Globalization.CultureInfo.InvariantCulture);
             _pushReserverSettings.OTA_Port = int.Parse(GlobalParameters.Instance.FirmwareUpdatePort, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);

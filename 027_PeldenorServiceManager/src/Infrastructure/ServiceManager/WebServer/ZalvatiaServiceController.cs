@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Web.Http;
-using Peldenor.Cloud.ModelsNet;
 using Peldenor.Logger;
 using System.Collections.Concurrent;
 using Newtonsoft.Json;
@@ -283,9 +282,9 @@ namespace Peldenor.Infrastructure.ServiceManager
                 {
                     sw.Write(str);
                 }
-                PeldenorCoreService.Instance.LoadRuntime();
+                PeldenorCoreService.Instance.LoadLicense();
                 PeldenorCoreService.Instance.TryCreateLicensedServices();
-                return Json(new { LicenceEdition = PeldenorCoreService.Instance.LicenceEdition, LicenceToken = PeldenorCoreService.Instance.HostID, IsTrialExpired = PeldenorCoreService.Instance.IsTrialExpired, TrialRemains = PeldenorCoreService.Instance.TrialRemains });
+                return Json(new { LicenceEdition = PeldenorCoreService.Instance.LicenceEdition, LicenceToken = PeldenorCoreService.Instance.HostID, IsTrialExpired = PeldenorCoreService.Instance.IsTrialExpired, TrialRemains = PeldenorCoreService.Instance.TrialRemains, Reason = PeldenorCoreService.Instance.LicenseMessage });
             }
             catch(Exception ex)
             {

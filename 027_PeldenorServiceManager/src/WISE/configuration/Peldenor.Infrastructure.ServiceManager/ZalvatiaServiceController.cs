@@ -11,7 +11,7 @@ using System.Globalization;
 
 namespace Peldenor.Infrastructure.ServiceManager
 {
-    public class ZalvatiaServiceController : ApiController
+    public partial class ZalvatiaServiceController : ApiController
     {
         [HttpGet]
         public IHttpActionResult GetInsights(string startTime, string endTime)
@@ -435,7 +435,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             {
                 var totalService = PeldenorCoreService.Instance.GetServiceCount();
                 var connectedDevices = PeldenorCoreService.Instance.GetConnectedDeviceCount();
-                var disconnectedDevices = PeldenorCoreService.Instance.GetFailedDevicesCount();
+                var disconnectedDevices = PeldenorCoreService.Instance.GetFailedDeviceCount();
                 return Json(new { totalService, connectedDevices, disconnectedDevices });
             }
 

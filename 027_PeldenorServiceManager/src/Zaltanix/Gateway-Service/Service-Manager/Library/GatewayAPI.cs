@@ -11,6 +11,7 @@ namespace Peldenor.Infrastructure.ServiceManager
         public void Configuration(IAppBuilder appBuilder)
         {
             HttpConfiguration config = new HttpConfiguration();
+            config.MapHttpAttributeRoutes();
             config.Routes.MapHttpRoute(name: "DefaultApi", routeTemplate: "{controller}/{action}/{id}", defaults: new { id = RouteParameter.Optional });
 
             var pf = new PhysicalFileSystem(@".\Web");

@@ -172,7 +172,7 @@ namespace Peldenor.Infrastructure.Core
                 {
                     settings = null;
                     settings = DeviceSettings.Load(fileName);
-                    if (settings.Protocol != ProtocolType.Passive)
+                    if (settings.Protocol != ProtocolType.DataReceiver)
                     {
                         AddDevice(settings.GetDeviceID(), settings, false);
                     }
@@ -608,8 +608,8 @@ namespace Peldenor.Infrastructure.Core
         {
             try
             {
-                if ((device.Meta.SensorDeviceMetaDirectReadWrite == SensorDeviceMetaDirectReadWrite.DEVICE_META_RW_SUPPORTED_READ_ONLY) ||
-                    ((device.Meta.SensorDeviceMetaDirectReadWrite == SensorDeviceMetaDirectReadWrite.DEVICE_META_RW_SUPPORTED_READ_WRITE2)))
+                if ((device.Meta.SensorDeviceMetaDirectReadWrite == SensorDeviceMetaDirectReadWrite.ReadOnly) ||
+                    ((device.Meta.SensorDeviceMetaDirectReadWrite == SensorDeviceMetaDirectReadWrite.ReadWrite)))
                 {
                     SaveDeviceAliasDB(device.ID, deviceAlias.AliasName, deviceAlias);
                 }
@@ -703,6 +703,11 @@ namespace Peldenor.Infrastructure.Core
             this.Devices[name].SetEndPointAddr(endPointAddress);
         }
 
+        public void SetProtocol(String name, ProtocolType protocol)
+        {
+            this.Devices[name].Settings.Protocol = protocol;
+        }
+
         public void SetDeviceMeta(String name, DeviceDescripter meta)
         {
             this.Devices[name].Meta = ObjectUtil.Clone<DeviceDescripter>(meta);
@@ -719,7 +724,7 @@ namespace Peldenor.Infrastructure.Core
 
             foreach (var device in _devices.Values)
             {
-                if (device.GetDeviceState().Status != DeviceStatus.OFFLINE.ToString())
+                if (device.GetDeviceState().Status != DeviceStatus.Offline.ToString())
                 {
                     count++;
                 }
@@ -734,7 +739,7 @@ namespace Peldenor.Infrastructure.Core
 
             foreach (var device in _devices.Values)
             {
-                if (device.GetDeviceState().Status == DeviceStatus.OFFLINE.ToString())
+                if (device.GetDeviceState().Status == DeviceStatus.Offline.ToString())
                 {
                     count++;
                 }
@@ -823,7 +828,7 @@ namespace Peldenor.Infrastructure.Core
                         channelKey = string.Format("{0}+{1}+{2}", _devices[deviceID].ID, key, i);
                         if (currentAlarms.ContainsKey(channelKey))
                         {
-                            if (currentAlarms[channelKey]?.AlarmCategory == AlarmCategory.ERROR)
+                            if (currentAlarms[channelKey]?.AlarmCategory == AlarmCategory.Alarm)
                             {
                                 alarmed = true;
                                 break;
@@ -854,7 +859,7 @@ namespace Peldenor.Infrastructure.Core
                     string channelKey = String.Format("{0}+{1}+{2}", _devices[deviceID].ID, key, 0);
                     if ((currentAlarms != null) && (currentAlarms.ContainsKey(channelKey)))
                     {
-                        alarmed = currentAlarms[channelKey].AlarmCategory == AlarmCategory.ERROR;
+                        alarmed = currentAlarms[channelKey].AlarmCategory == AlarmCategory.Alarm;
                     }
 
 
@@ -952,7 +957,7 @@ namespace Peldenor.Infrastructure.Core
                     if (isAlarm ? PeldenorCoreService.Instance.UserMan.Users[user].Settings.AlarmNtf : PeldenorCoreService.Instance.UserMan.Users[user].Settings.EventNtf)
                     {
                         // Support ; and , seperated email address format.
-                        foreach (var addr in PeldenorCoreService.Instance.UserMan.Users[user].Email.Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).Distinct(StringComparer.OrdinalIgnoreCase).ToArray())
+                        foreach (var addr in PeldenorCoreService.Instance.UserMan.Users[user].Email.Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).Distinct(System.StringComparer.OrdinalIgnoreCase).ToArray())
                         {
                             var email = addr.Trim();
                             if (Regex.IsMatch(email, @"^\S+@\S+$"))
@@ -966,7 +971,7 @@ namespace Peldenor.Infrastructure.Core
 
             if (mailAddresses.Count > 0)
             {
-                var mailAddressesStr = String.Join(";", mailAddresses.Distinct(StringComparer.OrdinalIgnoreCase).ToArray());
+                var mailAddressesStr = String.Join(";", mailAddresses.Distinct(System.StringComparer.OrdinalIgnoreCase).ToArray());
                 try
                 {
                     if (Settings.NtfServerSettings.UseCloudEmail)
