@@ -195,6 +195,10 @@ namespace Peldenor.Sensor
                         Settings.DevicePullDefs.RegisterRequestList = ObjectUtil.Clone(this.Proxy.Encoder.GetRegiserDescripters());
                     }
                 }
+                if (Settings.DevicePullDefs.RegisterRequestList == null || Settings.DevicePullDefs.RegisterRequestList.Count == 0)
+                {
+                    Settings.DevicePullDefs.RegisterRequestList = GetAvailablePullTable() ?? new List<RegisterDescripter>();
+                }
                 if (Settings.Sensors == null)
                 {
                     Settings.Sensors = new Dictionary<string, SensorConfiguration>();
@@ -260,8 +264,8 @@ namespace Peldenor.Sensor
         public virtual void InitMeta()
         {
             this.Meta.UpdateDescAttr("Manufacturer", "Peldenor Engineering");
-            Meta.DescriptiveAttr.Add("Model", Settings.Model);
-            Meta.DescriptiveAttr.Add("Family", Settings.Family);
+            Meta.UpdateDescAttr("Model", Settings.Model);
+            Meta.UpdateDescAttr("Family", Settings.Family);
         }
         public virtual void Dispose()
         {

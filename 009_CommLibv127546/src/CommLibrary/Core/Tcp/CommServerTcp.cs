@@ -15,11 +15,14 @@ namespace Peldenor.Sensor.CommLib
             _tcpListener = new TcpListener(IPAddress.Parse("127.0.0.1"), this.CommParams.EndPointAddress);
             _tcpListener.Start();
 
-            while (!_isClosing)
+            new Thread(() =>
             {
-                TcpClient client = _tcpListener.AcceptTcpClient();
-                ThreadPool.QueueUserWorkItem(ClientRead, client);
-            }
+                while (!_isClosing)
+                {
+                    TcpClient client = _tcpListener.AcceptTcpClient();
+                    ThreadPool.QueueUserWorkItem(ClientRead, client);
+                }
+            }) { IsBackground = true }.Start();
         }
 
         private void ClientRead(object obj)

@@ -134,6 +134,7 @@ namespace Peldenor.Sensor
             Sensors               = new Dictionary<string, SensorConfiguration>();
             ValueConversionSetting = new ValueConversionSetting();
             DisconnectAfterRead   = true;
+            Credential            = new DeviceCredential();
             SecureConnection      = false;
         }
 

@@ -487,6 +487,7 @@ namespace Peldenor.Infrastructure.Core
 
                     MeasurementAlarmEvent evntAlarm = peldenorEvent as MeasurementAlarmEvent;
 
+                    _currentAlarms.Enqueue(evt);
                     DeviceEvents.Instance.SaveDeviceAlarm(device, evntAlarm);
                     SendNtf(evt,
                         $"ZALVATIA Message: {evntAlarm.Event} - Device: {devName} | Source: {eveSource}", device.ID, true).Wait();
@@ -701,6 +702,20 @@ namespace Peldenor.Infrastructure.Core
         public void SetDeviceEndPointAddress(String name, int endPointAddress)
         {
             this.Devices[name].SetEndPointAddr(endPointAddress);
+        }
+
+        /// <summary>
+        /// Runtime parameters received over MQTT on devices/&lt;ClientID&gt;/.../&lt;device id&gt;.
+        /// </summary>
+        public void RuntimeMQTTMsgReceived(string topic, string msg)
+        {
+            var id = topic.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault(o => Devices.ContainsKey(o));
+            if (id == null)
+            {
+                PeldenorLogger.Instance.Warn("MQTT runtime message for no known device: " + topic);
+                return;
+            }
+            Devices[id].SetRuntimeParams(JsonConvert.DeserializeObject<DeviceRuntimeParams>(msg));
         }
 
         public void SetProtocol(String name, ProtocolType protocol)
