@@ -42,7 +42,7 @@ namespace Peldenor.Infrastructure.Core
     /// </summary>
     public class DeviceRegistrationHelper
     {
-        private const string CustomFamily = "Generic";
+        private const string CustomFamily = "generic";
         private static DeviceRegistrationHelper _instance;
         private static readonly object _lock = new object();
         private readonly Dictionary<string, DeviceMetaProvider> _providers = new Dictionary<string, DeviceMetaProvider>();
@@ -160,7 +160,7 @@ namespace Peldenor.Infrastructure.Core
             {
                 return false;
             }
-            var template = provider.DeviceDescripters.FirstOrDefault(o => !o.Customizable && o.Type != null && (o.Type.EndsWith("ModbusDevice") == modbus));
+            var template = provider.DeviceDescripters.FirstOrDefault(o => o.Type != null && (o.Type.EndsWith("ModbusDevice") == modbus));
             if (template == null)
             {
                 return false;
