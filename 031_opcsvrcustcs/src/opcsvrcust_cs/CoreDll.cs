@@ -52,14 +52,14 @@ namespace ufOpcSvrCustCoreNet
         [DllImport("ufOPCSvrCustCore.dll", CallingConvention = CallingConvention.Cdecl)]
         internal static extern int OpcSetValueTime(
                     [MarshalAs(UnmanagedType.LPWStr)] string bstrItemID,
-                    Object vValue,
+                    [MarshalAs(UnmanagedType.Struct)] Object vValue,
                     UInt16 wQuality,
                     DateTime time);
 
         [DllImport("ufOPCSvrCustCore.dll", CallingConvention = CallingConvention.Cdecl)]
         internal static extern int OpcSetValue(
                     [MarshalAs(UnmanagedType.LPWStr)] string bstrItemID,
-                    Object vValue,
+                    [MarshalAs(UnmanagedType.Struct)] Object vValue,
                     UInt16 wQuality);
 
         [DllImport("ufOPCSvrCustCore.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -77,7 +77,7 @@ namespace ufOpcSvrCustCoreNet
         [DllImport("ufOPCSvrCustCore.dll", CallingConvention = CallingConvention.Cdecl)]
         internal static extern int OpcReadValue(
                     [MarshalAs(UnmanagedType.LPWStr)] string szItemID,
-                    out object pvValue,
+                    [MarshalAs(UnmanagedType.Struct)] out object pvValue,
                     out UInt16 pwQuality,
                     out DateTime pdTime);
 
@@ -88,7 +88,7 @@ namespace ufOpcSvrCustCoreNet
         internal static extern int OpcAddItem(
                     [MarshalAs(UnmanagedType.LPWStr)] string szItemID,
                     UInt16 vtCanonicalType,
-                    Object vVal,
+                    [MarshalAs(UnmanagedType.Struct)] Object vVal,
                     UInt16 wQuality,
                     bool bReadable,
                     bool bWriteable,
@@ -193,8 +193,10 @@ namespace ufOpcSvrCustCoreNet
         [DllImport("ufOPCSvrCustCore.dll", CallingConvention = CallingConvention.Cdecl)]
         internal static extern int GetConnectedClients(out UInt32 comDaClients, out UInt32 comAeClients, out UInt32 comHdaClients,  out UInt32 uaClients);
 
+        internal static class OpcResultCodes { internal const int S_OK = 0; }
+
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        public delegate int OpcItemWriteFunc([MarshalAs(UnmanagedType.LPWStr)] String opcItemId, Object value);
+        public delegate int OpcItemWriteFunc([MarshalAs(UnmanagedType.LPWStr)] String opcItemId, [MarshalAs(UnmanagedType.Struct)] Object value);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate int OpcConditionAckedFunc(
