@@ -296,18 +296,18 @@ namespace uPLibrary.Networking.M2Mqtt
 
         private void Close()
         {
-            IsConnected = false;
-            if (_keepAliveTimer != null)
-                _keepAliveTimer.Dispose();
-            if (_tcp != null)
-                _tcp.Close();
-            if (_received != null)
-                _received.CompleteAdding();
-            _keepAliveTimer = null;
-            _tcp = null;
-            _stream = null;
             lock (_pending)
             {
+                IsConnected = false;
+                if (_keepAliveTimer != null)
+                    _keepAliveTimer.Dispose();
+                if (_tcp != null)
+                    _tcp.Close();
+                if (_received != null)
+                    _received.CompleteAdding();
+                _keepAliveTimer = null;
+                _tcp = null;
+                _stream = null;
                 foreach (var tcs in _pending.Values)
                     tcs.TrySetException(new IOException("MQTT connection closed"));
             }
