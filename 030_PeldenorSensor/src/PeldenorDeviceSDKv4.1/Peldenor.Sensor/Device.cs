@@ -1803,7 +1803,7 @@ namespace Peldenor.Sensor
         }
         public bool SetAlarmDef(SetAlarmDef request)
         {
-            var key = request.Channel;
+            var key = $"{this.ID}.{request.Source}.{request.Channel}";
 
             if (Settings.AlarmSettings == null)
             {
@@ -1830,7 +1830,7 @@ namespace Peldenor.Sensor
 
         public bool ClearAlarmDef(SetAlarmDef request)
         {
-            var key = request.Channel;
+            var key = $"{this.ID}.{request.Source}.{request.Channel}";
             if (Settings.AlarmSettings == null)
             {
                 return true;
