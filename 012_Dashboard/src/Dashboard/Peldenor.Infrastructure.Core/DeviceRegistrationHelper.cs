@@ -45,7 +45,7 @@ namespace Peldenor.Infrastructure.Core
         private const string CustomFamily = "generic";
         private static DeviceRegistrationHelper _instance;
         private static readonly object _lock = new object();
-        private readonly Dictionary<string, DeviceMetaProvider> _providers = new Dictionary<string, DeviceMetaProvider>();
+        private readonly Dictionary<string, DeviceMetaProvider> _providers = new Dictionary<string, DeviceMetaProvider>(System.StringComparer.OrdinalIgnoreCase);
 
         public static DeviceRegistrationHelper Instance
         {
@@ -61,7 +61,7 @@ namespace Peldenor.Infrastructure.Core
         /// <summary>
         /// Descripters by "Family.Model".
         /// </summary>
-        public Dictionary<string, DeviceDescripter> DeviceDescripters { get; } = new Dictionary<string, DeviceDescripter>();
+        public Dictionary<string, DeviceDescripter> DeviceDescripters { get; } = new Dictionary<string, DeviceDescripter>(System.StringComparer.OrdinalIgnoreCase);
 
         private DeviceRegistrationHelper()
         {

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using Peldenor.Sensor.Utils;
 
 namespace Peldenor.Infrastructure.Core
 {
@@ -26,10 +29,24 @@ namespace Peldenor.Infrastructure.Core
 
     public class UserMan
     {
+        /// <summary>
+        /// Loads the users of users.json beside the exe (name, e-mail, assigned devices, notification choices); "admin" always exists.
+        /// </summary>
         public UserMan()
         {
-            Users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
-            Users.Add("admin", new User { Name = "admin" });
+            Users = new Dictionary<string, User>(System.StringComparer.OrdinalIgnoreCase);
+            var file = Path.Combine(EnvUtil.GetCurrentExePath(), "users.json");
+            if (File.Exists(file))
+            {
+                foreach (var user in JsonConvert.DeserializeObject<List<User>>(File.ReadAllText(file)))
+                {
+                    Users[user.Name.ToLower()] = user;
+                }
+            }
+            if (!Users.ContainsKey("admin"))
+            {
+                Users.Add("admin", new User { Name = "admin" });
+            }
         }
 
         /// <summary>
