@@ -6,6 +6,7 @@ namespace Peldenor.Daq
 {
 	public abstract class Device
 	{
+#if FTDI // The search and the real Daq2401 need the FTDI command layer, which is not in the repo.
         #region Static
 
 		public static DaqError CreateDevice(string serialNumber, out Device device)
@@ -49,6 +50,7 @@ namespace Peldenor.Daq
 		}
 
 		#endregion
+#endif
 
 		private const string UsbDescription = "DAQsys 2400";
 
