@@ -91,6 +91,15 @@ namespace Peldenor.OMDaq2401
             }
         }
 
+        public override bool Connect()
+        {
+            // The unit is reached through the DAQ layer, not a serial port.
+            if (_daqProxy.Daq2401.Connect().IsError)
+                return false;
+            InitDevice();
+            return true;
+        }
+
         public override bool Disconnect()
         {
             if (_daqProxy.Daq2401 != null && _daqProxy.Daq2401.IsConnected)
@@ -178,6 +187,8 @@ namespace Peldenor.OMDaq2401
                 _defaultLogList.Add(new RegisterDescripter {
                     Name = "Channel" + i.ToString("00"),
                     Type = "System.Single",
+                    ValueType = "float",
+                    Enabled = true,
                     AllowUnitChange = true
                 });
             }

@@ -24,7 +24,7 @@ namespace Peldenor.OMDaq2401
 
             DeviceDescripter _qx200 =
                 new DeviceDescripter {
-                    Model = "OMDAQ_2401",
+                    Model = "OM_DAQ_USB",
                     Family = "DAQ",
                     Type = "Peldenor.OMDaq2401.OMDaqDevice",
                     AssemblyName = "Peldenor.OMDaq2401",

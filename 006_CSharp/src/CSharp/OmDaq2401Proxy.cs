@@ -6,13 +6,17 @@ namespace Peldenor.OMDaq2401
 {
     public class OmDaq2401Proxy : CommunicationProxy
     {
-        public Daq2401 Daq2401 { get; set; }
+        public Daq2401Base Daq2401 { get; set; }
 
         public OmDaq2401Proxy(CommParams comParams)
         {
             _comParams = ObjectUtil.Clone(comParams);
 
-            Daq2401 = new Daq2401(_comParams.DeviceAddress);
+            Peldenor.Daq.Device unit = null;
+#if FTDI // the real unit search needs the FTDI command layer, which is not in the repo
+            Peldenor.Daq.Device.CreateDevice(_comParams.DeviceAddress, out unit);
+#endif
+            Daq2401 = unit as Daq2401Base ?? new Daq2401Demo(_comParams.DeviceAddress);
             Daq2401.Connect();
 
         }

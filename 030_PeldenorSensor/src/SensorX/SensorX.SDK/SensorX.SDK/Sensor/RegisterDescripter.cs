@@ -90,6 +90,17 @@ namespace Peldenor.Sensor
         [DataMember]
         public bool Enabled { get; set; } 
 
+        private MeasurementMeta _mMeta;
+
+        /// <summary>
+        ///     Measurement meta of the value; unless set, the register's Type and Unit
+        /// </summary>
+        public MeasurementMeta MMeta
+        {
+            get { return _mMeta ?? new MeasurementMeta { Type = Type, Units = Unit }; }
+            set { _mMeta = value; }
+        }
+
         /// <summary>
         /// Clone a register description
         /// </summary>
