@@ -195,6 +195,8 @@ namespace Peldenor.Sensor
                         Settings.DevicePullDefs.RegisterRequestList = ObjectUtil.Clone(this.Proxy.Encoder.GetRegiserDescripters());
                     }
                 }
+                if (Settings.DevicePullDefs.RegisterRequestList == null || Settings.DevicePullDefs.RegisterRequestList.Count == 0)
+                    Settings.DevicePullDefs.RegisterRequestList = GetAvailablePullTable();
                 if (Settings.Sensors == null)
                 {
                     Settings.Sensors = new Dictionary<string, SensorConfiguration>();
