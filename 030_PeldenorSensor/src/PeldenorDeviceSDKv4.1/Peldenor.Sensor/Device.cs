@@ -195,6 +195,10 @@ namespace Peldenor.Sensor
                         Settings.DevicePullDefs.RegisterRequestList = ObjectUtil.Clone(this.Proxy.Encoder.GetRegiserDescripters());
                     }
                 }
+                if (Settings.DevicePullDefs.RegisterRequestList == null || Settings.DevicePullDefs.RegisterRequestList.Count == 0)
+                {
+                    Settings.DevicePullDefs.RegisterRequestList = GetAvailablePullTable() ?? new List<RegisterDescripter>();
+                }
                 if (Settings.Sensors == null)
                 {
                     Settings.Sensors = new Dictionary<string, SensorConfiguration>();
@@ -260,8 +264,8 @@ namespace Peldenor.Sensor
         public virtual void InitMeta()
         {
             this.Meta.UpdateDescAttr("Manufacturer", "Peldenor Engineering");
-            Meta.DescriptiveAttr.Add("Model", Settings.Model);
-            Meta.DescriptiveAttr.Add("Family", Settings.Family);
+            Meta.UpdateDescAttr("Model", Settings.Model);
+            Meta.UpdateDescAttr("Family", Settings.Family);
         }
         public virtual void Dispose()
         {
@@ -1799,7 +1803,7 @@ namespace Peldenor.Sensor
         }
         public bool SetAlarmDef(SetAlarmDef request)
         {
-            var key = request.Channel;
+            var key = $"{this.ID}.{request.Source}.{request.Channel}";
 
             if (Settings.AlarmSettings == null)
             {
@@ -1826,7 +1830,7 @@ namespace Peldenor.Sensor
 
         public bool ClearAlarmDef(SetAlarmDef request)
         {
-            var key = request.Channel;
+            var key = $"{this.ID}.{request.Source}.{request.Channel}";
             if (Settings.AlarmSettings == null)
             {
                 return true;
