@@ -117,6 +117,7 @@ namespace Peldenor.Gateway.Tests
                 var file = Path.Combine(EnvUtil.GetCurrentExePath(), "devices", id + ".json");
                 var first = new DeviceService("first");
                 first.Start();
+                WaitFor(() => first.State, state => state == Peldenor.Infrastructure.Core.ServiceStates.STARTED);
                 first.AddDevice(id, settings, true);
                 Assert.True(File.Exists(file));
                 first.Stop();
@@ -160,11 +161,11 @@ namespace Peldenor.Gateway.Tests
                     Assert.Equal(line.Split(';')[0], Encoding.ASCII.GetString(udp.Receive(ref from)));
                 }
             }
-            receiver.Dispose();
             var dev = Assert.Single(added);
+            var readings = WaitFor(() => ((Device)dev).LastMeasurements, m => m.ContainsKey("1"));
+            receiver.Dispose();
             Assert.Equal("AA-BB-CC-00-00-01", dev.ID);
             Assert.Equal("probe1", dev.Name);
-            var readings = ((Device)dev).LastMeasurements;
             Assert.Equal(24.5f, readings["0"][0].Value);
             Assert.Equal("%RH", readings["1"][0].Meta.Units);
         }

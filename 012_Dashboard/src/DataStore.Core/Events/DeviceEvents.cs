@@ -58,6 +58,11 @@ namespace Peldenor.Infrastructure.Core
 
         public void SaveDeviceAlarm(IDevice device, MeasurementAlarmEvent alarm)
         {
+            if (!DataStore.Instance.IsConnected)
+            {
+                return;
+            }
+
             var deviceevents = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>("DeviceAlarms");
             deviceevents.InsertOne(alarm.ToBsonDocument());
         }
