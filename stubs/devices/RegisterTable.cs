@@ -44,9 +44,11 @@ namespace Peldenor.DeviceStandIn
         private Dictionary<int, ushort> _words = new Dictionary<int, ushort>();
         private static readonly Regex Placeholder = new Regex(@"\{reg:([^:}]+)(?::([^}]*))?\}");
 
-        public static RegisterTable Load(string path)
+        public static RegisterTable Load(string path) => Parse(File.ReadAllText(path));
+
+        public static RegisterTable Parse(string json)
         {
-            var t = JsonConvert.DeserializeObject<RegisterTable>(File.ReadAllText(path));
+            var t = JsonConvert.DeserializeObject<RegisterTable>(json);
             foreach (var e in t.Registers)
             {
                 t.Encode(e, e.Value);
