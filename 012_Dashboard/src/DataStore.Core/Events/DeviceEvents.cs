@@ -58,6 +58,11 @@ namespace Peldenor.Infrastructure.Core
 
         public void SaveDeviceAlarm(IDevice device, MeasurementAlarmEvent alarm)
         {
+            if (!DataStore.Instance.IsConnected)
+            {
+                return;
+            }
+
             var deviceevents = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>("DeviceAlarms");
             deviceevents.InsertOne(alarm.ToBsonDocument());
         }
@@ -118,7 +123,7 @@ namespace Peldenor.Infrastructure.Core
 
             string sort = @"{$sort:{DeviceID: 1}}";
 
-            var result = coll.Aggregate(new[] { BsonDocument.Parse(match), BsonDocument.Parse(group), BsonDocument.Parse(project), BsonDocument.Parse(sort) }).ToList();
+            var result = coll.Aggregate<BsonDocument>(new[] { BsonDocument.Parse(match), BsonDocument.Parse(group), BsonDocument.Parse(project), BsonDocument.Parse(sort) }).ToList();
             return result.ToJson();
         }
 

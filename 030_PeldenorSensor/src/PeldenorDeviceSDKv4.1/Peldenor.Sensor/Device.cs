@@ -200,6 +200,10 @@ namespace Peldenor.Sensor
                         Settings.DevicePullDefs.RegisterRequestList = pullTable == null ? new List<RegisterDescripter>() : ObjectUtil.Clone(pullTable);
                     }
                 }
+                if (Settings.DevicePullDefs.RegisterRequestList == null || Settings.DevicePullDefs.RegisterRequestList.Count == 0)
+                {
+                    Settings.DevicePullDefs.RegisterRequestList = GetAvailablePullTable() ?? new List<RegisterDescripter>();
+                }
                 if (Settings.Sensors == null)
                 {
                     Settings.Sensors = new Dictionary<string, SensorConfiguration>();
@@ -265,8 +269,8 @@ namespace Peldenor.Sensor
         public virtual void InitMeta()
         {
             this.Meta.UpdateDescAttr("Manufacturer", "Peldenor Engineering");
-            Meta.DescriptiveAttr.Add("Model", Settings.Model);
-            Meta.DescriptiveAttr.Add("Family", Settings.Family);
+            Meta.UpdateDescAttr("Model", Settings.Model);
+            Meta.UpdateDescAttr("Family", Settings.Family);
         }
         public virtual void Dispose()
         {
@@ -1804,7 +1808,7 @@ namespace Peldenor.Sensor
         }
         public bool SetAlarmDef(SetAlarmDef request)
         {
-            var key = request.Channel;
+            var key = $"{this.ID}.{request.Source}.{request.Channel}";
 
             if (Settings.AlarmSettings == null)
             {
@@ -1831,7 +1835,7 @@ namespace Peldenor.Sensor
 
         public bool ClearAlarmDef(SetAlarmDef request)
         {
-            var key = request.Channel;
+            var key = $"{this.ID}.{request.Source}.{request.Channel}";
             if (Settings.AlarmSettings == null)
             {
                 return true;
