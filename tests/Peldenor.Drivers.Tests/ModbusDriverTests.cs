@@ -12,24 +12,29 @@ namespace Peldenor.Drivers.Tests
             using (var peer = Peer.ModbusTcp())
             {
                 peer.SetFloat(0, 12.5f);
+                peer.SetUInt32(4, 123456);
                 var dev = Drive.Create(GenericDevice.GenericDeviceMetaProvider.Instance, "modbus", peer.Port);
-                Assert.Equal(12.5f, Drive.Measure(dev)["Value1"][0].Value);
+                var r = Drive.Measure(dev);
+                Assert.Equal(12.5f, r["Temperature"][0].Value);
+                Assert.Equal(123456f, r["Counter"][0].Value);
                 peer.SetFloat(0, -3.25f);
-                Assert.Equal(-3.25f, Drive.Measure(dev)["Value1"][0].Value);
-                // A Modbus exception reply is a read error: the channel is left out of the readings.
+                Assert.Equal(-3.25f, Drive.Measure(dev)["Temperature"][0].Value);
+                // A Modbus exception reply is a read error: that channel is left out, the others are still read.
                 peer.ExceptionRegs.Add(0);
                 Assert.Equal(2, dev.Read<int, float>(0, out float v));
-                Assert.False(Drive.Measure(dev).ContainsKey("Value1"));
+                r = Drive.Measure(dev);
+                Assert.False(r.ContainsKey("Temperature"));
+                Assert.True(r.ContainsKey("Humidity"));
             }
         }
 
         [Fact]
         public void GenericAsciiSendsCommandAndParsesReply()
         {
-            using (var peer = Peer.Ascii(cmd => cmd == "READ" ? "+21.75\r\n" : "?\r\n"))
+            using (var peer = Peer.Ascii(cmd => cmd == "TEMP" ? "+21.75\r\n" : "?\r\n"))
             {
                 var dev = Drive.Create(GenericDevice.GenericDeviceMetaProvider.Instance, "ascii", peer.Port);
-                Assert.Equal(21.75f, Drive.Measure(dev)["Value1"][0].Value);
+                Assert.Equal(21.75f, Drive.Measure(dev)["Temperature"][0].Value);
             }
         }
 

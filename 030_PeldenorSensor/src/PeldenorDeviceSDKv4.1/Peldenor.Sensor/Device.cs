@@ -200,10 +200,6 @@ namespace Peldenor.Sensor
                         Settings.DevicePullDefs.RegisterRequestList = pullTable == null ? new List<RegisterDescripter>() : ObjectUtil.Clone(pullTable);
                     }
                 }
-                if (Settings.DevicePullDefs.RegisterRequestList == null || Settings.DevicePullDefs.RegisterRequestList.Count == 0)
-                {
-                    Settings.DevicePullDefs.RegisterRequestList = GetAvailablePullTable() ?? new List<RegisterDescripter>();
-                }
                 if (Settings.Sensors == null)
                 {
                     Settings.Sensors = new Dictionary<string, SensorConfiguration>();

@@ -102,12 +102,6 @@ namespace Peldenor.Sensor
         }
 
         /// <summary>
-        ///  Measurement type and units read from the device (when it reports them)
-        /// </summary>
-        [DataMember]
-        public MeasurementMeta MMeta { get; set; }
-
-        /// <summary>
         /// Clone a register description
         /// </summary>
         /// <param name="obj"></param>
