@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Peldenor.License;
 using Peldenor.Logger;
 using Peldenor.Sensor;
 using System;
@@ -82,7 +81,7 @@ namespace Peldenor.LayerN
 
                 if (!string.IsNullOrEmpty(settings.Credential.Password))
                 {
-                    _password = PeldenorLicenseManager.DecryptString(settings.Credential.Password, "YOUR_DECRYPTION_KEY");
+                    _password = DecryptPassword(settings.Credential.Password);
                 }
 
                 _urlheader = settings.SecureConnection ? "https" : "http";

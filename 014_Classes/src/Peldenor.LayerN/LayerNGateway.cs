@@ -7,9 +7,7 @@ using System.Net.NetworkInformation;
 using log4net;
 
 using Peldenor.Sensor;
-using Peldenor.Sensor.Communication;
 using Peldenor.Sensor.Utils;
-using Peldenor.Sensor.Status;
 
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -60,11 +58,11 @@ namespace Peldenor.LayerN
 
                         try
                         {
-                            if (_measurementMeta.ContainsKey(id) && _measurementMeta[id].ContainsKey(value.Name.ToString()) && !value.Name.ToString().Equals(MeasurementTypes.Generic.ToString()))
+                            if (_measurementMeta.ContainsKey(id) && _measurementMeta[id].ContainsKey(value.Name.ToString()) && !value.Name.ToString().Equals(GenericMeasurement))
                             {
                                 m.Meta = _measurementMeta[id][value.Name.ToString()];
                             }
-                            else if (value.Name.ToString().Equals(MeasurementTypes.Generic.ToString()))
+                            else if (value.Name.ToString().Equals(GenericMeasurement))
                             {
                                 string name;
 
@@ -110,7 +108,7 @@ namespace Peldenor.LayerN
                             };
                         }
 
-                        channelNames.Add(i, !value.Name.ToString().Equals(MeasurementTypes.Generic.ToString()) ? value.Name.ToString() : m.Meta.Type);
+                        channelNames.Add(i, !value.Name.ToString().Equals(GenericMeasurement) ? value.Name.ToString() : m.Meta.Type);
                         mv.Add(m);
                     }
                     if (_channelNames.ContainsKey(id))

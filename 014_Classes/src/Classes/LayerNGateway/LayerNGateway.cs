@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Net;
-using Peldenor.License;
 using Peldenor.Logger;
 using Peldenor.Sensor;
 using Peldenor.Sensor.CommLib;
@@ -122,7 +121,7 @@ namespace Peldenor.LayerN
             }
 
             ret.Locked = !_authenticatedOnline;
-            ret.AlarmCleared = Alarms.Where(qq => qq.Key.Contains(key) && qq.Value.AlarmCategory == AlarmCategory.Unhandled).Select(ss => ss.Key).Count() == 0;
+            ret.AlarmCleared = Alarms.Where(qq => qq.Key.Contains(key) && qq.Value.AlarmCategory == AlarmCategory.Alarm).Select(ss => ss.Key).Count() == 0;
             foreach (string qq in _internalEndDeviceMeta[eid].Keys)
             {
                 switch (qq)
@@ -261,7 +260,7 @@ namespace Peldenor.LayerN
 
             client.DefaultRequestHeaders.ExpectContinue = false;
             client.DefaultRequestHeaders.Add("FAPI", "setproperty");
-            client.DefaultRequestHeaders.Add("FAUTH", Utils.GetCysanexAuth("setproperty", _privateKey));
+            client.DefaultRequestHeaders.Add("FAUTH", Utils.GetFitiAuth("setproperty", _privateKey));
             client.DefaultRequestHeaders.Add("SessionIdentity", _cookie);
 
             HttpResponseMessage response = client.PostAsJsonAsync(target, content).Result;

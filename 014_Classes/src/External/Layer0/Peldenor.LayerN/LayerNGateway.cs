@@ -181,7 +181,7 @@ namespace Peldenor.LayerN
                     MeasuredValue mp = readings[key][i];
                     if(mp.Meta.IsGlobalDefinedMeasurement)
                     {
-                        mp.Value = Utils.MeasurementUtil.Instance.ConvertToStandard(mp.Value, mp.Meta.Type, mp.Meta.Units, true);
+                        mp.Value = Peldenor.Sensor.Utils.MeasurementUtil.Instance.ConvertToStandard(mp.Value, mp.Meta.Type, mp.Meta.Units, true);
                     }
 
                     string mstate = "1";
@@ -297,7 +297,7 @@ namespace Peldenor.LayerN
                 _deviceStates.Locked = !_authenticatedOnline;
                 if (_isAuthenticated)
                 {
-                    Settings.Credential.Password = PeldenorLicenseManager.EncryptString(_password, "<DEVICE_PASSWORD_KEY>");
+                    Settings.Credential.Password = PeldenorLicenseManager.EncryptString(_password, PasswordKey);
                     Settings.Save();
                     _password = string.Empty;
                     return true;
