@@ -111,15 +111,16 @@ namespace Peldenor.Drivers.Tests
                 System.Threading.Thread.Sleep(50);
                 peer.Push(frame.Skip(7).ToArray());                      // a frame split over two reads
                 System.Collections.Generic.List<MeasuredValue> ms = null;
-                for (int i = 0; i < 100 && ms == null; i++)
+                System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>> meta = null;
+                for (int i = 0; i < 250 && (ms == null || !meta.ContainsKey("4660")); i++)
                 {
                     System.Threading.Thread.Sleep(20);
                     Drive.Measure(dev).TryGetValue("4660", out ms);
+                    meta = (System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>>)Drive.Call(dev, "QueryConnectedDevicesMeta");
                 }
                 Assert.NotNull(ms);
                 Assert.Equal(25f, ms[0].Value, 3);
                 Assert.Equal(750f, ms[1].Value);
-                var meta = (System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<string, string>>)Drive.Call(dev, "QueryConnectedDevicesMeta");
                 Assert.Equal("3", meta["4660"]["BatteryLevel"]);
                 Assert.Equal("UWTC_MWTC", meta["4660"]["Model"]);
             }
