@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using Peldenor.LicensePack;
 using Peldenor.Logger;
 using Peldenor.Sensor;
@@ -24,6 +25,12 @@ namespace Peldenor.Infrastructure.Core
         private static readonly object _lock = new object();
         private readonly ConcurrentDictionary<string, PeldenorServiceBase> _services = new ConcurrentDictionary<string, PeldenorServiceBase>();
         private PeldenorLicense _license;
+        private Timer _usageTimer;
+
+        /// <summary>
+        /// How often the connected and failed device counts are recorded for GetSystemUsage (ms).
+        /// </summary>
+        public const int UsageInterval = 60000;
 
         public static PeldenorCoreService Instance
         {
@@ -58,12 +65,13 @@ namespace Peldenor.Infrastructure.Core
         public string LicenseMessage { get; private set; }
 
         /// <summary>
-        /// Loads the licence and connects the data store.
+        /// Loads the licence, connects the data store and starts recording the system usage.
         /// </summary>
         public void Init()
         {
             LoadLicense();
             DataStore.Instance.Init();
+            _usageTimer = new Timer(o => DataStore.Instance.SaveSystemUsage(GetConnectedDeviceCount(), GetFailedDeviceCount()), null, UsageInterval, UsageInterval);
         }
 
         #region Licence

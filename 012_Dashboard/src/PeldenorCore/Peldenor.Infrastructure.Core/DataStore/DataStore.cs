@@ -65,6 +65,25 @@ namespace Peldenor.Infrastructure.Core
         }
 
         /// <summary>
+        /// Records a usage sample {T (ticks), connectedDevices, disconnectedDevices} in "SystemUsage".
+        /// </summary>
+        public void SaveSystemUsage(int connectedDevices, int disconnectedDevices)
+        {
+            if (!IsConnected)
+            {
+                return;
+            }
+            try
+            {
+                MongoDBInstance.GetCollection<BsonDocument>("SystemUsage").InsertOne(new BsonDocument { { "T", DateTime.UtcNow.Ticks }, { "connectedDevices", connectedDevices }, { "disconnectedDevices", disconnectedDevices } });
+            }
+            catch (Exception ex)
+            {
+                PeldenorLogger.Instance.Error("System usage not recorded: " + ex.Message);
+            }
+        }
+
+        /// <summary>
         /// The usage samples (connected and failed device counts) recorded between start and end (ticks), as JSON.
         /// </summary>
         public string GetSystemUsage(long start, long end, bool latestOnly)

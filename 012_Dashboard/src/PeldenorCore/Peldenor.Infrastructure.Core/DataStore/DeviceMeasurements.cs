@@ -293,7 +293,7 @@ namespace Peldenor.Infrastructure.Core
         List<object> realtimePoints = new List<object>();
         foreach (dynamic o in alivePoints)
         {
-          var deviceID = o._id.Device as string;
+          var deviceID = o.DeviceID as string;
 
           if (user == "admin" || (currentUser.Assigned != null && currentUser.Assigned.Contains(deviceID)))
             realtimePoints.Add(o);
@@ -404,7 +404,11 @@ namespace Peldenor.Infrastructure.Core
 
       var sortBuilder = Builders<BsonDocument>.Sort;
       var sort = sortBuilder.Ascending("FirstTimeStamp");
-      var firstStampDoc = metaCollection.Find(emptyCursor).Project(Builders<BsonDocument>.Projection.Exclude("_id")).Sort(sort).First();
+      var firstStampDoc = metaCollection.Find(emptyCursor).Project(Builders<BsonDocument>.Projection.Exclude("_id")).Sort(sort).FirstOrDefault();
+      if (null == firstStampDoc)
+      {
+        return null;
+      }
 
       sort = sortBuilder.Descending("LastTimeStamp");
       var lastStampDoc = metaCollection.Find(emptyCursor).Project(Builders<BsonDocument>.Projection.Exclude("_id")).Sort(sort).First();
@@ -451,7 +455,7 @@ namespace Peldenor.Infrastructure.Core
         {
           doc.SetElement(3, new BsonElement("Name", name));
           string source = ((object)doc.GetValue("Source")).ToString();
-          int measurementKey = int.Parse(((object)doc.GetValue("Channel")).ToString());
+          string measurementKey = ((object)doc.GetValue("Channel")).ToString();
           var metaCursor = builder.Eq("Device", deviceID) & builder.Eq("Source", source) & builder.Eq("Channel", measurementKey);
           metaCollection.ReplaceOne(metaCursor, doc);
         }
@@ -635,9 +639,8 @@ namespace Peldenor.Infrastructure.Core
               DataStore.Instance.MongoDBInstance.DropCollection(collectionName);
 
               // Delete the meta record accordingly
-              int channelKey = int.Parse(mp.Channel);
               var builder = Builders<BsonDocument>.Filter;
-              var metaCursor = builder.Eq("Device", mp.Device) & builder.Eq("Source", mp.Source) & builder.Eq("Channel", channelKey);
+              var metaCursor = builder.Eq("Device", mp.Device) & builder.Eq("Source", mp.Source) & builder.Eq("Channel", mp.Channel);
               var metaCollection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>("Measurements_Meta");
               metaCollection.DeleteMany(metaCursor);
             }
@@ -730,6 +733,11 @@ namespace Peldenor.Infrastructure.Core
 
     public string GetMeasurementStatistics(string deviceID, string source, int channel, long startTime, long endTime)
     {
+      if (!DataStore.Instance.IsConnected)
+      {
+        return "";
+      }
+
       string collectionName = string.Format("{0}_{1}_{2}_Measurements", deviceID, source, channel);
 
       var dataCollection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName);
@@ -741,15 +749,15 @@ namespace Peldenor.Infrastructure.Core
                       new BsonDocument{
                           { "_id","$Type"},
                           { "low", new BsonDocument{
-                                        { "$min", "$Value" }
+                                        { "$min", "$V" }
                                    }
                           },
                           { "high", new BsonDocument{
-                                        { "$max", "$Value" }
+                                        { "$max", "$V" }
                                    }
                           },
                           { "avg", new BsonDocument{
-                                        { "$avg", "$Value" }
+                                        { "$avg", "$V" }
                                    }
                           }
                       }

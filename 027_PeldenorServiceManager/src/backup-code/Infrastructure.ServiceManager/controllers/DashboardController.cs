@@ -1,7 +1,6 @@
 #region Libraries
 using MongoDB.Bson;
 using Newtonsoft.Json;
-using Peldenor.Cloud.Models;
 using Peldenor.Infrastructure.Core;
 using Peldenor.Logger;
 using Peldenor.Sensor;
@@ -103,7 +102,7 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
                 string email = parameters["Email"];
                 string model = parameters["Model"];
                 string createdBy = parameters["CreatedBy"];
-                data = DashboardManager.Instance.AddNewDashboard(dashboardName, email, model, createdBy, ref msg);
+                data = DashboardManager.Instance.AddNewDashboard(dashboardName, email, model, createdBy, out msg);
                 return Json(new { data = data, msg });
             }
             catch (Exception e)
@@ -163,11 +162,11 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
             try
             {
                 string dashboardPanelId = parameters["DashboardPanelId"];
-                string gatewayId = parameters["GatewayId"];
                 string deviceId = parameters["DeviceId"];
-                string sensorName = parameters["SensorName"];
-                data = DashboardManager.Instance.ModifySensorDataPanel(dashboardPanelId, gatewayId, 
-                    deviceId, sensorName, ref msg);
+                string source = parameters["Source"];
+                string channel = parameters["Channel"];
+                data = DashboardManager.Instance.ModifySensorDataPanel(dashboardPanelId, deviceId, 
+                    source, channel, out msg);
                 return Json(new { success = data, data = data, msg = msg });
             }
             catch (Exception e)
@@ -231,7 +230,7 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
                 string chartName = parameters["ChartName"];
            
                 data = DashboardManager.Instance.ModifyDataChartPanel(dashboardPanelId, gwDeviceIds, sensorType, chartType, startDate,
-                    endDate, editBy, editByEmail, chartName, ref msg);
+                    endDate, editBy, editByEmail, chartName, out msg);
 
                 return Json(new { data = data, msg });
             }
