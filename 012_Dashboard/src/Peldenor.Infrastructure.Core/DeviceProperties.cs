@@ -155,6 +155,7 @@ namespace Peldenor.Infrastructure.Core
                     {
                         isNumber = false;
                         isStatic = true;
+                        SaveDeviceAttributes(deviceID, source, timestamp, k, deviceMetas[key][k], isNumber, isStatic);
                     }
                 }
             }

@@ -75,7 +75,7 @@ namespace Peldenor.Infrastructure.Core
             }
             try
             {
-                MongoDBInstance.GetCollection<BsonDocument>("SystemUsage").InsertOne(new BsonDocument { { "T", DateTime.UtcNow.Ticks }, { "connectedDevices", connectedDevices }, { "disconnectedDevices", disconnectedDevices } });
+                MongoDBInstance.GetCollection<BsonDocument>("SystemUsage").InsertOne(new BsonDocument { { "T", (double)DateTime.UtcNow.Ticks }, { "connectedDevices", connectedDevices }, { "disconnectedDevices", disconnectedDevices } });
             }
             catch (Exception ex)
             {

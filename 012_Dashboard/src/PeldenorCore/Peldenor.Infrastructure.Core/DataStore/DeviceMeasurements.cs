@@ -667,7 +667,8 @@ namespace Peldenor.Infrastructure.Core
       DateTime startTime = DateTime.Parse(start, new CultureInfo("en-us")).ToUniversalTime();
       DateTime endTime = DateTime.Parse(end, new CultureInfo("en-us")).ToUniversalTime();
 
-      string pathFolderAndFilename = Path.Combine(EnvUtil.GetCurrentExePath(), "web/temp.csv");
+      string pathFolderAndFilename = Path.Combine(EnvUtil.GetCurrentExePath(), "Web", "temp.csv");
+      Directory.CreateDirectory(Path.GetDirectoryName(pathFolderAndFilename));
       int arrayLength = 0;
       var data = new ConcurrentDictionary<string, List<BsonDocument>>();
 
@@ -710,8 +711,8 @@ namespace Peldenor.Infrastructure.Core
               // Row j on key key
               if (data[key].Count > j)
               {
-                var xVal = new DateTime((long)data[key][j].GetValue(3).ToDouble()).ToLocalTime();
-                var yValOrigin = data[key][j].GetValue(0).ToDouble();
+                var xVal = new DateTime((long)data[key][j].GetValue("T").ToDouble()).ToLocalTime();
+                var yValOrigin = data[key][j].GetValue("V").ToDouble();
                 var yVal = Math.Round(yValOrigin, 4);
 
                 var yStr = yVal.ToString();
