@@ -169,6 +169,7 @@ namespace Peldenor.Infrastructure.Core
             device.Type = template.Type;
             device.AssemblyName = template.AssemblyName;
             device.OPCNodeType = device.OPCNodeType ?? template.OPCNodeType;
+            device.OPCAssemblyName = device.OPCAssemblyName ?? template.OPCAssemblyName;
             device.CommType = device.CommType ?? template.CommType;
             device.Customizable = true;
             if (device.RegisterDescripters == null)

@@ -152,6 +152,10 @@ namespace Peldenor.Infrastructure.Core
             {
                 case ServiceTypes.DeviceService:
                     return new DeviceService(name);
+                case ServiceTypes.OPCService:
+                    return new OPCService(name);
+                case ServiceTypes.OPCDAService:
+                    return new OPCDAService(name);
                 default:
                     return null;
             }

@@ -332,6 +332,7 @@ namespace Peldenor.Infrastructure.Core
             try
             {
                 PeldenorLogger.Instance.Info("Start OPC DA Service");
+                InitOPCDAServer();
 
                 ufOpcSvrCustCore.RegisterServer();
                 ufOpcSvrCustCore.StartServer();
