@@ -247,8 +247,10 @@ namespace Peldenor.Infrastructure.Core.PeldenorOPC
                     node.Name.Value = k;
                     string unit = string.Empty;
                     MeasuredValue v = ObjectUtil.Clone<MeasuredValue>(measurements[k].FirstOrDefault());
-                    unit = PeldenorSFGlobalSettings.Instance.UnitSelections[v.Meta.Type];
-                    MeasurementUtil.Instance.ConvertToSpecified(ref v, unit);
+                    if (PeldenorSFGlobalSettings.Instance.UnitSelections.TryGetValue(v.Meta.Type ?? string.Empty, out unit))
+                        MeasurementUtil.Instance.ConvertToSpecified(ref v, unit);
+                    else
+                        unit = v.Meta.Units;
                     node.Value.Value = v.Value;
                     node.Unit.Value = unit;
                     node.LastReadingTime.Value = time.ToString("o");

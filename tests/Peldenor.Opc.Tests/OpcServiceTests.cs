@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Opc.Ua;
+using Peldenor.Infrastructure.Core;
+using Peldenor.Infrastructure.Core.PeldenorOPC;
+using Peldenor.Sensor;
+using ufOpcSvrCustCoreNet;
+using ufOpcSvrCustShared;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Peldenor.Opc.Tests
+{
+    public class OpcServiceTests
+    {
+        private static DeviceService DeviceService()
+        {
+            PeldenorSFGlobalSettings.Instance.LoadSettings();
+            var core = PeldenorCoreService.Instance;
+            if (core.GetDeviceService() == null)
+            {
+                core.CreateService(PeldenorCoreService.DefaultDeviceServiceName, ServiceTypes.DeviceService);
+            }
+            return core.GetDeviceService();
+        }
+
+        private static T WaitFor<T>(Func<T> get, Func<T, bool> done)
+        {
+            T value = get();
+            for (int i = 0; i < 100 && !done(value); i++)
+            {
+                Thread.Sleep(100);
+                value = get();
+            }
+            return value;
+        }
+
+        [Fact]
+        public void AddressSpaceFollowsAPolledDevice()
+        {
+            var ds = DeviceService();
+            var opc = new OPCService("opc");
+            opc.SubscribeTo(ds.UniqueName);
+            Assert.True(opc.Start());
+            var nodes = opc.Server.NodeManager;
+            var root = nodes.Find(ExpandedNodeId.ToNodeId(ObjectIds.PeldenorOPCDevices, opc.Server.NamespaceUris));
+            ushort ns = (ushort)opc.Server.NamespaceUris.GetIndex(Namespaces.PeldenorOPC + "/Instance");
+            using (var peer = new ModbusPeer(21.5f))
+            {
+                string id = peer.AddDevice(ds);
+                try
+                {
+                    var device = nodes.Find(new NodeId(id, ns)) as SensingEndDeviceState;
+                    Assert.NotNull(device);
+                    Assert.Contains(root.GetReferences(), r => r.TargetId.Equals(device.NodeId) && !r.IsInverse);
+                    Assert.Equal("modbus", device.Model.Value);
+
+                    Func<SensingValueState> value = () => device.GetReferences().Where(r => !r.IsInverse)
+                        .Select(r => nodes.Find(r.TargetId)).OfType<SensingValueState>().FirstOrDefault();
+                    Assert.Equal(21.5f, WaitFor(value, v => v != null && v.Value.Value == 21.5f).Value.Value);
+                    Assert.StartsWith(id + ".", value().NodeId.Identifier.ToString());
+
+                    peer.Value = 30.25f;
+                    Assert.Equal(30.25f, WaitFor(() => value().Value.Value, v => v == 30.25f));
+                }
+                finally
+                {
+                    ds.DeleteDevice(id);
+                }
+                Assert.Null(nodes.Find(new NodeId(id, ns)));
+                Assert.DoesNotContain(root.GetReferences(), r => r.TargetId.Identifier.ToString().StartsWith(id));
+            }
+            opc.Dispose();
+        }
+    }
+}
