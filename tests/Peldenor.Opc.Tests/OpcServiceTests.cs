@@ -75,5 +75,73 @@ namespace Peldenor.Opc.Tests
             }
             opc.Dispose();
         }
+
+        [DllImport("ufOPCSvrCustCore.dll", CallingConvention = CallingConvention.Cdecl)]
+        private static extern int OpcClientWrite([MarshalAs(UnmanagedType.LPWStr)] string itemId, [MarshalAs(UnmanagedType.Struct)] object value);
+
+        private sealed class RecordingDevice : Device
+        {
+            public string Written;
+
+            public override bool WriteDeviceParams<T>(string source, string channel, T value)
+            {
+                Written = string.Format("{0}/{1}={2}", source, channel, value);
+                return true;
+            }
+        }
+
+        [Fact]
+        public void OpcDaWriteReachesTheDevice()
+        {
+            var ds = DeviceService();
+            var da = new OPCDAService("opcda");
+            da.SubscribeTo(ds.UniqueName);
+            Assert.True(da.Start());
+            var items = new ufOpcSvrCustCore();
+            var device = new RecordingDevice();
+            ds.Devices["rec"] = device;
+            try
+            {
+                items.AddItem("rec.SetPoint1", VarEnum.VT_R8, 0.0, QualityEnum.OPC_QUALITY_GOOD, true, true, 100, false);
+                Assert.Equal(0, OpcClientWrite("rec.SetPoint1", 12.5));
+                Assert.Equal("SetPoint1/=12.5", device.Written);
+                Assert.Equal(12.5, items.GetItem("rec.SetPoint1").value);
+            }
+            finally
+            {
+                IDevice removed;
+                ds.Devices.TryRemove("rec", out removed);
+                items.RemoveItem("rec.SetPoint1");
+                da.Stop();
+            }
+        }
+
+        [Fact]
+        public void OpcDaPublishesNoItemsWithoutLicence()
+        {
+            var ds = DeviceService();
+            var da = new OPCDAService("opcda");
+            da.SubscribeTo(ds.UniqueName);
+            Assert.True(da.Start());
+            int polls = 0;
+            MeasurementHandler polled = (d, m) => polls++;
+            ds.OnMeasurementsReceived += polled;
+            using (var peer = new ModbusPeer(21.5f))
+            {
+                string id = peer.AddDevice(ds);
+                try
+                {
+                    Assert.True(WaitFor(() => polls, n => n >= 2) >= 2);
+                    // OPCDAService checks the licence on every update: no licence here, so no item
+                    Assert.ThrowsAny<Exception>(() => new ufOpcSvrCustCore().GetItem(id.Replace('.', '_') + ".Value1"));
+                }
+                finally
+                {
+                    ds.OnMeasurementsReceived -= polled;
+                    ds.DeleteDevice(id);
+                    da.Stop();
+                }
+            }
+        }
     }
 }
