@@ -5,7 +5,9 @@ using System.Threading;
 using Opc.Ua;
 using Peldenor.Infrastructure.Core;
 using Peldenor.Infrastructure.Core.PeldenorOPC;
+using Peldenor.Gateway.Tests;
 using Peldenor.Sensor;
+using Peldenor.Sensor.CommLib;
 using ufOpcSvrCustCoreNet;
 using ufOpcSvrCustShared;
 using Xunit;
@@ -25,6 +27,24 @@ namespace Peldenor.Opc.Tests
                 core.CreateService(PeldenorCoreService.DefaultDeviceServiceName, ServiceTypes.DeviceService);
             }
             return core.GetDeviceService();
+        }
+
+        /// <summary>
+        /// A generic Modbus TCP device (generic.json: a float in registers 0-1) on the peer, polled every second.
+        /// </summary>
+        private static string AddDevice(DeviceService ds, ModbusTcpPeer peer, float value)
+        {
+            peer.SetFloat(0, value);
+            var settings = new DeviceSettings
+            {
+                DeviceName = "meter",
+                Family = "generic",
+                Model = "modbus",
+                CommParams = new TCPCommParams { DeviceAddress = "127.0.0.1", Port = peer.Port, EndPointAddress = 1 }
+            };
+            settings.RuntimeParams.PullInterval = 1;
+            ds.AddDevice(settings.GetDeviceID(), settings);
+            return settings.GetDeviceID();
         }
 
         private static T WaitFor<T>(Func<T> get, Func<T, bool> done)
@@ -48,9 +68,9 @@ namespace Peldenor.Opc.Tests
             var nodes = opc.Server.NodeManager;
             var root = nodes.Find(ExpandedNodeId.ToNodeId(ObjectIds.PeldenorOPCDevices, opc.Server.NamespaceUris));
             ushort ns = (ushort)opc.Server.NamespaceUris.GetIndex(Namespaces.PeldenorOPC + "/Instance");
-            using (var peer = new ModbusPeer(21.5f))
+            using (var peer = new ModbusTcpPeer())
             {
-                string id = peer.AddDevice(ds);
+                string id = AddDevice(ds, peer, 21.5f);
                 try
                 {
                     var device = nodes.Find(new NodeId(id, ns)) as SensingEndDeviceState;
@@ -63,7 +83,7 @@ namespace Peldenor.Opc.Tests
                     Assert.Equal(21.5f, WaitFor(value, v => v != null && v.Value.Value == 21.5f).Value.Value);
                     Assert.StartsWith(id + ".", value().NodeId.Identifier.ToString());
 
-                    peer.Value = 30.25f;
+                    peer.SetFloat(0, 30.25f);
                     Assert.Equal(30.25f, WaitFor(() => value().Value.Value, v => v == 30.25f));
                 }
                 finally
@@ -126,9 +146,9 @@ namespace Peldenor.Opc.Tests
             int polls = 0;
             MeasurementHandler polled = (d, m) => polls++;
             ds.OnMeasurementsReceived += polled;
-            using (var peer = new ModbusPeer(21.5f))
+            using (var peer = new ModbusTcpPeer())
             {
-                string id = peer.AddDevice(ds);
+                string id = AddDevice(ds, peer, 21.5f);
                 try
                 {
                     Assert.True(WaitFor(() => polls, n => n >= 2) >= 2);
