@@ -45,7 +45,7 @@ namespace Peldenor.Infrastructure.ServiceManager
                     int devicecounnt = PeldenorCoreService.Instance.GetConnectedDeviceCount();
 
 
-                    int failedDevicesCount = PeldenorCoreService.Instance.GetFailedDevicesCount();
+                    int failedDevicesCount = PeldenorCoreService.Instance.GetFailedDeviceCount();
                     return Json(new SystemInfoGUI<int, int, int>(serviceCount, devicecounnt, failedDevicesCount));
                 default:
                     return Json(new TransactionResultGUI<bool>(false));
@@ -155,29 +155,29 @@ namespace Peldenor.Infrastructure.ServiceManager
                     {
                         case "platinum":
                             if (itf == "TCP")
-                                settings.Protocol = ProtocolType.PeldenorOMB;
+                                settings.Protocol = ProtocolType.Modbus_TCP;
                             else
-                                settings.Protocol = ProtocolType.PeldenorPCB;
+                                settings.Protocol = ProtocolType.Modbus_RTU;
                             break;
                         case "iseries":
                         case "infinit":
                         case "ith":
-                            settings.Protocol = ProtocolType.PeldenorOMA;
+                            settings.Protocol = ProtocolType.iSeries;
                             break;
                     }
 
                     break;
                 case "iserver":
-                    settings.Protocol = ProtocolType.PeldenorModbusTCP;
+                    settings.Protocol = ProtocolType.Modbus_TCP;
                     break;
                 case "wireless":
                     if (model.ToLower() == "uwtc_rec12")
                     {
-                        settings.Protocol = ProtocolType.PeldenorWDS;
+                        settings.Protocol = ProtocolType.UWTCREC12;
                     }
                     else
                     {
-                        settings.Protocol = ProtocolType.PeldenorModbusSerial;
+                        settings.Protocol = ProtocolType.zwSeries;
                     }
                     settings.CommParams.TransactionTimeout = 200;
                     break;
@@ -185,10 +185,10 @@ namespace Peldenor.Infrastructure.ServiceManager
                     switch (model.ToLower())
                     {
                         case "om_daq_xl":
-                            settings.Protocol = ProtocolType.PeldenorOMB;
+                            settings.Protocol = ProtocolType.OM_DAQ_XL;
                             break;
                         case "om_daq_usb":
-                            settings.Protocol = ProtocolType.PeldenorModbusUSB;
+                            settings.Protocol = ProtocolType.OM_DAQ;
                             break;
                     }
                     break;  
@@ -197,7 +197,7 @@ namespace Peldenor.Infrastructure.ServiceManager
                     switch(model.ToLower())
                     {
                         case "generic":
-                            settings.Protocol = ProtocolType.PeldenorModbusSerialServer;
+                            settings.Protocol = ProtocolType.Pressure;
                             break;
                     }
                     break;
@@ -350,7 +350,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             end=end.ToUniversalTime();
 
 
-            string json = DataStore.Instance.GetMeasurements(deviceID, start.Ticks, end.Ticks);
+            string json = DeviceMeasurements.Instance.GetMeasurements(deviceID, startTime, endTime);
 
             return Json(new TransactionResultGUI<bool, String>(true, json));
 
@@ -381,7 +381,7 @@ namespace Peldenor.Infrastructure.ServiceManager
                 end = end.ToUniversalTime();
 
 
-            string json = DataStore.Instance.GetDeviceEvents(deviceID, start.Ticks, end.Ticks);
+            string json = DeviceEvents.Instance.GetDeviceEvents(deviceID, null, start.Ticks, end.Ticks);
 
             return Json(new TransactionResultGUI<bool, String>(true, json));
 
@@ -411,7 +411,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             end = end.ToUniversalTime();
             
 
-            string json = DataStore.Instance.GetDeviceAlarms(deviceID, start.Ticks, end.Ticks);
+            string json = DeviceEvents.Instance.GetDeviceAlarms(deviceID, null, start.Ticks, end.Ticks);
 
             return Json(new TransactionResultGUI<bool, String>(true, json));
 
@@ -437,7 +437,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             end = DateTime.Parse(endTime, System.Globalization.CultureInfo.CurrentCulture);
             start = start.ToUniversalTime();
             end=end.ToUniversalTime();
-            string json = DataStore.Instance.GetDeviceExceptions(deviceID, start.Ticks, end.Ticks);
+            string json = DeviceEvents.Instance.GetDeviceExceptions(deviceID, null, start.Ticks, end.Ticks);
 
             return Json(new TransactionResultGUI<bool, String>(true, json));               
 
@@ -452,7 +452,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             start = start.ToUniversalTime();
             end = end.ToUniversalTime();
 
-            string json = DataStore.Instance.GetSystemUsage( start.Ticks, end.Ticks);
+            string json = DataStore.Instance.GetSystemUsage( start.Ticks, end.Ticks, false);
 
             return Json(new TransactionResultGUI<bool, String>(true, json));  
         }
@@ -460,7 +460,7 @@ namespace Peldenor.Infrastructure.ServiceManager
         [HttpGet]
         public IHttpActionResult GetAvailableDataInfo(string serviceName)
         {
-            var availbaleData = Peldenor.Infrastructure.Core.DataStore.Instance.GetAvailableDataInfo(serviceName);
+            var availbaleData = DeviceMeasurements.Instance.GetAvailableDataInfo(serviceName);
            
             return Json(new TransactionResultGUI<bool,object>(true, availbaleData));
 
@@ -488,7 +488,7 @@ namespace Peldenor.Infrastructure.ServiceManager
                 end = s.Ticks;
             }
 
-            String content = Peldenor.Infrastructure.Core.DataStore.Instance.GetRangedDataInfo(serviceName, start, end);
+            String content = DeviceMeasurements.Instance.GetRangedDataInfo(serviceName, start, end);
 
             return Json(new TransactionResultGUI<bool, String>(true, content));
 
@@ -506,7 +506,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             RetrieveDataRequest requestData = serializer.Deserialize<RetrieveDataRequest>(postParams);
             
 
-            string json = DataStore.Instance.RetrieveData(requestData);
+            string json = DeviceMeasurements.Instance.RetrieveData(requestData);
             json = json.Replace(" NaN,", " 0/0,");
 
             return Json(new TransactionResultGUI<bool, String>(true, json));
@@ -523,7 +523,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             RetrieveDataRequest requestData = serializer.Deserialize<RetrieveDataRequest>(postParams);
 
 
-            string json = DataStore.Instance.DeleteData(requestData, mode);
+            string json = DeviceMeasurements.Instance.DeleteData(requestData, mode);
 
             return Json(new TransactionResultGUI<bool, String>(true, json));
         }
@@ -537,7 +537,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             RetrieveDataRequest requestData = serializer.Deserialize<RetrieveDataRequest>(postParams);
 
 
-            string json= DataStore.Instance.ExportData(requestData);
+            string json= DeviceMeasurements.Instance.ExportData(requestData);
 
             return Json(new TransactionResultGUI<bool, String>(true, json));
 
@@ -608,7 +608,7 @@ namespace Peldenor.Infrastructure.ServiceManager
 
             IDevice d = serv.Devices[deviceID];
             var serializer = new JavaScriptSerializer();
-            return Json(new TransactionResultGUI<bool, AlarmDef>(true,d.GetAlarm(source,channel)));
+            return Json(new TransactionResultGUI<bool, AlarmDef>(true,d.GetAlarmDef(source,channel)));
         }
 
         [HttpPost]
@@ -628,7 +628,7 @@ namespace Peldenor.Infrastructure.ServiceManager
 
             IDevice d = serv.Devices[alarmDef.DeviceID ];
 
-            return Json(new TransactionResultGUI<bool>(d.SetAlarm(alarmDef)));
+            return Json(new TransactionResultGUI<bool>(d.SetAlarmDef(alarmDef)));
         }
 
         [HttpPost]
@@ -648,7 +648,7 @@ namespace Peldenor.Infrastructure.ServiceManager
 
             IDevice d = serv.Devices[alarmDef.DeviceID];
 
-            return Json(new TransactionResultGUI<bool>(d.ClearAlarm(alarmDef)));
+            return Json(new TransactionResultGUI<bool>(d.ClearAlarmDef(alarmDef)));
         }
 
         [HttpGet]
@@ -683,7 +683,7 @@ namespace Peldenor.Infrastructure.ServiceManager
 
             if (string.IsNullOrEmpty(runtimeParams.DeviceRuntimeName) == false)
             {
-                DataStore.Instance.ChangeDeviceName(deviceID, runtimeParams.DeviceRuntimeName);
+                DeviceMeasurements.Instance.ChangeDeviceName(deviceID, runtimeParams.DeviceRuntimeName);
             }
 
             IDevice d = serv.Devices[deviceID];
@@ -1080,12 +1080,12 @@ namespace Peldenor.Infrastructure.ServiceManager
                 DeviceStates ds = d_.GetDeviceState();
 
                 List<DeviceEvent> events = new List<DeviceEvent>();
-                if (ds.Status == DeviceStatus.LostConnection.ToString() || ds.Status == DeviceStatus.NotInitiated.ToString())
+                if (ds.Status == DeviceStatus.Offline.ToString() || ds.Status == DeviceStatus.Fault.ToString())
                     failedDevices.Add (d_.ID );
 
                 foreach (string  alarmChannel in d_.Alarms.Keys)
                 {
-                    if(d_.Alarms[ alarmChannel ])
+                    if(d_.Alarms[ alarmChannel ]?.AlarmCategory == AlarmCategory.Alarm)
                         detailAlarms .Add (string.Format ("{0}.{1}", d_.ID ,alarmChannel));
                 }
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Peldenor.Infrastructure.Core;
-using Peldenor.License;
 using System.Collections.Generic;
 using System.Web.Http;
 using System;
@@ -38,7 +37,7 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
                 }
             }
 
-            return Json(new d<List<DeviceInfo>>(list));
+            return Json(new TransactionResultGUI<List<DeviceInfo>>(list));
         }
 
         [HttpGetAttribute]
@@ -47,23 +46,23 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
         {
             var dvm = PeldenorCoreService.Instance.GetDeviceService() as DeviceService;
             if(dvm == null)
-                return Json(new f<bool>(false));
+                return Json(new TransactionResultGUI<bool>(false));
 
-            return Json(new g<bool, object>(true, JsonConvert.DeserializeObject(dvm.GetCurrentReadings(deviceID))));
+            return Json(new TransactionResultGUI<bool, object>(true, JsonConvert.DeserializeObject(dvm.GetCurrentReadings(deviceID))));
         }
 
         [HttpGet]
         public IHttpActionResult GetReadings(string parentID, string deviceID, string startTime, string endTime)
         {
             var json = DeviceMeasurements.Instance.GetMeasurements(parentID, deviceID, startTime, endTime);
-            return Json(new g<bool, object>(true, JsonConvert.DeserializeObject(json)));
+            return Json(new TransactionResultGUI<bool, object>(true, JsonConvert.DeserializeObject(json)));
         }
 
         [HttpGet]
         public IHttpActionResult GetReadings(string deviceID, string startTime, string endTime)
         {
             var json = DeviceMeasurements.Instance.GetMeasurements(deviceID, startTime, endTime);
-            return Json(new g<bool, object>(true, JsonConvert.DeserializeObject(json)));
+            return Json(new TransactionResultGUI<bool, object>(true, JsonConvert.DeserializeObject(json)));
         }
 
         [HttpGet]
@@ -73,7 +72,7 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
             var EndTime = DateTime.Parse(endTime, System.Globalization.CultureInfo.CurrentCulture).ToUniversalTime();
 
             var json = DeviceEvents.Instance.GetDeviceEvents(deviceID, null, StartTime.Ticks, EndTime.Ticks);
-            return Json(new h<bool, object>(true, JsonConvert.DeserializeObject(json)));
+            return Json(new TransactionResultGUI<bool, object>(true, JsonConvert.DeserializeObject(json)));
         }
 
         [HttpGet]
@@ -83,7 +82,7 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
             var EndTime = DateTime.Parse(endTime, System.Globalization.CultureInfo.CurrentCulture).ToUniversalTime();
 
             var json = DeviceEvents.Instance.GetDeviceAlarms(deviceID, null, StartTime.Ticks, EndTime.Ticks);
-            return Json(new i<bool, object>(true, JsonConvert.DeserializeObject(json)));
+            return Json(new TransactionResultGUI<bool, object>(true, JsonConvert.DeserializeObject(json)));
         }
 
         [HttpGet]
@@ -93,7 +92,7 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
             var EndTime = DateTime.Parse(endTime, System.Globalization.CultureInfo.CurrentCulture).ToUniversalTime();
 
             var json = DeviceEvents.Instance.GetDeviceEvents(parentID, deviceID, StartTime.Ticks, EndTime.Ticks);
-            return Json(new h<bool, object>(true, JsonConvert.DeserializeObject(json)));
+            return Json(new TransactionResultGUI<bool, object>(true, JsonConvert.DeserializeObject(json)));
         }
 
         [HttpGet]
@@ -103,7 +102,7 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
             var EndTime = DateTime.Parse(endTime, System.Globalization.CultureInfo.CurrentCulture).ToUniversalTime();
 
             var json = DeviceEvents.Instance.GetDeviceAlarms(parentID, deviceID, StartTime.Ticks, EndTime.Ticks);
-            return Json(new i<bool, object>(true, JsonConvert.DeserializeObject(json)));
+            return Json(new TransactionResultGUI<bool, object>(true, JsonConvert.DeserializeObject(json)));
         }
     }
 
