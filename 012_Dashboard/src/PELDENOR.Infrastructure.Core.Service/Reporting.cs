@@ -153,13 +153,13 @@ namespace Peldenor.Infrastructure.Core
             {
                 switch (actionTrigger.TriggerType)
                 {
-                    case TriggerType.Daily:
+                    case TriggerType.DailyMonitor:
                         lastReadingDateTime = reportDateTime.Subtract(TimeSpan.FromDays(1));
                         break;
-                    case TriggerType.Weekly:
+                    case TriggerType.WeeklyMonitor:
                         lastReadingDateTime = reportDateTime.Subtract(TimeSpan.FromDays(7));
                         break;
-                    case TriggerType.Monthly:
+                    case TriggerType.MonthlyMonitor:
                         int days = DateTime.DaysInMonth(reportDateTime.Year, reportDateTime.Month);
                         lastReadingDateTime = reportDateTime.Subtract(TimeSpan.FromDays(days));
                         break;
@@ -366,7 +366,7 @@ namespace Peldenor.Infrastructure.Core
                         return;
                     }
 
-                    await SendMail(actionTrigger.TriggerType.ToString(), actionTrigger.Description, recipient, fileName);
+                    await SendMail(actionTrigger.TriggerType.ToString(), actionTrigger.Description, recipient, filePath);
                 }
                 catch (Exception ex)
                 {
@@ -461,7 +461,7 @@ namespace Peldenor.Infrastructure.Core
 
                     System.Net.Mime.ContentType contentType = new System.Net.Mime.ContentType();
                     contentType.MediaType = System.Net.Mime.MediaTypeNames.Application.Octet;
-                    contentType.Name = fileName;
+                    contentType.Name = Path.GetFileName(fileName);
 
                     mailMsg.Attachments.Add(new Attachment(fileName, contentType));
 

@@ -49,6 +49,8 @@ namespace Peldenor.Infrastructure.Core
 
         public bool EnableMqtt { get; set; }
 
+        public MQTTSettings MQTTSettings { get; set; } = new MQTTSettings();
+
         public bool BundleReading { get; set; }
 
         public string InstanceID { get; set; } = Environment.MachineName;

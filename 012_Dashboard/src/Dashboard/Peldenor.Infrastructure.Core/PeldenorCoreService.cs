@@ -152,6 +152,13 @@ namespace Peldenor.Infrastructure.Core
             {
                 case ServiceTypes.DeviceService:
                     return new DeviceService(name);
+                case ServiceTypes.MQTTService:
+                    if (GlobalParameters.Instance.EnableMqtt)
+                        return new MQTTService(name);
+                    PeldenorLogger.Instance.Info("MQTT service not created: EnableMqtt is off.");
+                    return null;
+                case ServiceTypes.ReportingService:
+                    return new ReportingService(name);
                 default:
                     return null;
             }

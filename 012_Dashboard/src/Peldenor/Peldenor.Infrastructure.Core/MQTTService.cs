@@ -8,7 +8,6 @@ using Peldenor.Logger;
 using uPLibrary.Networking.M2Mqtt;
 using System.Timers;
 using System.Globalization;
-using Peldenor.Sensor.Controller;
 
 namespace Peldenor.Infrastructure.Core
 {
@@ -221,7 +220,7 @@ namespace Peldenor.Infrastructure.Core
         //new event handler to find out whether device is in trouble
         void ds_OnDeviceEventReceived(IDevice device, IPeldenorEvent peldenorEvent)
         {
-            PublishEvents(peldenorEvent.DeviceID, peldenorEvent.NodeID, peldenorEvent.EventType, peldenorEvent.Message);
+            PublishEvents(peldenorEvent.DeviceID, peldenorEvent.Source, peldenorEvent.EventType, peldenorEvent.Message);
         }
 
         void ds_OnDeviceDeleted(object sender, IDevice e)
@@ -236,8 +235,8 @@ namespace Peldenor.Infrastructure.Core
             try
             {
 
-                var m = e.GetDeviceConfigurableRuntime();
-                string jsonStr = m.ToJsonString();
+                var m = e.Settings.RuntimeParams;
+                string jsonStr = JsonUtil.ToJsonString(m);
                 PublishEvents(e.ID, "D", "RUNTIME", jsonStr);
             }
             catch (Exception ex)
