@@ -509,7 +509,7 @@ namespace Peldenor.Infrastructure.Core
         {
             try
             {
-                var setting = JsonUtil.LoadFromJsonFile<DeviceServiceSettings>(Path.Combine(EnvUtil.GetCurrentExePath(), "deviceservice.json"));
+                var setting = DeviceServiceSettings.Load();
                 return setting;
             }
             catch (Exception ex)
