@@ -296,7 +296,7 @@ namespace Peldenor.Infrastructure.Core
 
                         foreach (var item in reportTimestamps)
                         {
-                            if (double.TryParse(item.ToString(), out double timestamp))
+                            if (item is double timestamp)
                             {
                                 var values = new List<string>();
                                 //Get individual row
