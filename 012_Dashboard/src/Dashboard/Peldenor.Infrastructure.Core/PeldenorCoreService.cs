@@ -164,6 +164,13 @@ namespace Peldenor.Infrastructure.Core
                     return new OPCService(name);
                 case ServiceTypes.OPCDAService:
                     return new OPCDAService(name);
+                case ServiceTypes.MQTTService:
+                    if (GlobalParameters.Instance.EnableMqtt)
+                        return new MQTTService(name);
+                    PeldenorLogger.Instance.Info("MQTT service not created: EnableMqtt is off.");
+                    return null;
+                case ServiceTypes.ReportingService:
+                    return new ReportingService(name);
                 default:
                     return null;
             }
