@@ -27,7 +27,7 @@ namespace Peldenor.Gateway.Tests
                         new Thread(() => Serve(client)) { IsBackground = true }.Start();
                     }
                 }
-                catch (SocketException) { }
+                catch (Exception) { }
             }) { IsBackground = true }.Start();
         }
 

@@ -17,10 +17,16 @@ namespace Peldenor.Sensor.CommLib
 
             new Thread(() =>
             {
-                while (!_isClosing)
+                try
                 {
-                    TcpClient client = _tcpListener.AcceptTcpClient();
-                    ThreadPool.QueueUserWorkItem(ClientRead, client);
+                    while (!_isClosing)
+                    {
+                        TcpClient client = _tcpListener.AcceptTcpClient();
+                        ThreadPool.QueueUserWorkItem(ClientRead, client);
+                    }
+                }
+                catch (Exception) when (_isClosing)
+                {
                 }
             }) { IsBackground = true }.Start();
         }

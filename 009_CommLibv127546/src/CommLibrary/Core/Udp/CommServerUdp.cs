@@ -41,8 +41,15 @@ namespace Peldenor.Sensor.CommLib
             
 
             // Start another receive to listen for more network traffic
-            if (_udpServer.Client != null)
-                _udpServer.BeginReceive(DataReceived, state);
+            try
+            {
+                if (_udpServer.Client != null)
+                    _udpServer.BeginReceive(DataReceived, state);
+            }
+            catch (ObjectDisposedException)
+            {
+                // closed while the last datagram was handled
+            }
 
         }
 
