@@ -14,7 +14,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Security.Principal;
 using Peldenor.Sensor;
-using Peldenor.Sensor.IO.json;
 using System.Collections;
 using System.Windows.Controls;
 using Peldenor.Sensor.Utils;
@@ -393,7 +392,7 @@ namespace Peldenor.ZALVATIA.Datatool
                 {
                     var collectionName = dp.Device + "_" + dp.Source + "_" + dp.Channel + "_Measurements";
                     var key = dp.Device + "|" + dp.Source + "|" + dp.Channel + "|Measurement";
-                    var res = MongoDB.GetCollection<TimeValuePair>(collectionName).Find(filter).Project(Builders<TimeValuePair>.Projection.Exclude("_id")).ToList();
+                    var res = MongoDB.GetCollection<TimeValuePair>(collectionName).Find(filter).Project<TimeValuePair>(Builders<TimeValuePair>.Projection.Exclude("_id")).ToList();
 
                     data.GetOrAdd(key, res);
                 });
@@ -542,7 +541,7 @@ namespace Peldenor.ZALVATIA.Datatool
                     string unitKey = MeasurementUtil.Instance.MapUnitToPredefinedTable(unit, true);
                     string type = dp.Type;
                     var key = dp.Device + "." + dp.Source + "." + dp.Channel + "." + type + "." + unitKey + ".csv";
-                    List<TimeValuePair> res = MongoDB.GetCollection<TimeValuePair>(collectionName).Find(filter).Project(Builders<TimeValuePair>.Projection.Exclude("_id")).ToList()
+                    List<TimeValuePair> res = MongoDB.GetCollection<TimeValuePair>(collectionName).Find(filter).Project<TimeValuePair>(Builders<TimeValuePair>.Projection.Exclude("_id")).ToList()
                      .Distinct(new TimeValuePairComparer()).ToList();
 
                     Application.Current.Dispatcher.Invoke(() =>
