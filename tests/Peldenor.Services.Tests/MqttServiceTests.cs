@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using Peldenor.DataStore.Tests;
 using Peldenor.Gateway.Tests;
 using Peldenor.Infrastructure.Core;
 using Peldenor.Sensor;
@@ -19,7 +20,10 @@ using Xunit;
 
 namespace Peldenor.Services.Tests
 {
-    public class MqttServiceTests
+    /// <summary>
+    /// The gateway's MQTT service on a broker started by the test, with the data store on the MongoDB stand-in.
+    /// </summary>
+    public class MqttServiceTests : IClassFixture<MongoStandIn>
     {
         internal static int FreePort()
         {

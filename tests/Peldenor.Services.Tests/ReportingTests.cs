@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -10,6 +9,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using MongoDB.Bson;
+using Peldenor.DataStore.Tests;
 using Peldenor.Infrastructure.Core;
 using Peldenor.Sensor.Utils;
 using Peldenor.ZALVATIA.ApplicationLibrary;
@@ -17,56 +17,6 @@ using Xunit;
 
 namespace Peldenor.Services.Tests
 {
-    /// <summary>
-    /// The MongoDB stand-in (node stubs/mongodb/server.js) on a free port, with the data store connected to it.
-    /// </summary>
-    public sealed class MongoFixture : IDisposable
-    {
-        private readonly Process _node;
-
-        public MongoFixture()
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "mongodb", "server.js")))
-            {
-                dir = dir.Parent;
-            }
-            int port = MqttServiceTests.FreePort();
-            _node = Process.Start(new ProcessStartInfo("node", "server.js --port " + port)
-            {
-                WorkingDirectory = Path.Combine(dir.FullName, "stubs", "mongodb"),
-                UseShellExecute = false
-            });
-            MqttServiceTests.WaitFor(() => Connects(port), up => up);
-            GlobalParameters.Instance.DBConnectionString = "mongodb://127.0.0.1:" + port;
-            DataStore.Instance.Init();
-        }
-
-        private static bool Connects(int port)
-        {
-            try
-            {
-                using (new TcpClient("127.0.0.1", port))
-                {
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
-        }
-
-        public void Dispose()
-        {
-            _node.Kill();
-            _node.WaitForExit();
-            // leave the data store disconnected for the other tests
-            GlobalParameters.Instance.DBConnectionString = "mongodb://127.0.0.1:" + MqttServiceTests.FreePort();
-            DataStore.Instance.Init();
-        }
-    }
-
     /// <summary>
     /// An SMTP server that keeps each mail's recipients and data.
     /// </summary>
@@ -139,7 +89,7 @@ namespace Peldenor.Services.Tests
         }
     }
 
-    public class ReportingTests : IClassFixture<MongoFixture>, IDisposable
+    public class ReportingTests : IClassFixture<MongoStandIn>, IDisposable
     {
         private readonly string _repository = Path.Combine(Path.GetTempPath(), "reports-" + Guid.NewGuid().ToString("N"));
         private readonly SmtpSink _smtp = new SmtpSink();
@@ -157,7 +107,7 @@ namespace Peldenor.Services.Tests
             settings.NtfServerSettings.UseCloudEmail = false;
             settings.NtfServerSettings.Password = null;
             Assert.True(settings.Save());
-            var collection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(DataStore.Instance.GetCollectionName("tank", "Temp", "0"));
+            var collection = Peldenor.Infrastructure.Core.DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(Peldenor.Infrastructure.Core.DataStore.Instance.GetCollectionName("tank", "Temp", "0"));
             collection.DeleteMany(new BsonDocument());
             var values = new[] { 21.5, 22, 22.5 };
             for (int i = 0; i < values.Length; i++)
