@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     /// <summary>
     /// Manages the user parameters and function blocks of the sensor program.
@@ -105,7 +105,7 @@ namespace Peldenor.SmartSensor
         /// <returns></returns>
         public IList<IFunctionBlock> FunctionAlarmsBySensor(int sensorIndex)
         {
-            var alarmsByFunctionType = FunctionBlockList.Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.Alarm)).ToList(); // filter by "Alarm" type 
+            var alarmsByFunctionType = FunctionBlockList.Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.ALARM)).ToList(); // filter by "Alarm" type 
 
             IList<IFunctionBlock> functionBlocks = new List<IFunctionBlock>();
 
@@ -126,7 +126,7 @@ namespace Peldenor.SmartSensor
         /// <returns></returns>
         public IList<int> GetControlFunctionBlocks()
         {
-            return FunctionBlockList.Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.Control)).Select(ss => ss.BlockOutputIndex).ToList();
+            return FunctionBlockList.Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.CONTROL)).Select(ss => ss.BlockOutputIndex).ToList();
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace Peldenor.SmartSensor
         /// <returns></returns>
         public IList<IFunctionBlock> GetAllControlFunctionBlocks()
         {
-            return FunctionBlockList.Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.Control)).Select(ss => ss).ToList();
+            return FunctionBlockList.Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.CONTROL)).Select(ss => ss).ToList();
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace Peldenor.SmartSensor
         public IList<IFunctionBlock> FunctionBlocksByOutput(int outputIndex)
         {
            return FunctionBlockList
-                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.Alarm) || ff.FunctionType.Equals(SmartSensor_BlockType.Control))
+                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.ALARM) || ff.FunctionType.Equals(SmartSensor_BlockType.CONTROL))
                     .ToList()
                     .Where(qq => qq.BlockOutputIndex.Equals(outputIndex))
                     .ToList();
@@ -160,7 +160,7 @@ namespace Peldenor.SmartSensor
         public bool FunctionAlarmsHasOutput(int outputIndex)
         {
            return FunctionBlockList
-                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.Alarm))
+                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.ALARM))
                     .ToList()
                     ?.Where(qq => qq.BlockOutputIndex.Equals(outputIndex))
                     .FirstOrDefault() != null;
@@ -174,7 +174,7 @@ namespace Peldenor.SmartSensor
         public bool FunctionControlHasOutput(int outputIndex)
         {
             return FunctionBlockList
-                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.Control))
+                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.CONTROL))
                     .ToList()
                     ?.Where(qq => qq.BlockOutputIndex.Equals(outputIndex))
                     .FirstOrDefault() != null;
@@ -198,7 +198,7 @@ namespace Peldenor.SmartSensor
         public IFunctionBlock FunctionControlByOutput(int outputIndex)
         {
             return FunctionBlockList
-                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.Control))
+                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.CONTROL))
                     .ToList()?
                     .Where(qq => qq.BlockOutputIndex.Equals(outputIndex))
                     .FirstOrDefault();
@@ -212,7 +212,7 @@ namespace Peldenor.SmartSensor
         public bool RemoveFunctionBlockByOutput(int outputIndex)
         {
             var block = FunctionBlockList
-                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.Control))
+                    .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.CONTROL))
                     .ToList()?
                     .Where(qq => qq.BlockOutputIndex.Equals(outputIndex))
                     .FirstOrDefault();
@@ -234,7 +234,7 @@ namespace Peldenor.SmartSensor
         public bool UpdateFunctionBlockByOutput(IFunctionBlock block)
         {
             var controlBlocks = FunctionBlockList
-                                .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.Control))
+                                .Where(ff => ff.FunctionType.Equals(SmartSensor_BlockType.CONTROL))
                                 .ToList()
                                 ?.Where(qq => qq.BlockOutputIndex.Equals(block.BlockOutputIndex))
                                 .FirstOrDefault();
@@ -336,12 +336,12 @@ namespace Peldenor.SmartSensor
         public void WriteFunctionBlock()
         {
             ushort programWord = 0;
-            deviceVM.Proxy.Read<SS_Modbus_Register, ushort>(SS_Modbus_Register.WriteProgram, out programWord); // Get set bits
+            deviceVM.Proxy.Read<SS_Modbus_Register, ushort>(SS_Modbus_Register.SYSTEM_CONTROL, out programWord); // Get set bits
 
             programWord = (ushort)(programWord | (1 << 10));         // Set bit 10
             programWord = (ushort)(programWord & ~(0x1 << 12));       // Clear bit 12,  Function Block Enable = 0
 
-            deviceVM.Proxy.Write<SS_Modbus_Register, ushort>(SS_Modbus_Register.WriteProgram, programWord); // Program & function block start
+            deviceVM.Proxy.Write<SS_Modbus_Register, ushort>(SS_Modbus_Register.SYSTEM_CONTROL, programWord); // Program & function block start
 
             int fbRegisterBase = 0xF200;
 
@@ -354,7 +354,7 @@ namespace Peldenor.SmartSensor
             AddEndOfProgram(fbRegisterBase);
 
             programWord = (ushort)(programWord | (1 << 12));          // bit 12 = 1, Function Block Enable = 1
-            deviceVM.Proxy.Write<SS_Modbus_Register, ushort>(SS_Modbus_Register.WriteProgram, programWord);    // Program & function block enable
+            deviceVM.Proxy.Write<SS_Modbus_Register, ushort>(SS_Modbus_Register.SYSTEM_CONTROL, programWord);    // Program & function block enable
         }
         #endregion
 
@@ -472,6 +472,10 @@ namespace Peldenor.SmartSensor
                         functionBlock = new ControlFunctionBlock() { FunctionBaseRegister = fbRegisterBase };
                         fbRegisterBase = CreateFunctionBlock(word, fbRegisterBase, functionBlock);
 
+                        break;
+                    case 0x2: // math
+                        functionBlock = new MathFunction() { FunctionBaseRegister = fbRegisterBase };
+                        fbRegisterBase = CreateFunctionBlock(word, fbRegisterBase, functionBlock);
                         break;
                     case 0x1E: // end of program
                         return;

@@ -61,6 +61,11 @@ namespace Peldenor.UISupport
         public string StatusType { get; set; }
 
         public bool StatusClearVisible { get; set; }
+
+        /// <summary>
+        /// Clears the alarm of the sensor of that index on the device.
+        /// </summary>
+        public System.Action<int> ClearAlarm { get; set; }
     }
 
     public class DeviceAttributeItemViewModel : ViewModel

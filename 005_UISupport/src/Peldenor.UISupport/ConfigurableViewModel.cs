@@ -5,7 +5,8 @@ namespace Peldenor.UISupport
     /// </summary>
     public class ConfigurableViewModel : ViewModel
     {
-        private bool _isEnabled = true;
+        protected bool _isEnabled = true;
+        private bool _hasControl;
         private string _name;
         private string _type;
 
@@ -36,6 +37,33 @@ namespace Peldenor.UISupport
 
         public int Precision { get; set; }
 
+        public System.Guid? UniqueId { get; set; }
+
+        /// <summary>
+        /// Whether the screen's control buttons (alarm, output control) can be used.
+        /// </summary>
+        public bool HasControl
+        {
+            get { return _hasControl; }
+            set { SetProperty(ref _hasControl, value); }
+        }
+
+        /// <summary>
+        /// Whether the screen configures a sensor (an input).
+        /// </summary>
+        public virtual bool HasSensor
+        {
+            get { return Category == IOCategory.Input; }
+        }
+
+        /// <summary>
+        /// Whether the screen configures an input or an output of the device.
+        /// </summary>
+        public virtual IOCategory Category
+        {
+            get { return IOCategory.None; }
+        }
+
         /// <summary>
         /// Re-reads the properties whose shape depends on settings (units, options); true when done.
         /// </summary>
@@ -44,6 +72,20 @@ namespace Peldenor.UISupport
             Refresh();
             return true;
         }
+    }
+
+    /// <summary>
+    /// Input or output; the other names are those the plug-ins use for the same two.
+    /// </summary>
+    public enum IOCategory
+    {
+        None,
+        Input,
+        Output,
+        INPUT = Input,
+        SENSOR = Input,
+        AnalogInput = Input,
+        OUTPUT = Output
     }
 
     /// <summary>

@@ -49,6 +49,18 @@ namespace Peldenor.UISupport
             }
         }
 
+        /// <summary>
+        /// The device whose log is extracted.
+        /// </summary>
+        public DeviceViewModel DeviceViewModel { get; set; }
+
+        /// <summary>
+        /// Sets the device up for an extraction and reads the range it offers.
+        /// </summary>
+        public virtual void PrepareExtraction()
+        {
+        }
+
         public bool ShowExtractOptions
         {
             get { return _showExtractOptions; }
@@ -58,10 +70,10 @@ namespace Peldenor.UISupport
         /// <summary>
         /// Adds a value at a time to the channel of that name.
         /// </summary>
-        public void SetDataPoint(ObservableCollection<DataCollection> data, string name, float value, DateTime time)
+        public void SetDataPoint(ObservableCollection<DataCollection> data, string name, double value, DateTime time)
         {
             var collection = data?.FirstOrDefault(qq => qq.Name == name);
-            if (collection == null || float.IsNaN(value))
+            if (collection == null || double.IsNaN(value))
                 return;
 
             lock (collection)

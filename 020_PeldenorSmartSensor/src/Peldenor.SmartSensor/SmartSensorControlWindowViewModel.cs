@@ -3,7 +3,7 @@ using System.Windows;
 using Peldenor.UISupport;
 using System.Collections.Generic;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     public class SmartSensorControlWindowViewModel : FunctionViewModelBase
     {

@@ -1,4 +1,4 @@
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     /// <summary>
     /// Interaction logic for SmartSensorExtractView.xaml

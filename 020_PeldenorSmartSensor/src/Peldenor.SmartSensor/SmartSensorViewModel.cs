@@ -12,7 +12,7 @@ using Peldenor.Logger;
 using System.Windows.Interop;
 
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     [DefaultProperty("Gain")]
     [DisplayName("Scaling")]

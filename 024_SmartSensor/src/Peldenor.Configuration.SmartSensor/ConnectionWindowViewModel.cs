@@ -167,9 +167,9 @@ namespace Peldenor.Configuration.SmartSensor
             if (answer == MessageBoxResult.Yes)
             {
                 ushort temp;
-                DeviceVM.Proxy.Read(SS_Interface_Registers.Control_Status, out temp);
-                temp |= (ushort)Control_Status_Bits.Bit_9;
-                if (DeviceVM.Proxy.Write(SS_Interface_Registers.Control_Status, temp) != 0)
+                DeviceVM.Proxy.Read(SS_Interface_Registers.SYSTEM_CONTROL, out temp);
+                temp |= (ushort)SS_Interface_System_Control.FACTORY_RESET;
+                if (DeviceVM.Proxy.Write(SS_Interface_Registers.SYSTEM_CONTROL, temp) != 0)
                     ErrorMessage = "Device interface reset failed";
                 else
                     CloseIt();
@@ -193,7 +193,7 @@ namespace Peldenor.Configuration.SmartSensor
         {
             ushort temp;
             // Read Com Port 1 Configuration
-            DeviceVM.Proxy.Read(SS_Interface_Registers.Com1_PortConfig, out temp);
+            DeviceVM.Proxy.Read(SS_Interface_Registers.SERIAL_CONFIG, out temp);
 
             // for simplicity just read int the values.
             var baudValue = temp & 0x03;
@@ -209,11 +209,11 @@ namespace Peldenor.Configuration.SmartSensor
             _selectedDataBitIndex = 0;
 
             temp = 0;
-            DeviceVM.Proxy.Read(SS_Interface_Registers.Com1_EndAddress, out temp);
+            DeviceVM.Proxy.Read(SS_Interface_Registers.MODBUS_ADDRESS, out temp);
             temp &= (0xF7);
             SelectedEndAddress = temp.ToString();
 
-            DeviceVM.Proxy.Read(SS_Interface_Registers.Com1_AddressRange, out temp);
+            DeviceVM.Proxy.Read(SS_Interface_Registers.MODBUS_ADDR_RANGE, out temp);
             temp &= 0x07;
             SelectedAddressRange = temp.ToString();
 
@@ -229,9 +229,9 @@ namespace Peldenor.Configuration.SmartSensor
             value |= (1 << 5); // 8 data bits always
 
             temp = ushort.Parse(value.ToString());
-            DeviceVM.Proxy.Write(SS_Interface_Registers.Com1_PortConfig, temp);
+            DeviceVM.Proxy.Write(SS_Interface_Registers.SERIAL_CONFIG, temp);
             temp = ushort.Parse(SelectedEndAddress);
-            DeviceVM.Proxy.Write(SS_Interface_Registers.Com1_EndAddress, temp);
+            DeviceVM.Proxy.Write(SS_Interface_Registers.MODBUS_ADDRESS, temp);
         }
 
         private void ClearError()

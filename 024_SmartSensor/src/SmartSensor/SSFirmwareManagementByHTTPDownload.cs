@@ -470,9 +470,8 @@ namespace Peldenor.Configuration.SmartSensor
             {
                 switch (actualHardwareType)
                 {
-                    case (UInt16)SS_Base_Module_Types.SP005_TR:
-                    case (UInt16)SS_Base_Module_Types.SP005_CP:
-                    case (UInt16)SS_Base_Module_Types.SP010_TR:
+                    case (UInt16)SS_Base_Module_Types.SP_005_HARDWARE:
+                    case (UInt16)SS_Base_Module_Types.SP_010_HARDWARE:
                         {
                             string[] splitNames = Enum.GetName(typeof(SS_Base_Module_Types), actualHardwareType).Split('_');
                             if (splitNames.Length < 2)
@@ -498,9 +497,8 @@ namespace Peldenor.Configuration.SmartSensor
             {
                 switch (actualHardwareType)
                 {
-                    case (UInt16)SS_Base_Module_Types.SP005_TR:
-                    case (UInt16)SS_Base_Module_Types.SP005_CP:
-                    case (UInt16)SS_Base_Module_Types.SP010_TR:
+                    case (UInt16)SS_Base_Module_Types.SP_005_HARDWARE:
+                    case (UInt16)SS_Base_Module_Types.SP_010_HARDWARE:
                         return false;
                 }
             }
@@ -512,9 +510,8 @@ namespace Peldenor.Configuration.SmartSensor
             {
                 switch (fwHardwareType)
                 {
-                    case (UInt16)SS_Base_Module_Types.SP005_TR:
-                    case (UInt16)SS_Base_Module_Types.SP005_CP:
-                    case (UInt16)SS_Base_Module_Types.SP010_TR:
+                    case (UInt16)SS_Base_Module_Types.SP_005_HARDWARE:
+                    case (UInt16)SS_Base_Module_Types.SP_010_HARDWARE:
                         {
                             string[] splitNames = Enum.GetName(typeof(SS_Base_Module_Types), fwHardwareType).Split('_');
                             if (splitNames.Length < 2)

@@ -1,6 +1,6 @@
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 
-namespace Peldenor.DeviceManager
+namespace Peldenor.UISupport
 {
 	public class UserDefinedItemSource : IItemsSource
 	{
@@ -15,6 +15,10 @@ namespace Peldenor.DeviceManager
         public void AddItem(string item)
         {
             _itemCollection.Add(item);
+        }
+        public int Count()
+        {
+            return _itemCollection.Count;
         }
         public string GetItem(int index)
         {

@@ -6,13 +6,13 @@ using System.Windows;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Threading;
-using Peldenor.Sensor.CommLib.Util;
+using Peldenor.Sensor.CommLib;
 using Peldenor.Sensor;
 using Peldenor.UISupport;
 using Peldenor.Sensor.SmartSensor;
 using System.Text;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     [DisplayName("Sensor Configuration")]
     public class SensorConfigureViewModel : ConfigurableViewModel
@@ -121,7 +121,7 @@ namespace Peldenor.SmartSensor
             get
             {
                 ushort status = 0;
-                DeviceVM.Proxy.Read(SS_Modbus_ZW_Extension_Register.SS_Modbus_CH_1_ZW_Format, out status, 0, 0);
+                DeviceVM.Proxy.Read(SS_Modbus_ZW_Extension_Register.EXTENSION_SIZE, out status, 0, 0);
                 if (status != (ushort)0xFFFF && isSensorType)
                 {
                     return Visibility.Visible;
@@ -240,7 +240,7 @@ namespace Peldenor.SmartSensor
 
             var vm = DeviceVM as SmartSensorDeviceViewModel;
 
-            byte[] data = DeviceVM.Proxy.ReadToEnd(61600, 256, String_Escape_Codes.SS_Modbus_Read_All);
+            byte[] data = DeviceVM.Proxy.ReadToEnd(61600, 256, String_Escape_Codes.ENDOFLIST);
             if (data == null || data.Length == 0)
             {
                 return;
@@ -307,7 +307,7 @@ namespace Peldenor.SmartSensor
             vm.DeviceLiveDataCollection?.Clear();
 
             ushort data;
-            vm.Proxy.Read(SS_Modbus_Register.SS_Modbus_Sensor_Output_Status, out data, 0, 0);
+            vm.Proxy.Read(SS_Modbus_Register.NUMBEROFIO, out data, 0, 0);
             vm.NumSensors = (data >> 8);
             vm.NumOutputs = (data & 0xff);
 
@@ -386,10 +386,10 @@ namespace Peldenor.SmartSensor
             SensorViewModel svm = SelectedConfigurableViewModel as SensorViewModel;
 
             PeldenorSFGlobalSettings.Instance.DeviceRefreshDataPause = true;
-            if (isSensorType && (parent.HardwareType == HardwareType.EDS_I || parent.HardwareType == HardwareType.EDS_II))
+            if (isSensorType && (parent.HardwareType == (ushort)SS_Base_Module_Types.ED_HARDWARE || parent.HardwareType == (ushort)SS_Base_Module_Types.ED_A_HARDWARE))
             {
                 Refreshed = false;
-                Refreshed = await parent.ResetAndRefresh();
+                Refreshed = await parent.ResetAndRefresh(SmartSensor_Triggers.POWER_RESET);
             }
             else if (svm?.SensorRangeCount > 1)
             {
@@ -402,7 +402,7 @@ namespace Peldenor.SmartSensor
                 await Task.Delay(2000);
 
                 await svm.ApplyParameters();
-                Refreshed = await parent.ResetAndRefresh();
+                Refreshed = await parent.ResetAndRefresh(SmartSensor_Triggers.POWER_RESET);
             }
             PeldenorSFGlobalSettings.Instance.DeviceRefreshDataPause = false;
         }
@@ -415,7 +415,7 @@ namespace Peldenor.SmartSensor
                 win.DataContext = new CalibrationWindowViewMode(DeviceVM, () => {
                     win.Close();
                 });
-                win.Owner = App.Current.MainWindow;
+                win.Owner = Application.Current.MainWindow;
                 win.ShowDialog();
             }
             catch (Exception e)
@@ -609,7 +609,7 @@ namespace Peldenor.SmartSensor
             {
                 try
                 {
-                    byte[] data = DeviceVM.Proxy.ReadToEnd(61600, 256, String_Escape_Codes.SS_Modbus_Read_All);
+                    byte[] data = DeviceVM.Proxy.ReadToEnd(61600, 256, String_Escape_Codes.ENDOFLIST);
                     if (data == null || data.Length == 0)
                     {
                         return true;
@@ -679,7 +679,7 @@ namespace Peldenor.SmartSensor
             });
 
             win.DataContext = svm;
-            win.Owner = App.Current.MainWindow;
+            win.Owner = Application.Current.MainWindow;
             win.ShowDialog();
         }
 
@@ -690,7 +690,7 @@ namespace Peldenor.SmartSensor
             IList<IFunctionBlock> outputBlocks = new List<IFunctionBlock>();
             foreach (IFunctionBlock block in vm.ProgramManager.FunctionBlockList)
             {
-                if (!block.FunctionType.Equals(SmartSensor_BlockType.Alarm))
+                if (!block.FunctionType.Equals(SmartSensor_BlockType.ALARM))
                 {
                     outputBlocks.Add(block);
                 }
@@ -812,7 +812,7 @@ namespace Peldenor.SmartSensor
             }
 
             win.DataContext = svm;
-            win.Owner = App.Current.MainWindow;
+            win.Owner = Application.Current.MainWindow;
             win.ShowDialog();
         }
 

@@ -105,7 +105,7 @@ namespace Peldenor.Configuration.SmartSensor
 
             if (System.Windows.MessageBox.Show("Are you sure to delete all log data?", "Stop", MessageBoxButton.YesNo, MessageBoxImage.Hand, MessageBoxResult.No) == MessageBoxResult.Yes)
             {
-                DataExtract(new DataExtractionSetting() { Type = DataExtractType.Clear , StartDateTime = StartDateTime, EndDateTime = EndDateTime, Step = SkipValue});
+                DataExtract(new DataExtractionSetting() { Type = DataExtractType.ClearAll , StartDateTime = StartDateTime, EndDateTime = EndDateTime, Step = SkipValue});
             }
         }
 
@@ -115,7 +115,7 @@ namespace Peldenor.Configuration.SmartSensor
             {
                 return;
             }
-            DataExtract(new DataExtractionSetting() { Type = DataExtractType.All, StartDateTime = StartDateTime, EndDateTime = EndDateTime, Step = SkipValue });
+            DataExtract(new DataExtractionSetting() { Type = DataExtractType.ExtractAll, StartDateTime = StartDateTime, EndDateTime = EndDateTime, Step = SkipValue });
         }
 
         public void ExtractRange()
@@ -126,7 +126,7 @@ namespace Peldenor.Configuration.SmartSensor
                 return;
             }
 
-            DataExtract(new DataExtractionSetting() { Type = DataExtractType.Range, StartDateTime = StartDateTime, EndDateTime = EndDateTime, Step = SkipValue});
+            DataExtract(new DataExtractionSetting() { Type = DataExtractType.ExtractRange, StartDateTime = StartDateTime, EndDateTime = EndDateTime, Step = SkipValue});
         }
     }
 }

@@ -2,7 +2,7 @@ namespace Peldenor.Configuration.SmartSensor
 {
   public class ParameterFactory
   {
-    public static Parameter Create(string noName, string name, float val, float min, float max, float step, string escapeCode)
+    public static Parameter Create(string noName, string name, float val, float min, float max, float step, string escapeCode = "")
     {
       return new Parameter
       {

@@ -91,14 +91,14 @@ namespace Peldenor.Configuration.SmartSensor
                 WriteDeviceName();
                 await WriteDeviceConfiguration();
 
-                _dvm.Proxy.Write<SS_Modbus_Register, ushort>(SS_Modbus_Register.TRIGGER_REQUESTS, ((ushort)(TriggerRequests.RESTART_SYSTEM)), 0);
+                _dvm.Proxy.Write<SS_Modbus_Register, ushort>(SS_Modbus_Register.TRIGGER_REQUESTS, ((ushort)(SmartSensor_Triggers.POWER_RESET)), 0);
                 ushort status = 0;
                 int total = 1000;
-                while ((ushort)(status & (ushort)SystemStatus.POWER_RESET) == 0 && total > 0)
+                while ((ushort)(status & (ushort)SmartSensor_Status.POWER_RESET) == 0 && total > 0)
                 {
                     await Task.Delay(500);
                     _dvm.Proxy.Read<SS_Modbus_Register, ushort>(SS_Modbus_Register.SYSTEM_STATUS, out status);
-                    _dvm.UILogger.LogDebug("Import", string.Format("Power Reset timeout!! {0}, #{1}", status & (ushort)SystemStatus.POWER_RESET, total--));
+                    _dvm.UILogger.LogDebug("Import", string.Format("Power Reset timeout!! {0}, #{1}", status & (ushort)SmartSensor_Status.POWER_RESET, total--));
                 }
 
                 await Task.Delay(5000);
@@ -158,14 +158,14 @@ namespace Peldenor.Configuration.SmartSensor
                 WriteDeviceName();
                 await WriteDeviceConfiguration();
 
-                _dvm.Proxy.Write<SS_Modbus_Register, ushort>(SS_Modbus_Register.TRIGGER_REQUESTS, ((ushort)(TriggerRequests.RESTART_SYSTEM)), 0);
+                _dvm.Proxy.Write<SS_Modbus_Register, ushort>(SS_Modbus_Register.TRIGGER_REQUESTS, ((ushort)(SmartSensor_Triggers.POWER_RESET)), 0);
                 ushort status = 0;
                 int total = 1000;
-                while ((ushort)(status & (ushort)SystemStatus.POWER_RESET) == 0 && total > 0)
+                while ((ushort)(status & (ushort)SmartSensor_Status.POWER_RESET) == 0 && total > 0)
                 {
                     await Task.Delay(500);
                     _dvm.Proxy.Read<SS_Modbus_Register, ushort>(SS_Modbus_Register.SYSTEM_STATUS, out status);
-                    _dvm.UILogger.LogDebug("LoadConfiguration", string.Format("Power Reset timeout!! {0}, #{1}", status & (ushort)SystemStatus.POWER_RESET, total--));
+                    _dvm.UILogger.LogDebug("LoadConfiguration", string.Format("Power Reset timeout!! {0}, #{1}", status & (ushort)SmartSensor_Status.POWER_RESET, total--));
                 }
 
             }
@@ -216,7 +216,7 @@ namespace Peldenor.Configuration.SmartSensor
         {
             using (StreamReader reader = new StreamReader(inFilePath))
             {
-                _configuration = JsonWrappers.JsonDeserialization<ConfigurationFile>(reader);
+                _configuration = JsonWrappers.JsonDeserialization<ConfigurationFile>(reader.ReadToEnd());
                 if (_configuration != null && !string.IsNullOrEmpty(outputPath))
                 {
                     _configuration.HEADER.FullPath = outputPath;
@@ -272,7 +272,7 @@ namespace Peldenor.Configuration.SmartSensor
                 _configuration.HEADER.HardwareType = vm.HardwareType.ToString();
             }
 
-            _configuration.HEADER.ConfiguratorVersion = vm.DeviceConfigurationVersion.ToString();
+            _configuration.HEADER.ConfiguratorVersion = vm.DeviceVersion?.ToString();
         }
 
         #endregion
@@ -843,7 +843,7 @@ namespace Peldenor.Configuration.SmartSensor
                 _dvm.UILogger.LogDebug("Configurables WriteSensorUserCalibration:", string.Format("SENSOR_{0}_HEIGHACTUAL - {1}", sensorIndex, val));
             }
 
-            ushort calStatus = ((ushort)(STATUS_SENSOR_CAL_ENUM.SENSOR_CAL_STROKE_LEARN));
+            ushort calStatus = ((ushort)(CalibrationState.Perform));
             _dvm.Proxy.Write(trigger, calStatus);
 
             for (int timeout = 0; timeout < 10; timeout++)
@@ -851,7 +851,7 @@ namespace Peldenor.Configuration.SmartSensor
                 await Task.Delay(250);
                 _dvm.Proxy.Read(trigger, out calStatus);
                 // Completed on success or error
-                if ((calStatus & ((ushort)(STATUS_SENSOR_CAL_ENUM.STATUS_SENSOR_CAL_BUSY))) == 0)
+                if ((calStatus & ((ushort)(CalibrationState.Busy))) == 0)
                 {
                     // Finished
                     break;
@@ -1105,34 +1105,30 @@ namespace Peldenor.Configuration.SmartSensor
             for (int i = 0; i < 32; i++)
             {
                 _dvm.Proxy.Read<int, uint>(address, out firstWord);
-                switch (firstWord & (uint)protocol_token_fblk_static.KF_FBLK_MASK)
+                switch (firstWord & (uint)SmartSensor_BlockType.BLOCK_TYPE_MASK)
                 {
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_FUNCTION_ALARM:
+                    case (ushort)SmartSensor_BlockType.ALARM:
                         fblock = new AlarmFunctionBlock() { FunctionBaseRegister = address };
                         address = CreateFunctionBlock(firstWord, address, fblock);
                         break;
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_FUNCTION_CONTROL:
+                    case (ushort)SmartSensor_BlockType.CONTROL:
                         fblock = new ControlFunctionBlock() { FunctionBaseRegister = address };
                         address = CreateFunctionBlock(firstWord, address, fblock);
                         break;
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_FUNCTION_MINMAX:
+                    case (ushort)SmartSensor_BlockType.MINMAX:
                         fblock = new MinMaxFunction() { FunctionBaseRegister = address };
                         address = CreateFunctionBlock(firstWord, address, fblock);
                         break;
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_FUNCTION_MATH:
+                    case (ushort)SmartSensor_BlockType.MATH:
                         fblock = new MathFunction() { FunctionBaseRegister = address };
                         address = CreateFunctionBlock(firstWord, address, fblock);
                         break;
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_FUNCTION_TRANSFER:
+                    case (ushort)SmartSensor_BlockType.TRANSFER:
                         fblock = new TransferFunction() { FunctionBaseRegister = address };
                         address = CreateFunctionBlock(firstWord, address, fblock);
                         break;
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_LIST_END:
+                    case (ushort)SmartSensor_BlockType.EOP:
                         return;
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_DO_NOTHING:
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_MULTIPLY_CONST:
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_ADD_CONST:
-                    case (ushort)protocol_token_fblk_static.KF_FBLK_SUBTRACT_CONST:
                     default:
                         break;
                 }

@@ -5,7 +5,7 @@ using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using System.Security;
 
-namespace Peldenor.SmartSensor {
+namespace Peldenor.Configuration.SmartSensor {
 
   public partial class DevicePasswordWindowView : Window {
     #region Imports and constants

@@ -8,7 +8,7 @@ using Peldenor.Sensor;
 using Peldenor.Sensor.SmartSensor;
 using Peldenor.UISupport;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     public class DevicePasswordWindowViewModel : ViewModel
     {
@@ -81,6 +81,17 @@ namespace Peldenor.SmartSensor
             ClearError();
         }
 
+        /// <summary>
+        /// The form SmartSensorDeviceViewModel calls: a password already typed (or null) and whether the old
+        /// password is asked for when changing it.
+        /// </summary>
+        public DevicePasswordWindowViewModel(DeviceViewModel vm, Action closeCallback, SecureString loginPassword, bool isLogin, bool isUpdateConfigPwdOld)
+            : this(vm, closeCallback, isLogin)
+        {
+            LoginSecureString = loginPassword;
+            IsUpdateConfigPwdOld = isUpdateConfigPwdOld;
+        }
+
         public void SetPassword(SecureString password, string tag)
         {
             ClearError();
@@ -109,7 +120,7 @@ namespace Peldenor.SmartSensor
             ClearError();
             using (var SecurePassword = new SecureStringWrapper(LoginSecureString)) {
                 var pw = GetHashPassword(SecurePassword);
-                _dvm.Proxy.Write(SS_Modbus_Register.AUTO_LOGIN, pw);
+                _dvm.Proxy.Write(SS_Modbus_Register.USER_PASSWORD, pw);
             }
 
             var ssdvm = _dvm as SmartSensorDeviceViewModel;
@@ -120,7 +131,7 @@ namespace Peldenor.SmartSensor
             }
 
             ushort configType = 0;
-            if (_dvm.Proxy.Read(SS_Interface_Registers.RESERVED_FOR_F1, out configType) == 0) {
+            if (_dvm.Proxy.Read(SS_Interface_Registers.DEVICE_TYPE, out configType) == 0) {
                 ssdvm.IFType = configType;
             }
 
@@ -141,7 +152,7 @@ namespace Peldenor.SmartSensor
                 return;
             }
             _dvm.IsLoadOnLogin = true;
-            (_dvm as SmartSensorDeviceViewModel).ResetAndRefresh((SmartSensor_Triggers)(SS_ResetFlags.FACTORY_RESET));
+            (_dvm as SmartSensorDeviceViewModel).ResetAndRefresh(SmartSensor_Triggers.FACTORY_RESET);
             CloseIt();
         }
 
@@ -165,7 +176,7 @@ namespace Peldenor.SmartSensor
         private void WriteConfigPassword() {
             using (var SecurePassword = new SecureStringWrapper(ConfigSecureString)) {
                 var pw = GetHashPassword(SecurePassword);
-                if (_dvm.Proxy.Write(SS_Modbus_Register.AUTO_LOGIN, pw) >= 0) {
+                if (_dvm.Proxy.Write(SS_Modbus_Register.USER_PASSWORD, pw) >= 0) {
                     ErrorMessage = "Successfully save password.";
                     ShowConfigPwdError = false;
                 } else {

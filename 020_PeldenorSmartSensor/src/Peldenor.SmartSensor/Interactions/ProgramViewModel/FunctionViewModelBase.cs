@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 
-namespace Peldenor.SmartSensor {
+namespace Peldenor.Configuration.SmartSensor {
     public class FunctionViewModelBase : ViewModel, IProgramFunction {
         private Guid? _uniqueId;
         [Browsable(false)]

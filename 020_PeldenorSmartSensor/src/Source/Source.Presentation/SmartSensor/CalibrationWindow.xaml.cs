@@ -3,7 +3,7 @@ using Xceed.Wpf.Toolkit;
 using System.Windows.Controls;
 using Peldenor.Sensor.SmartSensor;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     /// <summary>
     /// CalibrationWindow.xaml 的交互逻辑

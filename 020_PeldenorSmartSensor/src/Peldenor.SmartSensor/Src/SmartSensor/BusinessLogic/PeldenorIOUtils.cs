@@ -4,11 +4,11 @@ using System.Linq;
 using Peldenor.Sensor;
 using Peldenor.Sensor.SmartSensor;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
-    public class PeldenorIOUtils
+    public static class PeldenorIOUtils
     {
-        public static byte[] ReadToEnd(IReadWrite proxy, int reg, int maxLen, String_Escape_Codes escape_code)
+        public static byte[] ReadToEnd(this IReadWrite proxy, int reg, int maxLen, String_Escape_Codes escape_code)
         {
             List<byte> list = new List<byte>();
             int page_size = 32;
@@ -47,7 +47,7 @@ namespace Peldenor.SmartSensor
             return list.ToArray();
         }
 
-        public static string ToParameterIndex(int index)
+        public static string ToParameterIndex(this int index)
         {
             return index >= 10 ? index.ToString() : index.ToString().PadLeft(2, '0');
         }

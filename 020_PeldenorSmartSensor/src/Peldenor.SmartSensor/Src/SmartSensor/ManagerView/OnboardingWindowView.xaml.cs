@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
 using Xceed.Wpf.Toolkit.Core;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     /// <summary>
     /// Interaction logic for OnboardingWindowView.xaml

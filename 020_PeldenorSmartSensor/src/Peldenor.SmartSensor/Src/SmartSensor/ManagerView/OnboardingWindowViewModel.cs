@@ -6,7 +6,7 @@ using Peldenor.Sensor;
 using Peldenor.Sensor.SmartSensor;
 using Peldenor.UISupport;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     public class OnboardingWindowViewModel : ConfigurableViewModel
     {
@@ -253,12 +253,12 @@ namespace Peldenor.SmartSensor
             nwIDdevIDSwitch |= BitFieldUInt16.Bit9;
 
             DeviceVM.UILogger.LogInformation("WriteDeviceSwitchInfo", string.Format("Switch Info: {0}", nwIDdevIDSwitch));
-            DeviceVM.Proxy.Write((SS_Modbus_Register)RealtimeCoordinatorFrame.Input_Registers.Input_Registers_Full_Table.Sensor_0_Stat_Full, nwIDdevIDSwitch);
+            DeviceVM.Proxy.Write(SS_Modbus_ZW_Extension_Register.SWITCHES, nwIDdevIDSwitch);
 
             DeviceVM.UpdateDeviceName(DeviceName);
             DeviceVM.ModelName = DeviceName;
 
-            (DeviceVM as SmartSensorDeviceViewModel).ResetAndRefresh(SmartSensor_Triggers.ResetAllInputStatus | SmartSensor_Triggers.RefreshDisplayValue);
+            (DeviceVM as SmartSensorDeviceViewModel).ResetAndRefresh(SmartSensor_Triggers.POWER_RESET);
         }
 
         public void RefreshConnectedDevices()

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     /// <summary>
     /// Interaction logic for OthersConfigurationView.xaml
@@ -11,6 +11,41 @@ namespace Peldenor.SmartSensor
         public OthersConfigurationView()
         {
             InitializeComponent();
+        }
+
+        private OthersConfigurationViewModel ViewModel
+        {
+            get { return DataContext as OthersConfigurationViewModel; }
+        }
+
+        private void Export_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.ExportConfiguration();
+        }
+
+        private void Import_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.ImportConfiguration();
+        }
+
+        private void Firmware_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.UpdateFirmware(false);
+        }
+
+        private void InterfaceFirmware_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.UpdateFirmware(true);
+        }
+
+        private void Connection_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.OpenConnectionSettings();
+        }
+
+        private void Security_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel?.OpenSecuritySettings();
         }
     }
 }

@@ -7,11 +7,9 @@ using System.Resources;
 using System.Threading.Tasks;
 using System.Windows;
 using Peldenor.Sensor;
-using Peldenor.Sensor.Data;
 using Peldenor.Sensor.SmartSensor;
 using Peldenor.Sensor.Utils;
 using Peldenor.UISupport;
-using Peldenor.UISupport.Helpers;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using Xceed.Wpf.Toolkit.PropertyGrid;
 
@@ -90,14 +88,14 @@ namespace Peldenor.Configuration.SmartSensor
             try
             {
                 byte[] _senDesc = new byte[sizeof(ushort)];
-                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_DEFITION + 4 * _definitionIndex + 1, out _senDesc, sizeof(ushort), (byte)0);
+                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _definitionIndex + 1, out _senDesc, sizeof(ushort), (byte)0);
                 if (_senDesc != null && _senDesc.Length == 0)
                 {
                     // try one more since it possibly lost communications
-                    base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_DEFITION + 4 * _definitionIndex + 1, out _senDesc, sizeof(ushort), (byte)0);
+                    base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _definitionIndex + 1, out _senDesc, sizeof(ushort), (byte)0);
                     base.DeviceVM.UILogger.LogDebug("RetrieveDefinitions", $"Descriptor is null.  Try again.");
                 }
-                base.DeviceVM.UILogger.LogDebug("RetrieveDefinitions", $"Descriptor at {SS_Modbus_Register.SENSOR_DEFITION + 4 * _definitionIndex + 1}: {_senDesc.ToEncodingString()}");
+                base.DeviceVM.UILogger.LogDebug("RetrieveDefinitions", $"Descriptor at {SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _definitionIndex + 1}: {_senDesc.ToEncodingString()}");
 
                 _sensorConfig = _senDesc[0];
                 _sensorByte = _senDesc[1];
@@ -122,7 +120,7 @@ namespace Peldenor.Configuration.SmartSensor
                 _isEnabled = true;
             _currentNameMaxLength = base.DeviceVM.DeviceVersion < VersionManager.SmartSensorSupportedCoreVersion3_0_0_0 ? nameMaxLength : nameMaxLength16;
             byte[] _senNameRawBytes = new byte[_currentNameMaxLength];
-            base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_NAME + _currentNameMaxLength / 2 * _sensorIndex, out _senNameRawBytes, _currentNameMaxLength, 0);
+            base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_NAMES + _currentNameMaxLength / 2 * _sensorIndex, out _senNameRawBytes, _currentNameMaxLength, 0);
             var _senName = PeldenorEncoder.GetString(_senNameRawBytes);
             _sensorName = string.IsNullOrEmpty(_senName) ? $"S{_sensorIndex}" : _senName;
 
@@ -141,8 +139,8 @@ namespace Peldenor.Configuration.SmartSensor
             try
             {
                 byte[] _senDefRawBytes = new byte[sizeof(ulong)];
-                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_DEFITION + 4 * _definitionIndex, out _senDefRawBytes, sizeof(ulong), (byte)0);
-                base.DeviceVM.UILogger.LogDebug("RetrieveDefinitions", $"Descriptor at {SS_Modbus_Register.SENSOR_DEFITION + 4 * _definitionIndex}: {_senDefRawBytes.ToEncodingString()}");
+                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _definitionIndex, out _senDefRawBytes, sizeof(ulong), (byte)0);
+                base.DeviceVM.UILogger.LogDebug("RetrieveDefinitions", $"Descriptor at {SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _definitionIndex}: {_senDefRawBytes.ToEncodingString()}");
 
                 _measurementType = (SmartSensor_Measurement_Types)_senDefRawBytes[0];
                 _units = _senDefRawBytes.ToEncodingString(4, 4);
@@ -158,8 +156,8 @@ namespace Peldenor.Configuration.SmartSensor
                 _sensorConfigE = (SmartSensor_Config)(_sensorConfig & 0xff);
                 _lock = ((_sensorConfigE & SmartSensor_Config.LOCKED) != 0);
 
-                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_GAIN + 4 * _definitionIndex, out float _senGain, 0, 0);
-                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_OFFSET + 4 * _definitionIndex, out float _senOffset, 0, 0);
+                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_0_GAIN + 4 * _definitionIndex, out float _senGain, 0, 0);
+                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_0_OFFSET + 4 * _definitionIndex, out float _senOffset, 0, 0);
                 if (float.IsNaN(_senGain) || _senGain < 0) _senGain = 1;
                 ScalingOption.UpdateSettingNoTrigger(_scaling, _senGain, _senOffset);
 
@@ -185,19 +183,19 @@ namespace Peldenor.Configuration.SmartSensor
             try
             {
                 byte[] _senDesc = new byte[sizeof(ushort)];
-                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_DEFITION + 4 * _definitionIndex + 1, out _senDesc, sizeof(ushort), (byte)0);
-                base.DeviceVM.UILogger.LogDebug("RetrieveDefinitions", $"Descriptor at {SS_Modbus_Register.SENSOR_DEFITION + 4 * _definitionIndex + 1}: {_senDesc.ToEncodingString()}");
+                base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _definitionIndex + 1, out _senDesc, sizeof(ushort), (byte)0);
+                base.DeviceVM.UILogger.LogDebug("RetrieveDefinitions", $"Descriptor at {SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _definitionIndex + 1}: {_senDesc.ToEncodingString()}");
 
                 _sensorConfig = _senDesc[0];
                 _sensorByte = _senDesc[1];
                 base.DeviceVM.UILogger.LogDebug("SensorViewModel", $"Descriptor: sensorConfigbyte[{_sensorConfig}], _sensorByte[{_sensorByte}]");
 
-                int _spacemap2Reg = Smart_Sensor_Constants.SENSOR_SPCAEMAP_ADR + (_sensorIndex << 7);
+                int _spacemap2Reg = (int)SS_Modbus_Register.SENSOR_0_SPACE + (_sensorIndex << 7);
                 var _rawdesc = PeldenorIOUtils.ReadToEnd(base.DeviceVM.Proxy, _spacemap2Reg, 256, String_Escape_Codes.ENDOFLIST);
                 if (_rawdesc.Length == 0 || (_rawdesc[0] == 0 && _rawdesc[1] == 18))
                     return;
                 base.DeviceVM.UILogger.LogDebug("RetrieveSensorSpaceInfo", $"Sensor descriptor hex at {_spacemap2Reg}(length {_rawdesc.Length}): [{_rawdesc.ToHexString()}]");
-                base.DeviceVM.UILogger.LogDebug("RetrieveSensorSpaceInfo", $"Sensor descriptor encoding at [{Smart_Sensor_Constants.SENSOR_SPCAEMAP_ADR + (_sensorIndex << 7)}]: [{_rawdesc.ToEncodingString(0, _rawdesc.Length)}]");
+                base.DeviceVM.UILogger.LogDebug("RetrieveSensorSpaceInfo", $"Sensor descriptor encoding at [{(int)SS_Modbus_Register.SENSOR_0_SPACE + (_sensorIndex << 7)}]: [{_rawdesc.ToEncodingString(0, _rawdesc.Length)}]");
 
                 int current = 0;
 
@@ -280,7 +278,7 @@ namespace Peldenor.Configuration.SmartSensor
                 base.DeviceVM.DeviceLiveDataCollection.UpdateSensorName(_sensorName, value);
 
                 byte[] _rBytes = PeldenorEncoder.GetBytes(value, _currentNameMaxLength);
-                base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_NAME + _currentNameMaxLength / 2 * _sensorIndex), _rBytes, (byte)0);
+                base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_NAMES + _currentNameMaxLength / 2 * _sensorIndex), _rBytes, (byte)0);
 
                 // these are based upon firmware 2.0.6
                 if (!Lock) Lock = true;
@@ -388,7 +386,7 @@ namespace Peldenor.Configuration.SmartSensor
                 }
 
                 byte[] _rBytes = PeldenorEncoder.GetBytes(value, unitMaxLength);
-                base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_UNIT + unitMaxLength * _sensorIndex), _rBytes, 0);
+                base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_0_UNITS + unitMaxLength * _sensorIndex), _rBytes, 0);
 
                 // these are based upon firmware 2.0.6
                 if (!Lock) Lock = true;
@@ -723,12 +721,12 @@ namespace Peldenor.Configuration.SmartSensor
 
         public void SetGain(float value)
         {
-            base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_GAIN + 4 * _sensorIndex), value, (byte)0);
+            base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_0_GAIN + 4 * _sensorIndex), value, (byte)0);
         }
 
         public void SetOffset(float value)
         {
-            base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_OFFSET + 4 * _sensorIndex), value, (byte)0);
+            base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_0_OFFSET + 4 * _sensorIndex), value, (byte)0);
         }
 
         /// <summary>
@@ -740,14 +738,14 @@ namespace Peldenor.Configuration.SmartSensor
             {
                 // write sensor's option bits to the device at 
                 ushort _newsensorDesc = SmartSensorUtil.GetSensorConfig(_listOfConfigurableOptions, new string[] { SensorRangeType, Option1, Option2, Option3 }, _sensorConfig);
-                base.DeviceVM.Proxy.Write((int)SS_Modbus_Register.SENSOR_DEFITION + 4 * _sensorIndex + 1, _newsensorDesc, (byte)0);
+                base.DeviceVM.Proxy.Write((int)SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _sensorIndex + 1, _newsensorDesc, (byte)0);
             });
         }
 
         public async Task ApplyParameters()
         {
             // 256 bytes for configuration setup and sensor data (sensor data value for the following parameters)
-            int _spacemap2Reg = Smart_Sensor_Constants.SENSOR_SPCAEMAP_ADR + (_sensorIndex << 7);
+            int _spacemap2Reg = (int)SS_Modbus_Register.SENSOR_0_SPACE + (_sensorIndex << 7);
             int _senPAddr1 = _spacemap2Reg + 96;
 
             foreach (var par in _parameters)
@@ -778,7 +776,7 @@ namespace Peldenor.Configuration.SmartSensor
         public void ApplyTARE()
         {
             // 256 bytes for configuration setup and sensor data (sensor data value for the following parameters)
-            int _spacemap2Reg = Smart_Sensor_Constants.SENSOR_SPCAEMAP_ADR + (_sensorIndex << 7);
+            int _spacemap2Reg = (int)SS_Modbus_Register.SENSOR_0_SPACE + (_sensorIndex << 7);
             int _senPAddr1 = _spacemap2Reg + 96 + 24;
 
             // user to device, perform TARE
@@ -833,7 +831,7 @@ namespace Peldenor.Configuration.SmartSensor
             // Update sensor configuration in runtime
             _sensorConfig = value ? (byte)(_sensorConfig | (byte)config) : (byte)(_sensorConfig & ~(byte)config);
             byte[] _rBytes = new byte[] { 0, _sensorConfig };
-            base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_DEFITION + 4 * _sensorIndex + 1), _rBytes, 0);
+            base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _sensorIndex + 1), _rBytes, 0);
         }
 
         /// <summary>
@@ -1009,7 +1007,7 @@ namespace Peldenor.Configuration.SmartSensor
                     continue;
                 }
 
-                cadd = (ushort)((((ushort)escapeCode & 7) * 8) + Smart_Sensor_Constants.SENSOR_SPCAEMAP_ADR + 96 + (_sensorIndex << 7));  // 128 * chan
+                cadd = (ushort)((((ushort)escapeCode & 7) * 8) + (int)SS_Modbus_Register.SENSOR_0_SPACE + 96 + (_sensorIndex << 7));  // 128 * chan
                 // dipslay value
                 base.DeviceVM.Proxy.Read(cadd, out float pval, 0, 0);
                 // min
@@ -1067,7 +1065,7 @@ namespace Peldenor.Configuration.SmartSensor
         private void GetSensorIPSOPrecision()
         {
             ushort _ipsoObjItemPrecision;
-            base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_MEASURE_TYPE + (_sensorIndex << 7), out _ipsoObjItemPrecision, 0, 0);
+            base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_0_IPSO_PRECISION + (_sensorIndex << 7), out _ipsoObjItemPrecision, 0, 0);
 
             if ((_ipsoObjItemPrecision & 0x8000) != 0)
             {
@@ -1098,7 +1096,7 @@ namespace Peldenor.Configuration.SmartSensor
             // Sensor 4 resource        = (Sensor 1 resource + 12)
             // Sensor N resource        = (Sensor 1 resource + (N-1)*4 
             ushort _measuretype;
-            base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_IPSO_OBJS + (_sensorIndex << 2), out _measuretype, 0, 0);
+            base.DeviceVM.Proxy.Read(SS_Modbus_Register.SENSOR_0_IPSO_OBJECTTYPE + (_sensorIndex << 7), out _measuretype, 0, 0);
 
             // make sure the type is one of the currently defined types
             if (Enum.IsDefined(typeof(IPSO_Object_Types), (IPSO_Object_Types)_measuretype))

@@ -121,7 +121,7 @@ namespace Peldenor.Configuration.SmartSensor
                     {
                         p.BaudRate = 115200;
                         TryCreationCommunicationProxy(p);
-                        return Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.IF_DEVICE_TYPE, out IFType) == 0;
+                        return Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.DEVICE_TYPE, out IFType) == 0;
                     }
                 }
                 else
@@ -130,7 +130,7 @@ namespace Peldenor.Configuration.SmartSensor
                     {
                         ;
                     }
-                    return Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.IF_DEVICE_TYPE, out IFType) == 0;
+                    return Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.DEVICE_TYPE, out IFType) == 0;
                 }
             }
             catch (Exception)
@@ -170,7 +170,7 @@ namespace Peldenor.Configuration.SmartSensor
             }
             if (res > 0)
             {
-                res = (Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.IF_DEVICE_TYPE, out IFType));
+                res = (Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.DEVICE_TYPE, out IFType));
             }
             return res == 0;
         }
@@ -260,7 +260,7 @@ namespace Peldenor.Configuration.SmartSensor
             if (SmartSensorUIHelper.SupportedInterfaceDevices(this.IFType) == Interface_Device_Type.IF_006)
             {
                 ushort p002;
-                Proxy.Read(SS_Interface_Registers.IF_EXT_SWITCH_INFO, out p002);
+                Proxy.Read(SS_Interface_Registers.SYSTEM_STATUS, out p002);
                 if ((p002 & 1) == 0)
                 {
                     this.InterfaceDeviceOnly = true;
@@ -512,7 +512,7 @@ namespace Peldenor.Configuration.SmartSensor
                     { Name = "Inputs" });
                     try
                     {
-                        if (_numOutputs > 0)
+                        if (NumOutputs > 0)
                         {
                             this.DeviceConfigurableViewModels.Add(new SensorConfigureViewModel(this, IOCategory.Output, new Action<bool>((refreshed) =>
                             {
@@ -587,7 +587,7 @@ namespace Peldenor.Configuration.SmartSensor
             this.DeviceOutputData.Clear();
             CurrentAvailableDeviceSensors();
 
-            if (_numSensors > 0)
+            if (NumSensors > 0)
             {
                 if (CurrentSensors == null)
                 {
@@ -602,7 +602,7 @@ namespace Peldenor.Configuration.SmartSensor
                 }
             }
 
-            if (_numOutputs > 0)
+            if (NumOutputs > 0)
             {
                 if (CurrentOutputs == null)
                 {
@@ -828,7 +828,7 @@ namespace Peldenor.Configuration.SmartSensor
                             if (((FirstFunctionWord & 0x1E) == 0) && (((int)(FirstFunctionWord & 0x3F00)) >> 8) == sensorIndex)
                             {
                                 ushort status16 = 0;
-                                this.Proxy.Read<int, ushort>((int)SS_Modbus_Register.EPS_LS_U10_BIT_STAT + i, out status16);
+                                this.Proxy.Read<int, ushort>((int)SS_Modbus_Register.FB_BLOCK_CONTROL_STATUS + i, out status16);
 
                                 if ((status16 & 0x80) != 0)
                                 {
@@ -856,7 +856,7 @@ namespace Peldenor.Configuration.SmartSensor
                     }
                 }
 
-                if (this.Proxy.Read<int, float>(((int)SS_Modbus_Register.EPS_A_0 + index * 2), out value) != 0)
+                if (this.Proxy.Read<int, float>(((int)SS_Modbus_Register.SENSOR_0_DATA + index * 2), out value) != 0)
                 {
                     value = float.NaN;
                 }
@@ -905,7 +905,7 @@ namespace Peldenor.Configuration.SmartSensor
                     data.StrValue = string.Format("IN0:{0} | IN1:{1}", value_0, value_1);
                 }
 
-                this.Proxy.Read<int, uint>(((int)SS_Modbus_Register.EPS_A_0 + index * 2), out status);
+                this.Proxy.Read<int, uint>(((int)SS_Modbus_Register.SENSOR_0_DATA + index * 2), out status);
                 switch (status)
                 {
                     case 0x7F800001:
@@ -985,7 +985,7 @@ namespace Peldenor.Configuration.SmartSensor
 
             foreach (OutputViewModel ovm in CurrentOutputs)
             {
-                Proxy.Read<int, float>(((int)SS_Modbus_Register.EPS_O_0 + 2 * index), out value);
+                Proxy.Read<int, float>(((int)SS_Modbus_Register.OUTPUT_0 + 2 * index), out value);
                 value = (float)(Math.Round((double)value, 2));
                 var data = new ChannelData
                 {
@@ -1048,37 +1048,37 @@ namespace Peldenor.Configuration.SmartSensor
             
             switch (setting.Type)
             {
-                case DataExtractType.DAY_RANGE:
+                case DataExtractType.ExtractRange:
                     startTime = SSUtil.ConvertDateTimeToValue(setting.StartDateTime.ToString());
                     endTime = SSUtil.ConvertDateTimeToValue(setting.EndDateTime.ToString());
                     
                     this.UILogger.LogDebug("ExtractData", string.Format("Extract range: [{0} - {1}] [{2} - {3}] ...",
                         setting.StartDateTime.ToString(), setting.EndDateTime.ToString(), startTime, endTime));
 
-                    SetDeviceLogTrackingState(DataExtractType.DAY_RANGE);
+                    SetDeviceLogTrackingState(DataExtractType.ExtractRange);
                     SendExtractRequest(startTime, endTime, 1);
                     ushort seek_Step;
                     this.Proxy.Read<SS_Modbus_Register, ushort>(SS_Modbus_Register.SEEK_SKIP_SIZE, out seek_Step);
                     this.UILogger.LogDebug("ExtractData", string.Format("Seek step: {0} ...", seek_Step));
                     ReadCurrentDeviceStartEndTime();
                     break;
-                case DataExtractType.EXTRACT_NEW:
+                case DataExtractType.ExtractNew:
                     DoExtractNew();
                     break;
-                case DataExtractType.ALL_TIME:
+                case DataExtractType.ExtractAll:
                     this.UILogger.LogDebug("ExtractData", "Extract all ...");
-                    SetDeviceLogTrackingState(DataExtractType.ALL_TIME);
+                    SetDeviceLogTrackingState(DataExtractType.ExtractAll);
                     SendExtractRequest(0, maxTime, 1);
                     ReadCurrentDeviceStartEndTime();
                     break;
-                case DataExtractType.PURGE_ALL:
-                case DataExtractType.PURGE_VISIBLE:
+                case DataExtractType.ClearAll:
+                case DataExtractType.DeviceReset:
                     DoClearAllDeviceLogData();
                     break;
                 default:
                     return;
             }
-            if (setting.Type != DataExtractType.PURGE_VISIBLE)
+            if (setting.Type != DataExtractType.DeviceReset)
             {
                 ReadExtract(setting.Type, endTime, token);
             }
@@ -1100,7 +1100,7 @@ namespace Peldenor.Configuration.SmartSensor
         private void DoExtractNew()
         {
             this.UILogger.LogDebug("ExtractData Extract New", "...");
-            SetDeviceLogTrackingState(DataExtractType.EXTRACT_NEW);
+            SetDeviceLogTrackingState(DataExtractType.ExtractNew);
             ushort ctl;
             this.Proxy.Read<SS_Modbus_Register, ushort>(SS_Modbus_Register.SYSTEM_CONTROL, out ctl);
             if ((ctl | 0x0800) == ctl)
@@ -1116,7 +1116,7 @@ namespace Peldenor.Configuration.SmartSensor
                 this.DeviceHistoricData = new ObservableCollection<DataCollection>();
             }
             this.DeviceHistoricData.Clear();
-            if (type == DataExtractType.PURGE_ALL)
+            if (type == DataExtractType.ClearAll)
             {
                 this.ProgressStatus.Progress = 100;
                 MessageBox.Show("All log data is successfully deleted", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -1126,7 +1126,7 @@ namespace Peldenor.Configuration.SmartSensor
             bool next = true;
             int recordCount = 0;
             uint extractTime = 0;
-            uint extractMaxTime = type == DataExtractType.DAY_RANGE ? currentEndTime : 0xffffffff;
+            uint extractMaxTime = type == DataExtractType.ExtractRange ? currentEndTime : 0xffffffff;
             this.UILogger.LogDebug("ReadExtract", "Start extracting...");
             this.UILogger.LogDebug("ReadExtract", String.Format("{0}: ({1}[{2}]), current device end time: ({3}[{4}])",
                "extractMaxTime", SSUtil.ConvertValueToDateTime(extractMaxTime), extractMaxTime, SSUtil.ConvertValueToDateTime(currentEndTime), currentEndTime));
@@ -1307,14 +1307,14 @@ namespace Peldenor.Configuration.SmartSensor
             this.Proxy.Read<SS_Modbus_Register, ushort>(SS_Modbus_Register.SYSTEM_CONTROL, out ctl);
             switch (type)
             {
-                case DataExtractType.EXTRACT_NEW:
+                case DataExtractType.ExtractNew:
                     if ((ctl | 0x0800) != ctl)
                     {
                         UpdateLogTracking(ctl);
                     }
                     break;
-                case DataExtractType.DAY_RANGE:
-                case DataExtractType.ALL_TIME:
+                case DataExtractType.ExtractRange:
+                case DataExtractType.ExtractAll:
                     if ((ctl | 0x0800) == ctl)
                     {
                         UpdateLogTracking(ctl);
@@ -1465,8 +1465,8 @@ namespace Peldenor.Configuration.SmartSensor
             ushort numberOfIOs;
             this.Proxy.Read<SS_Modbus_Register, ushort>(SS_Modbus_Register.IO_DEVICE_LIST_INDEX, out numberOfIOs);
             this.Proxy.Read<SS_Modbus_Register, ushort>(SS_Modbus_Register.NUMBEROFIO, out numberOfIOs);
-            _numSensors = numberOfIOs >> 8;
-            _numOutputs = numberOfIOs & 0xff;
+            NumSensors = numberOfIOs >> 8;
+            NumOutputs = numberOfIOs & 0xff;
         }
 
 
@@ -1564,7 +1564,7 @@ namespace Peldenor.Configuration.SmartSensor
         {
             uint time;
             this.Proxy.Read(SS_Modbus_Register.CURRENT_TIME, out time);
-            string currentTime = SSUtil.ConvertUTCValueToLocalDateTime(time, "MM/dd/yyyy HH:mm:ss");
+            string currentTime = DateTime.Parse(SSUtil.ConvertUTCValueToLocalDateTime(time)).ToString("MM/dd/yyyy HH:mm:ss");
             var attr = this.DeviceAttributes.FirstOrDefault(o => o.Name == "Current Time");
             if (attr != null)
             {
@@ -1708,7 +1708,7 @@ namespace Peldenor.Configuration.SmartSensor
         {
             if (this.IFType == 0)
             {
-                this.Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.IF_DEVICE_TYPE, out IFType);
+                this.Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.DEVICE_TYPE, out IFType);
             }
             if (SmartSensorUIHelper.SupportedInterfaceConnectionDevices(IFType))
             {
@@ -1724,22 +1724,22 @@ namespace Peldenor.Configuration.SmartSensor
                 uint ifoperationTime;
 
                 ushort ifuserhours;
-                this.Proxy.Read<SS_Interface_Registers, ulong>(SS_Interface_Registers.IF_SERIAL_NUMBER_1, out ifDeviceId);
+                this.Proxy.Read<SS_Interface_Registers, ulong>(SS_Interface_Registers.DEVICE_ID, out ifDeviceId);
                 AddAttributes("Device ID: ", ifDeviceId.ToString("X16"));
 
                 //firmware version
-                this.Proxy.Read<SS_Interface_Registers, uint>(SS_Interface_Registers.IF_FIRMWARE_VERSION, out ifFirmwareVersion);
+                this.Proxy.Read<SS_Interface_Registers, uint>(SS_Interface_Registers.FW_VERSION, out ifFirmwareVersion);
                 AddAttributes("Firmware: ", ConvertUtil.VersionToString(ref ifFirmwareVersion));
                 //manufacture date
-                this.Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.IF_MANUFACTURE_DATE, out ifmanufacturedDate);
+                this.Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.MAN_DATE, out ifmanufacturedDate);
                 SetDeviceDate("Manufacture Date: ", ifmanufacturedDate);
 
                 //operating time
-                this.Proxy.Read<SS_Interface_Registers, uint>(SS_Interface_Registers.IF_OPERATING_TIME, out ifoperationTime);
+                this.Proxy.Read<SS_Interface_Registers, uint>(SS_Interface_Registers.OPERATING_TIME, out ifoperationTime);
                 SetAttribute("Operating Time: ", ifoperationTime.TimeToString());
 
                 //user hours
-                this.Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.IF_USER_HOURS, out ifuserhours);
+                this.Proxy.Read<SS_Interface_Registers, ushort>(SS_Interface_Registers.USER_HOURS, out ifuserhours);
                 SetAttribute("User Hours: ", ifuserhours.ToString());
 
                 if (this.Proxy.CommunicationParams is SerialCommParams s)
@@ -1799,7 +1799,7 @@ namespace Peldenor.Configuration.SmartSensor
                     if ((((int)(FirstFunctionWord & 0x3F00)) >> 8) == sensorIndex)
                     {
                         ushort status = ((FirstFunctionWord << 31) != 0) ? (ushort)1 : (ushort)0;
-                        int statusRegister = (int)SS_Modbus_Register.EPS_LS_U10_BIT_STAT + i;
+                        int statusRegister = (int)SS_Modbus_Register.FB_BLOCK_CONTROL_STATUS + i;
                         if (this.Proxy.Write<int, ushort>(statusRegister, status) == 0)
                         {
                             this.ProgramManager = new ProgramManager(this);
