@@ -10,5 +10,20 @@ namespace Peldenor.Configuration.SmartSensor
             InitializeComponent();
             DataContext = new ConnectionWindowViewModel(vm, () => this.Close());
         }
+
+        private void FactoryReset_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ConnectionWindowViewModel)?.ConnectionFactoryReset();
+        }
+
+        private void Save_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ConnectionWindowViewModel)?.Save();
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as ConnectionWindowViewModel)?.Close();
+        }
     }
 }

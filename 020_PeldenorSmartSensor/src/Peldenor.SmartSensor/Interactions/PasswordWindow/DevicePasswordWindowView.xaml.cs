@@ -29,6 +29,7 @@ namespace Peldenor.Configuration.SmartSensor {
       var wndHandle = new WindowInteropHelper(this).Handle;
       SetWindowLong(wndHandle, GWL_STYLE, GetWindowLong(wndHandle, GWL_STYLE) & ~WS_SYSMENU);
 
+      tabs.SelectedIndex = (this.DataContext as DevicePasswordWindowViewModel).IsLogin ? 1 : 0;
       if (!(this.DataContext as DevicePasswordWindowViewModel).IsLogin) {
         configPwd.Focus();
       } else {
@@ -47,6 +48,22 @@ namespace Peldenor.Configuration.SmartSensor {
         return;
       }
       (this.DataContext as DevicePasswordWindowViewModel)?.SetPassword(passwordBox.SecurePassword, passwordBox.Tag.ToString());
+    }
+
+    async void Login_Click(object sender, RoutedEventArgs e) {
+      await (this.DataContext as DevicePasswordWindowViewModel).Login();
+    }
+
+    void ResetLogin_Click(object sender, RoutedEventArgs e) {
+      (this.DataContext as DevicePasswordWindowViewModel).ResetLogin();
+    }
+
+    void SavePassword_Click(object sender, RoutedEventArgs e) {
+      (this.DataContext as DevicePasswordWindowViewModel).SaveConfigurationPassword();
+    }
+
+    void Close_Click(object sender, RoutedEventArgs e) {
+      (this.DataContext as DevicePasswordWindowViewModel).Close();
     }
 
     private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e) {
