@@ -232,7 +232,7 @@ namespace Peldenor.Configuration.Platinum
         {
             using (var reader = new StreamReader(inFilePath))
             {
-                _configurationFile = UISupport.JsonWrappers.JsonDeserialization<PlatinumConfigurationFile>(reader);
+                _configurationFile = UISupport.JsonWrappers.JsonDeserialization<PlatinumConfigurationFile>(reader.ReadToEnd());
                 if (_configurationFile != null && !string.IsNullOrEmpty(outputPath))
                 {
                     _configurationFile.HEADER.FullPath = outputPath;

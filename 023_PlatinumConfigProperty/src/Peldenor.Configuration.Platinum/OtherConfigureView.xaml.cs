@@ -1,9 +1,6 @@
-using Peldenor.Log;
 using Peldenor.Sensor;
 using System.Windows;
 using System.Windows.Controls;
-using static Peldenor.Sensor.Library;
-using Setting = Peldenor.Sensor.Setting;
 using Peldenor.Sensor.CommLib;
 
 namespace Peldenor.Configuration.Platinum

@@ -272,7 +272,7 @@ namespace Peldenor.Configuration.Platinum
             {
                 idx = int.Parse(item.Name.Remove(0, 6));
 
-                switch (item._outputType)
+                switch ((item as OutputViewModel)._outputType)
                 {
                     case OutputTypes.SPSTRelay:
                         //spst

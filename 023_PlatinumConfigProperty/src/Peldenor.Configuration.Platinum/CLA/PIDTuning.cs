@@ -1,4 +1,3 @@
-using Peldenor.Sensor.Platinum;
 using Peldenor.UISupport;
 using System;
 using System.ComponentModel;

@@ -1,5 +1,4 @@
 using Peldenor.UISupport;
-using Peldenor.UISupport.ViewModels;
 using System;
 using System.Windows;
 

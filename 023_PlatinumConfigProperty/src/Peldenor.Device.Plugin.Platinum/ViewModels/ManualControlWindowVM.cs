@@ -1,5 +1,4 @@
 using Peldenor.UISupport;
-using Peldenor.UISupport.ViewModels;
 
 namespace Peldenor.Configuration.Platinum
 {

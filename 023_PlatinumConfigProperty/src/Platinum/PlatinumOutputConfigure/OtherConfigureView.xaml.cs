@@ -125,7 +125,7 @@ namespace Peldenor.Configuration.Platinum
             _caseSize = PlatinumUIHelper.GetPackage(parent.HwConfiguration.Package);
             _power = PlatinumUIHelper.GetPower(parent.HwConfiguration.Power);
             _primaryDisplay = PlatinumUIHelper.GetPrimaryDisplay(parent.HwConfiguration.Display);
-            _secondDisplay = parent.HwConfiguration.SecondDisplay == (BoardDisplayMode)BoardDisplayMode.Dual ? "Dual" : "None";
+            _secondDisplay = parent.HwConfiguration.SecondDisplay != MB_DISPLAY_TYPE.NO_DISPLAY ? "Dual" : "None";
             _communications = parent.HwConfiguration.CommunicationConfiguration;
             _baseBoardOutput = parent.HwConfiguration.BaseBoardOutputDisplay;
             _smartOutputVersion = parent.HwConfiguration.SmartOutputVersion;
@@ -151,7 +151,7 @@ namespace Peldenor.Configuration.Platinum
 
         public async Task DoImport()
         {
-            if (this.DeviceVM.Proxy.CommType != Sensor.ConnectionType.ModbusRTU)
+            if (this.DeviceVM.Proxy.CommType != Sensor.ConnectionType.USB)
             {
                 MessageBox.Show("Stop: Please use USB communication to load external configuration", "Stop", MessageBoxButton.OK, MessageBoxImage.Stop);
                 return;
@@ -192,7 +192,7 @@ namespace Peldenor.Configuration.Platinum
                             PercentageStr = DeviceVM.ProgressStatus.ToNoCounterCustomizedString("Importing configurations...");
 
                             // Timeout
-                            if ((DeviceVM.ProgressStatus.Progress < 0) || (DeviceVM.ProgressStatus.UpdateStatusCheckTimeout(TimeoutInMs: 10)))
+                            if ((DeviceVM.ProgressStatus.Progress < 0) || (DeviceVM.ProgressStatus.UpdateStatusCheckTimeout(timeout: 10)))
                             {
                                 DeviceVM.ProgressStatus.Progress = int.MaxValue;
                                 break;
@@ -264,7 +264,7 @@ namespace Peldenor.Configuration.Platinum
                         DeviceVM.ProgressStatus.Progress = 0;
                         try
                         {
-                            this.ImportExport.Export().GetAwaiter();
+                            this.ImportExport.Export();
 
                         }
                         catch (Exception ex)
@@ -284,7 +284,7 @@ namespace Peldenor.Configuration.Platinum
                             PercentageStr = DeviceVM.ProgressStatus.ToNoCounterCustomizedString("Saving configurations...");
 
                             // Timeout
-                            if ((DeviceVM.ProgressStatus.Progress < 0) || (DeviceVM.ProgressStatus.UpdateStatusCheckTimeout(TimeoutInMs: 10)))
+                            if ((DeviceVM.ProgressStatus.Progress < 0) || (DeviceVM.ProgressStatus.UpdateStatusCheckTimeout(timeout: 10)))
                                 break;
                         }
                     });
@@ -313,7 +313,7 @@ namespace Peldenor.Configuration.Platinum
 
         public async Task FactoryReset()
         {
-            if (this.DeviceVM.Proxy.CommType != Sensor.ConnectionType.ModbusRTU)
+            if (this.DeviceVM.Proxy.CommType != Sensor.ConnectionType.USB)
             {
                 MessageBox.Show("Info: Please use USB communication to do factory reset", "Info", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;

@@ -1,4 +1,3 @@
-using Peldenor.Sensor.CommLib.PlatinumLib;
 using Peldenor.UISupport;
 using System.ComponentModel;
 using System.Linq;

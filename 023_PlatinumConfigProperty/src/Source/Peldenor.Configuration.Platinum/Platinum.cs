@@ -81,7 +81,8 @@ namespace Peldenor.Configuration.Platinum
     {
         Disabled = 0,
         Enabled,
-        Remote
+        Remote,
+        None = Disabled
     }
 
     public enum ThermalCoupleType

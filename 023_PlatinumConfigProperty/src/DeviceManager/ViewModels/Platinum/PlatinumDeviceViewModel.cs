@@ -384,7 +384,7 @@ namespace Peldenor.Configuration.Platinum
                 DataBits = 8,
                 CommandTimeout = 500,
                 Parity = Parity.None,
-                StopBits = StopBits.One,
+                StopBits = System.IO.Ports.StopBits.One,
                 EndPointAddress = 1,
                 DeviceAddress = comport
             };

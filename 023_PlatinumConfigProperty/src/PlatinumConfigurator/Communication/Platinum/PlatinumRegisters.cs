@@ -44,12 +44,17 @@ namespace Peldenor.Configuration.Platinum
         DISPLAY_BASE = 584,
         USER_CAL_BASE = 592,
         RAMP_SOAK_BASE = 608,
+        RAMP_SOAK_CONFIGURATION = 608,
+        RAMP_SOAK_PROFILE_NUMBER = 610,
+        RAMP_SOAK_SEGMENT_NUMBER = 611,
+        RAMP_SOAK_TIMER_REMAIN_SECONDS = 626,
 
         // 5.x
         PID_2_OUTPUT = 631,
 
         // 6.x
         INPUT_BASE = 640,
+        TARE_STATE = 642,
 
         // 7.x
         SMARTSENSOR_BASE = 656,
@@ -58,6 +63,10 @@ namespace Peldenor.Configuration.Platinum
         PID_BASE_1 = 672,
         SAFETY_BASE = 704,
         SETPOINT_BASE = 736,
+        SETPOINT_1_CFG = 736,
+        SETPOINT_1 = 738,
+        SETPOINT_2_CFG = 744,
+        SETPOINT_2 = 746,
         Process_4_20 = 768,
         Process_0_24 = 800,
         Process_10 = 832,

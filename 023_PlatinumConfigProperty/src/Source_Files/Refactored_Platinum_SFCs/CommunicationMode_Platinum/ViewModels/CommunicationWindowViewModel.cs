@@ -33,12 +33,8 @@ namespace Peldenor.Configuration.Platinum
                 case Sensor.ConnectionType.USB:
                     ISEthernetComm = false;
                     break;
-                case Sensor.ConnectionType.UDP:
-                    ISUSBComm = false;
-                    break;
-                case Sensor.ConnectionType.Serial:
-                case Sensor.ConnectionType.EthernetTCP:
-                case Sensor.ConnectionType.EthernetUDP:
+                case Sensor.ConnectionType.RS232:
+                case Sensor.ConnectionType.TCP:
                     ISSerialComm = false;
                     break;
             }

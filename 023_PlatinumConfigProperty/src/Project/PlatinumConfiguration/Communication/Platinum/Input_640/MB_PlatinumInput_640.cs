@@ -5,6 +5,7 @@ namespace Peldenor.Configuration.Platinum
     public enum MB_Input_Registers
     {
         INPUT_VALUE = 0, SENSOR_TYPE = 2, TC_TYPE, RTD_WIRE, RTD_ACRV_OHM_TYPE, THERMISTOR_TYPE, PROCESS_RANGE,
-        PROCESS_TYPE, TARE_MODE = 13, RATE_MODE, READING_FILTER
+        PROCESS_TYPE, TARE_MODE = 13, RATE_MODE, READING_FILTER,
+        MB_IN_SENSOR_TARE = 653
     };
 }
