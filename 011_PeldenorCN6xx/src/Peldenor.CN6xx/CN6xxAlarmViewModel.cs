@@ -1,4 +1,4 @@
-using Peldenor.Sensor.Common;
+using Peldenor.Configuration.CN6xx;
 using Peldenor.UISupport;
 
 namespace Peldenor.CN6xx
@@ -38,7 +38,7 @@ namespace Peldenor.CN6xx
 
             currentZoneVM = _dvm.SelectedConfigurationViewModel as CN6xxZonesViewModel;
 
-            if (currentZoneVM?.SelectedAlarmType == CN6xxAlarmType.ALARM_SPLIT_A_B)
+            if (currentZoneVM?.SelectedAlarmType?.Code == CN6xxAlarmType.ALARM_SPLIT_A_B)
             {
                 ushort x;
                 _dvm.Proxy.Read<int, ushort>(CN6xxDef.ZoneBases[_zoneID] + 4, out x);
@@ -76,7 +76,7 @@ namespace Peldenor.CN6xx
         {
             _dvm.Proxy.Write<int, float>(CN6xxDef.ZoneBases[_zoneID] + 2, _alarmSettings.AlarmSetpointLow);
             _dvm.Proxy.Write<int, float>(CN6xxDef.ZoneBases[_zoneID] + 0, _alarmSettings.AlarmSetpointHigh);
-            if (currentZoneVM?.SelectedAlarmType == CN6xxAlarmType.ALARM_SPLIT_A_B)
+            if (currentZoneVM?.SelectedAlarmType?.Code == CN6xxAlarmType.ALARM_SPLIT_A_B)
             {
                 CN6xxHelper.SingleRegisterWrite(_dvm, CN6xxDef.ZoneBases[_zoneID] + 4, (ushort)((AlarmSettings)_alarmSettings).Alarm1.Mode);
                 CN6xxHelper.SingleRegisterWrite(_dvm, CN6xxDef.ZoneBases[_zoneID] + 5, (ushort)(((AlarmSettings)_alarmSettings).Alarm1.Latch ? 1 : 0));

@@ -46,6 +46,7 @@ namespace Peldenor.Configuration.CN6xx
             try
             {
                 Proxy = new CommunicationProxy(ds.CommParams);
+                Proxy.BusAddress = ds.CommParams.EndPointAddress;
                 Proxy.SetEncoder(new ModbusRTUEncoder());
                 Proxy.SetAssembler(new ModbusRTUFrameAssembler());
 
@@ -186,7 +187,7 @@ namespace Peldenor.Configuration.CN6xx
                 bool isChannelEnabled = (ActiveZones & (1 << i)) != 0;
                 if (isChannelEnabled)
                 {
-                    Proxy.Read<CN6xxCurrTempRegisters, float>((CN6xxCurrTempRegisters)((int)CN6xxCurrTempRegisters.CURRENT_TEMP_1 + i * 2), out value);
+                    Proxy.Read<CN6xxCurrTempRegisters, float>((CN6xxCurrTempRegisters)((int)CN6xxCurrTempRegisters.ZONE1 + i * 2), out value);
                 }
                 var name = string.Format("Zone{0}", i + 1);
 
@@ -202,7 +203,7 @@ namespace Peldenor.Configuration.CN6xx
                     case CN6xxSensorTypes.RTD2Wire:
                     case CN6xxSensorTypes.RTD3Wire:
                         channelData.Units = Unit == 0? "°C" : "°F";
-                        channelData.Type = MeasurementTypes.Temp.ToString();
+                        channelData.Type = MeasurementTypes.Temperature.ToString();
                         break;
                     case CN6xxSensorTypes.Current:
                         channelData.Units = "mA";

@@ -133,7 +133,7 @@ namespace Peldenor.Configuration.CN6xx
 
             ReadLoopStatus();
 
-            State = AutoRunLoopStatus(_loopStatus) ? PIDSystemState.Running : PIDSystemState.Loaded;
+            State = AutoRunLoopStatus(_loopStatus) ? PIDSystemState.Control : PIDSystemState.Idle;
          
             IniPIDSegments();
 
@@ -310,9 +310,11 @@ namespace Peldenor.Configuration.CN6xx
         {
             switch (state)
             {
-                case LoopStates.AutotuneRunning:
-                case LoopStates.PIDRunning:
-                case LoopStates.RampSoakRunning:
+                case LoopStates.Autotune_Stage1:
+                case LoopStates.Autotune_Stage2:
+                case LoopStates.Autotune_Stage3:
+                case LoopStates.Standard_Running:
+                case LoopStates.Ramp_Soak_Running:
                     return true;
                 default:
                     return false;

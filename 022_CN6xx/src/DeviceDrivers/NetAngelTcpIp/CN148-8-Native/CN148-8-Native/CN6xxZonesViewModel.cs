@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using Peldenor.Util;
 using Peldenor.UISupport;
-using Peldenor.CommLib;
+using Peldenor.Sensor.CommLib;
 using Peldenor.Logger;
 
 namespace Peldenor.Configuration.CN6xx
