@@ -13,6 +13,7 @@ using System.Security.Policy;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
+using Peldenor.ZWRec;
 
 namespace Peldenor.Configuration.ZWREC
 {
@@ -38,6 +39,13 @@ namespace Peldenor.Configuration.ZWREC
         {
             UILogger = iLog;
             CreateVM(ds);
+        }
+
+        public ZWRECDeviceViewModel(CommunicationProxy proxy, ProtocolType protocolType, Logger.IUILogger iLog)
+            : base(proxy)
+        {
+            UILogger = iLog;
+            CreateVM(new DeviceSettings() { CommParams = proxy.CommunicationParams, Protocol = protocolType });
         }
 
         private void CreateVM(DeviceSettings ds)
@@ -83,6 +91,7 @@ namespace Peldenor.Configuration.ZWREC
         public override bool CreateCommunicationProxy(DeviceSettings ds)
         {
             this.Proxy = new CommunicationProxy(ds.CommParams);
+            this.Proxy.BusAddress = ds.CommParams.EndPointAddress;
 
             if (ds.CommParams is TCPCommParams)
             {
@@ -120,8 +129,8 @@ namespace Peldenor.Configuration.ZWREC
         {
             for (int i = 0; i < 128; i++)
             {
-                if (Proxy.Write(ZWRECModbusRegisters.CONTROL_REGISTER, (ushort)(i + 256)) == ErrorCode.ERROR_NONE &&
-                    Proxy.Read(ZWRECModbusRegisters.CONTROL_REGISTER, out ushort res) == ErrorCode.ERROR_NONE)
+                if (Proxy.Write(ZWRECModbusRegisters.CONTROL_REGISTER, (ushort)(i + 256)) == (int)ProtocolError.ERR_NONE &&
+                    Proxy.Read(ZWRECModbusRegisters.CONTROL_REGISTER, out ushort res) == (int)ProtocolError.ERR_NONE)
                 {
                     if ((res & 0x80) > 0 || (res & 0x200) > 0)
                     {
@@ -186,8 +195,8 @@ namespace Peldenor.Configuration.ZWREC
                 {
                     lock (lockObj)
                     {
-                        if (Proxy.Write(ZWRECModbusRegisters.CONTROL_REGISTER, (ushort)(i + 256)) == ErrorCode.ERROR_NONE &&
-                            Proxy.Read(ZWRECModbusRegisters.CONTROL_REGISTER, out ushort res) == ErrorCode.ERROR_NONE)
+                        if (Proxy.Write(ZWRECModbusRegisters.CONTROL_REGISTER, (ushort)(i + 256)) == (int)ProtocolError.ERR_NONE &&
+                            Proxy.Read(ZWRECModbusRegisters.CONTROL_REGISTER, out ushort res) == (int)ProtocolError.ERR_NONE)
                         {
                             if ((res & 0x80) > 0 || (res & 0x200) > 0)
                             {
@@ -310,7 +319,7 @@ namespace Peldenor.Configuration.ZWREC
                                 byte2,
                                 byte1
                             };
-                            if (Proxy.Write(ZWRECModbusRegisters.MODBUS_REG_ENET_IP_ADDR, bytesAP) == ErrorCode.ERROR_NONE)
+                            if (Proxy.Write(ZWRECModbusRegisters.MODBUS_REG_ENET_IP_ADDR, bytesAP) == (int)ProtocolError.ERR_NONE)
                             {
                                 uint rebootDevice = 0x01;
                                 Proxy.Write(ZWRECModbusRegisters.MODBUS_REG_SYS_ZWREC_RESET, rebootDevice);
@@ -386,7 +395,7 @@ namespace Peldenor.Configuration.ZWREC
                 return false;
 
             ushort rg;
-            return (Proxy.Read(ZWRECModbusRegisters.CONTROL_REGISTER, out rg) == ErrorCode.ERROR_NONE);
+            return (Proxy.Read(ZWRECModbusRegisters.CONTROL_REGISTER, out rg) == (int)ProtocolError.ERR_NONE);
         }
 
         public override bool RefreshDevice()

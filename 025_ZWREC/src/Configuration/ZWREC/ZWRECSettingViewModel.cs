@@ -7,6 +7,7 @@ using System.Windows;
 
 using Peldenor.Sensor.CommLib;
 using Peldenor.UISupport;
+using Peldenor.ZWRec;
 
 namespace Peldenor.Configuration.ZWREC
 {
@@ -226,7 +227,7 @@ namespace Peldenor.Configuration.ZWREC
                     string[] addr = ZIPAddress.Split('.');
                     byte[] nadx;
                     nadx = new byte[4] { byte.Parse(addr[3]), byte.Parse(addr[2]), byte.Parse(addr[1]), byte.Parse(addr[0]) };
-                    ErrorCode err = DeviceVM.Proxy.Write(ZWRECModbusRegisters.MODBUS_REG_ENET_IP_ADDR, nadx);
+                    int err = DeviceVM.Proxy.Write(ZWRECModbusRegisters.MODBUS_REG_ENET_IP_ADDR, nadx);
 
                     addr = NetworkMask.Split('.');
                     nadx = new byte[4] { byte.Parse(addr[3]), byte.Parse(addr[2]), byte.Parse(addr[1]), byte.Parse(addr[0]) };
@@ -242,7 +243,7 @@ namespace Peldenor.Configuration.ZWREC
                         }
                     }
 
-                    if (err == ErrorCode.ERROR_NONE)
+                    if (err == (int)Sensor.ProtocolError.ERR_NONE)
                     {
                         UpdateStatus = "IP Address Changed.  Please wait for the device reboots.\r\nPress the Reconnections button to reconnect the device as needed...";
                         IsBusy = true;
