@@ -96,7 +96,7 @@ namespace Peldenor.Configuration.ZWREC
             if (ds.CommParams is TCPCommParams)
             {
                 this.Proxy.SetEncoder(new ModbusTCPIPEncoder());
-                this.Proxy.SetAssembler(new ModbusRTUFrameAssembler());
+                this.Proxy.SetAssembler(new ModbusTCPFrameAssembler());
             }
             else
             {
