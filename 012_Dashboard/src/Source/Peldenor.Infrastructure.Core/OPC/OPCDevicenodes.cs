@@ -26,8 +26,7 @@ namespace Peldenor.Infrastructure.Core
             }
             else
             {
-                var descripter = DeviceRegistrationHelper.Instance.DeviceDescripters.Values.FirstOrDefault(
-                    o => o.Family == device.Meta.DescriptiveAttr["Family"] && o.Model == device.Meta.DescriptiveAttr["Model"]);
+                var descripter = DeviceRegistrationHelper.Instance.Find(device.Meta.DescriptiveAttr["Family"], device.Meta.DescriptiveAttr["Model"]);
                 if (descripter == null)
                 {
                     throw new NotSupportedException("This device is not support. Please check the family field of the setting and try again.");
