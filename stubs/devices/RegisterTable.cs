@@ -40,8 +40,12 @@ namespace Peldenor.DeviceStandIn
         public List<RegisterEntry> Registers { get; set; } = new List<RegisterEntry>();
         public List<ExceptionRange> Exceptions { get; set; } = new List<ExceptionRange>();
         public List<AsciiEntry> Ascii { get; set; } = new List<AsciiEntry>();
+        public List<Behaviour> Behaviours { get; set; } = new List<Behaviour>();
+        public LayerNTable LayerN { get; set; }
+        public UwtcTable Uwtc { get; set; }
 
-        private Dictionary<int, ushort> _words = new Dictionary<int, ushort>();
+        // Keyed by address; a behaviour may add bits above 16 (indexed copies, bootstrap bank).
+        private Dictionary<long, ushort> _words = new Dictionary<long, ushort>();
         private static readonly Regex Placeholder = new Regex(@"\{reg:([^:}]+)(?::([^}]*))?\}");
 
         public static RegisterTable Load(string path) => Parse(File.ReadAllText(path));
@@ -63,6 +67,7 @@ namespace Peldenor.DeviceStandIn
             lock (this)
             {
                 Unit = t.Unit; Eol = t.Eol; Registers = t.Registers; Exceptions = t.Exceptions; Ascii = t.Ascii; _words = t._words;
+                Behaviours = t.Behaviours; LayerN = t.LayerN; Uwtc = t.Uwtc;
             }
         }
 
@@ -79,7 +84,8 @@ namespace Peldenor.DeviceStandIn
             lock (this)
             {
                 int code = Check(address, words.Length);
-                for (int i = 0; code == 0 && i < words.Length; i++) words[i] = _words[address + i];
+                for (int i = 0; code == 0 && i < words.Length; i++)
+                    words[i] = Behaviours.Any(b => b.Hides(address + i)) ? (ushort)0xFFFF : this[address + i];
                 return code;
             }
         }
@@ -89,9 +95,26 @@ namespace Peldenor.DeviceStandIn
             lock (this)
             {
                 int code = Check(address, words.Length);
-                for (int i = 0; code == 0 && i < words.Length; i++) _words[address + i] = words[i];
-                return code;
+                if (code != 0) return code;
+                var old = new ushort[words.Length];
+                for (int i = 0; i < words.Length; i++) { old[i] = this[address + i]; this[address + i] = words[i]; }
+                foreach (var b in Behaviours) b.Written(this, address, words, old);
+                return 0;
             }
+        }
+
+        /// <summary>A register as the device shows it now (the copy its behaviours select); call under lock.</summary>
+        internal ushort this[int address]
+        {
+            get { ushort v; _words.TryGetValue(Key(address), out v); return v; }
+            set { _words[Key(address)] = value; }
+        }
+
+        private long Key(int address)
+        {
+            long k = address;
+            foreach (var b in Behaviours) k += b.Offset(this, address);
+            return k;
         }
 
         private int Check(int address, int count)
@@ -135,6 +158,13 @@ namespace Peldenor.DeviceStandIn
                         return Encoding.ASCII.GetString(b).TrimEnd('\0');
                 }
             }
+        }
+
+        /// <summary>The words a named entry holds now, high word first.</summary>
+        public ushort[] Words(string name)
+        {
+            var e = Entry(name);
+            lock (this) return Enumerable.Range(Num(e.Address), Size(e)).Select(a => _words[a]).ToArray();
         }
 
         public void Set(string name, object value)
@@ -202,10 +232,13 @@ namespace Peldenor.DeviceStandIn
                     var text = m.Groups[i + 1].Value.Trim();
                     Set(names[i].Groups[1].Value, fmt.StartsWith("X") ? (object)("0x" + text) : text);
                 }
-                return Placeholder.Replace(x.Reply, r => string.Format(CultureInfo.InvariantCulture,
-                    r.Groups[2].Success ? "{0:" + r.Groups[2].Value + "}" : "{0}", Get(r.Groups[1].Value)));
+                return Fill(x.Reply);
             }
             return null;
         }
+
+        /// <summary>The text with each {reg:NAME[:format]} replaced by the register's current value.</summary>
+        public string Fill(string text) => Placeholder.Replace(text, r => string.Format(CultureInfo.InvariantCulture,
+            r.Groups[2].Success ? "{0:" + r.Groups[2].Value + "}" : "{0}", Get(r.Groups[1].Value)));
     }
 }
