@@ -84,14 +84,16 @@ namespace Peldenor.Gateway.Tests
                 peer.SetFloat(0, 50f);
                 peer.SetFloat(2, 5f);
                 var ds = new DeviceService("alarms");
+                ds.Start();
+                WaitFor(() => ds.State, state => state == Peldenor.Infrastructure.Core.ServiceStates.STARTED);
                 var settings = GenericModbus(peer.Port, "alarms");
                 var id = settings.GetDeviceID();
                 ds.AddDevice(id, settings, false);
                 var dev = (Device)ds.Devices[id];
                 try
                 {
-                    dev.SetAlarmDef(new SetAlarmDef { DeviceID = id, Source = "Temp", Channel = "0", AlarmDef = new AlarmDef { AlarmType = AlarmType.Above, ValueHigh = 40 } });
-                    dev.SetAlarmDef(new SetAlarmDef { DeviceID = id, Source = "Level", Channel = "0", AlarmDef = new AlarmDef { AlarmType = AlarmType.Below, ValueLow = 10 } });
+                    Assert.True(dev.SetAlarmDef(new SetAlarmDef { DeviceID = id, Source = "Temp", Channel = "0", AlarmDef = new AlarmDef { AlarmType = AlarmType.Above, ValueHigh = 40 } }));
+                    Assert.True(dev.SetAlarmDef(new SetAlarmDef { DeviceID = id, Source = "Level", Channel = "0", AlarmDef = new AlarmDef { AlarmType = AlarmType.Below, ValueLow = 10 } }));
                     var alarms = WaitFor(() => dev.Alarms.Values.Count(a => a?.AlarmCategory == AlarmCategory.Alarm), n => n == 2);
                     Assert.Equal(2, alarms);
                     Assert.NotEmpty(ds.GetLastAlarms());
@@ -102,6 +104,7 @@ namespace Peldenor.Gateway.Tests
                 finally
                 {
                     ds.DeleteDevice(id);
+                    ds.Stop();
                 }
             }
         }
