@@ -5,9 +5,9 @@ using System.Globalization;
 
 namespace Peldenor.Sensor
 {
-    public class ConvertUtil
+    public static class ConvertUtil
     {
-        public static T ConvertType<T>(Object data)
+        public static T ConvertType<T>(this Object data)
         {
             return (T)Convert.ChangeType(data, typeof(T));
         }

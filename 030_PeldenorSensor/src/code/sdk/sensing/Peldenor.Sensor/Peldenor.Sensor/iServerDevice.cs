@@ -37,10 +37,16 @@ namespace Peldenor.Sensor
             : base(settings, proxy, meta)
         {
             this.Proxy.Encoder.SetModel(settings.Model);
-            Meta.DescriptiveAttr.Add("Family", "iServer");
-            Meta.DescriptiveAttr.Add("Model", settings.Model);
-            Meta.DescriptiveAttr.Add("Firmware", "N/A");
-            Meta.DescriptiveAttr.Add("Hardware", "N/A");
+            Meta.UpdateDescAttr("Family", "iServer");
+            Meta.UpdateDescAttr("Model", settings.Model);
+            Meta.UpdateDescAttr("Firmware", "N/A");
+            Meta.UpdateDescAttr("Hardware", "N/A");
+        }
+
+        public override void SetCommandEncoder()
+        {
+            _commProxy.SetEncoder(new iServerCommandEncoder());
+            _commProxy.Encoder.SetModel(Settings.Model);
         }
 
         public override void ReadDeviceMeta()
