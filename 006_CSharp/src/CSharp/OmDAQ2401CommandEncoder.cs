@@ -8,7 +8,7 @@ namespace Peldenor.OMDaq2401
     {
         public OMDaqCommandEncoder()
         {
-            _protocol = ProtocolType.JSON;
+            _protocol = ProtocolType.OM_DAQ;
         }
 
         public override byte[] Encode<T>(int register, T data, int length = 0, int offset = 0)
