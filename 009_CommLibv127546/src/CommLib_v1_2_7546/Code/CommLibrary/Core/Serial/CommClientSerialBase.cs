@@ -76,6 +76,26 @@ namespace Peldenor.Sensor.CommLib
             }
 
         }
+
+        // Mono's SerialPort never raises DataReceived: poll the port and run the same handler
+        protected void StartReceivePolling()
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+                return;
+            var port = _serialPort;
+            new Thread(() =>
+            {
+                try
+                {
+                    while (port.IsOpen)
+                    {
+                        if (port.BytesToRead > 0) _serialPort_DataReceived(port, null);
+                        else Thread.Sleep(5);
+                    }
+                }
+                catch { }
+            }) { IsBackground = true }.Start();
+        }
         #endregion
 
         public override bool Close()

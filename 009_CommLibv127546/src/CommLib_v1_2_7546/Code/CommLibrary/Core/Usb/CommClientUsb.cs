@@ -22,7 +22,10 @@ namespace Peldenor.Sensor.CommLib
                 _serialPort.ReadTimeout = CommParams.CommandTimeout;
                 _serialPort.WriteTimeout = CommParams.CommandTimeout;
                 if(CommParams.AsyncRead)
+                {
                     _serialPort.DataReceived += new SerialDataReceivedEventHandler(_serialPort_DataReceived);
+                    StartReceivePolling();
+                }
                 IsConnected = true;
                 _waitEvent = new System.Threading.ManualResetEvent(false);
             }
