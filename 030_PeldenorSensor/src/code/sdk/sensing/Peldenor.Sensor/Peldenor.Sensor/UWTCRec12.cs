@@ -42,8 +42,6 @@ namespace Peldenor.Sensor
             _connectedDevicesMeta = new Dictionary<string, Dictionary<string, string>>();
 
             this.LastMeasurements = new Dictionary<string, List<MeasuredValue>>();
-            this.Proxy.CommChannel.FrameAssembler = new UWTCRec12FrameAssembler();
-            this.Proxy.CommChannel.OnDataReceivedEvent += new DataReceived(CommChannel_OnDataReceivedEvent);
         }
 
         protected void HandleReadingLocal(Dictionary<string, List<MeasuredValue>> readings)
@@ -214,6 +212,7 @@ namespace Peldenor.Sensor
             if (Proxy != null && Proxy.CommChannel != null)
             {
                 Proxy.CommChannel.FrameAssembler = new UWTCRec12FrameAssembler();
+                Proxy.CommChannel.OnDataReceivedEvent += new DataReceived(CommChannel_OnDataReceivedEvent);
             }
         }
     }
