@@ -52,7 +52,7 @@ namespace Peldenor.DeviceStandIn
             Table = table;
         }
 
-        /// <summary>Listens on http://127.0.0.1:port/ (a free port when port is 0).</summary>
+        /// <summary>Listens on http://127.0.0.1:port/ and http://localhost:port/ (a free port when port is 0).</summary>
         public void Start(int port)
         {
             if (port == 0)
@@ -64,6 +64,7 @@ namespace Peldenor.DeviceStandIn
             }
             Port = port;
             _http.Prefixes.Add($"http://127.0.0.1:{port}/");
+            _http.Prefixes.Add($"http://localhost:{port}/");
             _http.Start();
             new Thread(() =>
             {
