@@ -1,3 +1,4 @@
+using Peldenor.Configuration.CN6xx;
 using Peldenor.UISupport;
 using System.Windows;
 using System.Windows.Controls;

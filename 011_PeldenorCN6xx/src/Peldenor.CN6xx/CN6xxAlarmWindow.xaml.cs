@@ -3,6 +3,7 @@ using System.Windows.Controls;
 namespace Peldenor.CN6xx
 {
     using System.Windows;
+    using Peldenor.Configuration.CN6xx;
     using Peldenor.UISupport;
 
     /// <summary>

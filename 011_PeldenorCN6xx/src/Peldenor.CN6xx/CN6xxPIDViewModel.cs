@@ -1,4 +1,4 @@
-using Peldenor.Sensor.Common;
+using Peldenor.Configuration.CN6xx;
 using Peldenor.UISupport;
 using System;
 using System.Collections.Generic;

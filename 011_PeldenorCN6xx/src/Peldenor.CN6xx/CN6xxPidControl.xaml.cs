@@ -1,4 +1,5 @@
 using Peldenor.Sensor;
+using Peldenor.Configuration.CN6xx;
 using Peldenor.UISupport;
 using System.Windows;
 using System.Windows.Controls;
