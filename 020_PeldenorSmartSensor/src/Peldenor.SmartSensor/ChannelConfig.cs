@@ -1,4 +1,4 @@
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
 
     public enum Channel1SupportedTypes

@@ -1,7 +1,7 @@
 using Peldenor.UISupport;
 using System.ComponentModel;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     [DisplayName("Function Block Configuration")]
     public class FunctionBlockViewModel : ConfigurableViewModel

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     [DisplayName("Output Configuration")]
     public class OutputConfigureViewModel : ConfigurableViewModel

@@ -3,7 +3,7 @@ using Peldenor.UISupport;
 using System;
 using System.ComponentModel;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     [DisplayName("Parameters Configuration")]
     public class ParametersConfigureViewModel : ConfigurableViewModel

@@ -1,6 +1,6 @@
 using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     /// <summary>
     /// Customized editor for custom collection.

@@ -4,7 +4,7 @@ using Peldenor.Sensor.Utils;
 using Peldenor.UISupport;
 using System;
 
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     /// <summary>
     /// Data Measurement Unit representing both the device's measurement unit and an internal approximated measurement unit internal enumeration
@@ -27,8 +27,8 @@ namespace Peldenor.SmartSensor
         /// <param name="unit"></param>
         public void DeviceMeasurementTypeFromUnit(string unit)
         {
-            MeasurementUnits unitType = MeasurementUtil.GetUnit(unit);
-            MeasurementType = MeasurementUtil.GetType(unitType);
+            string unitType = MeasurementUtil.GetUnit(unit);
+            MeasurementType = Enum.TryParse(MeasurementUtil.GetType(unitType), out MeasurementTypes type) ? type : MeasurementTypes.Unknown;
             SmartSensor_Measurement_Types mType = new SmartSensor_Measurement_Types();
             if (Enum.TryParse(unit, out mType))
             {
@@ -42,7 +42,7 @@ namespace Peldenor.SmartSensor
         public bool Valid
         {
             get { return (!MeasurementType.Equals(MeasurementTypes.Unknown) 
-                && !SmartSensorMeasurementType.Equals(Sensor.SmartSensor.SmartSensor_Measurement_Types._none)); }
+                && !SmartSensorMeasurementType.Equals(Sensor.SmartSensor.SmartSensor_Measurement_Types.NULL_TYPE)); }
         }
 
         /// <summary>

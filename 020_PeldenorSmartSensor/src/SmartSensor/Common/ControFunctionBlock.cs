@@ -1,4 +1,4 @@
-namespace Peldenor.SmartSensor
+namespace Peldenor.Configuration.SmartSensor
 {
     #region uses
 
@@ -16,9 +16,9 @@ namespace Peldenor.SmartSensor
         #endregion
 
         public ControFunctionBlock()
-            :base(SmartSensor_BlockType.invalid, 3)
+            :base(SmartSensor_BlockType.CONTROL, 3)
         {
-            FunctionType = SmartSensor_BlockType.ControlBlock;
+            FunctionType = SmartSensor_BlockType.CONTROL;
         }
 
         /// <summary>
