@@ -30,5 +30,15 @@ namespace Peldenor.Configuration.SmartSensor
             IntPtr hWnd = new WindowInteropHelper(this).Handle;
             SetWindowLong(hWnd, GWL_STYLE, GetWindowLong(hWnd, GWL_STYLE) & ~WS_SYSMENU);
         }
+
+        private void Confirm_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as FwUpdateOptionWindowViewModel)?.Confirm();
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as FwUpdateOptionWindowViewModel)?.Cancel();
+        }
     }
 }
