@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using Peldenor.Configuration.Platinum;
 using Peldenor.UISupport;
 
 namespace Peldenor.Platinum
