@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Peldenor.Configuration.CN6xx;
+using Peldenor.Gateway.Tests;
 using Peldenor.Sensor;
 using Peldenor.Sensor.CommLib;
 using Xunit;
@@ -14,9 +15,9 @@ namespace Peldenor.CN6xxZWREC.Tests
         private static readonly int ProfileBase = CN6xxDef.ProfileBases[Zone]; // 4352
 
         // A CN616A with six zones, thermocouples, zone 2 (index 1) holding a PID loop with a two-segment profile.
-        private static ModbusPeer CN616A()
+        private static DevicePeer CN616A()
         {
-            var peer = new ModbusPeer(rtu: true, unit: 1);
+            var peer = new DevicePeer(rtu: true);
             peer.Registers[(int)CalRegisters.Factory_Model] = (ushort)CN6xxModels.CN616A;
             peer.Registers[(int)CN6xxSystemRegisters.FW_VERISON_HIGH] = 0x0102;
             peer.Registers[(int)CN6xxSystemRegisters.FW_VERSION_LOW] = 0x0304;
@@ -44,7 +45,7 @@ namespace Peldenor.CN6xxZWREC.Tests
             return peer;
         }
 
-        private static CN6xxDeviceViewModel Connect(ModbusPeer peer)
+        private static CN6xxDeviceViewModel Connect(DevicePeer peer)
         {
             var ds = new DeviceSettings
             {

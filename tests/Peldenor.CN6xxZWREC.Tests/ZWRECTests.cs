@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Peldenor.Configuration.ZWREC;
+using Peldenor.Gateway.Tests;
 using Peldenor.Sensor;
 using Peldenor.Sensor.CommLib;
 using Peldenor.ZWRec;
@@ -16,7 +17,8 @@ namespace Peldenor.CN6xxZWREC.Tests
         [Fact]
         public void Receiver_network_settings_and_end_devices_are_read_over_Modbus_TCP()
         {
-            using (var peer = new ModbusPeer(rtu: false))
+            // Writing 0x100 + n to the control register selects end device n; reading it then shows 0x80 when n is paired.
+            using (var peer = new DevicePeer(behaviours: "{kind:'lookup',at:[" + (int)ZWRECModbusRegisters.CONTROL_REGISTER + "],base:256,values:[3,17],hit:128,miss:0}"))
             {
                 peer.Registers[(int)ZWRECModbusRegisters.MODBUS_REG_SYS_MAIN_APP_FW_VER] = 0x0102;
                 peer.Registers[(int)ZWRECModbusRegisters.MODBUS_REG_SYS_MAIN_APP_FW_VER + 1] = 0x0304;
@@ -24,14 +26,6 @@ namespace Peldenor.CN6xxZWREC.Tests
                 SetAddress(peer, ZWRECModbusRegisters.MODBUS_REG_ENET_SUBNET_ADDR, 255, 255, 255, 0);
                 SetAddress(peer, ZWRECModbusRegisters.MODBUS_REG_ENET_GATEWAY_ADDR, 192, 168, 7, 1);
                 peer.Registers[(int)ZWRECModbusRegisters.MODBUS_REG_JENNIC_PANID] = 13106 + 5;
-
-                // Writing 0x100 + n to the control register selects end device n; reading it then shows 0x80 when n is paired.
-                var paired = new[] { 3, 17 };
-                peer.Written = (register, value) =>
-                {
-                    if (register == (int)ZWRECModbusRegisters.CONTROL_REGISTER && value >= 0x100)
-                        peer.Registers[register] = (ushort)(paired.Contains(value - 0x100) ? 0x80 : 0);
-                };
 
                 var ds = new DeviceSettings
                 {
@@ -58,7 +52,7 @@ namespace Peldenor.CN6xxZWREC.Tests
             }
         }
 
-        private static void SetAddress(ModbusPeer peer, ZWRECModbusRegisters register, byte a, byte b, byte c, byte d)
+        private static void SetAddress(DevicePeer peer, ZWRECModbusRegisters register, byte a, byte b, byte c, byte d)
         {
             peer.Registers[(int)register] = (ushort)(a << 8 | b);
             peer.Registers[(int)register + 1] = (ushort)(c << 8 | d);

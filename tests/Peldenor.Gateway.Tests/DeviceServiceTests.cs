@@ -53,7 +53,7 @@ namespace Peldenor.Gateway.Tests
         [Fact]
         public void AddedDeviceIsPolledAndItsReadingsFollowTheDevice()
         {
-            using (var peer = new ModbusTcpPeer())
+            using (var peer = new DevicePeer())
             {
                 peer.SetFloat(0, 21.5f);
                 peer.SetFloat(2, 7f);
@@ -79,7 +79,7 @@ namespace Peldenor.Gateway.Tests
         public void AlarmsFireAboveAndBelowTheirLimitsAndClear()
         {
             PeldenorSFGlobalSettings.Instance.LoadSettings();
-            using (var peer = new ModbusTcpPeer())
+            using (var peer = new DevicePeer())
             {
                 peer.SetFloat(0, 50f);
                 peer.SetFloat(2, 5f);
@@ -112,7 +112,7 @@ namespace Peldenor.Gateway.Tests
         [Fact]
         public void DevicesComeBackInANewDeviceServiceUntilDeleted()
         {
-            using (var peer = new ModbusTcpPeer())
+            using (var peer = new DevicePeer())
             {
                 peer.SetFloat(0, 1f);
                 var settings = GenericModbus(peer.Port, "saved");

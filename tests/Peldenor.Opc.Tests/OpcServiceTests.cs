@@ -32,7 +32,7 @@ namespace Peldenor.Opc.Tests
         /// <summary>
         /// A generic Modbus TCP device (generic.json: a float in registers 0-1) on the peer, polled every second.
         /// </summary>
-        private static string AddDevice(DeviceService ds, ModbusTcpPeer peer, float value)
+        private static string AddDevice(DeviceService ds, DevicePeer peer, float value)
         {
             peer.SetFloat(0, value);
             var settings = new DeviceSettings
@@ -68,7 +68,7 @@ namespace Peldenor.Opc.Tests
             var nodes = opc.Server.NodeManager;
             var root = nodes.Find(ExpandedNodeId.ToNodeId(ObjectIds.PeldenorOPCDevices, opc.Server.NamespaceUris));
             ushort ns = (ushort)opc.Server.NamespaceUris.GetIndex(Namespaces.PeldenorOPC + "/Instance");
-            using (var peer = new ModbusTcpPeer())
+            using (var peer = new DevicePeer())
             {
                 string id = AddDevice(ds, peer, 21.5f);
                 try
@@ -146,7 +146,7 @@ namespace Peldenor.Opc.Tests
             int polls = 0;
             MeasurementHandler polled = (d, m) => polls++;
             ds.OnMeasurementsReceived += polled;
-            using (var peer = new ModbusTcpPeer())
+            using (var peer = new DevicePeer())
             {
                 string id = AddDevice(ds, peer, 21.5f);
                 try

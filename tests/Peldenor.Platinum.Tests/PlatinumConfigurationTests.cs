@@ -1,4 +1,5 @@
 using Peldenor.Configuration.Platinum;
+using Peldenor.Gateway.Tests;
 using Peldenor.Logger;
 using Peldenor.Sensor;
 using Peldenor.Sensor.CommLib;
@@ -14,7 +15,12 @@ namespace Peldenor.Platinum.Tests
     /// </summary>
     public class PlatinumConfigurationTests : IDisposable
     {
-        private readonly PlatinumPeer _peer = new PlatinumPeer();
+        /// <summary>
+        /// A Platinum: register 512 reads 0x1234; ramp/soak registers 612-615 belong to the profile written to 610, and
+        /// 616-623 to that profile's segment written to 611.
+        /// </summary>
+        private readonly DevicePeer _peer = new DevicePeer(registers: "{address:512,value:'0x1234'}",
+            behaviours: "{kind:'indexed',address:612,count:4,by:[610]},{kind:'indexed',address:616,count:8,by:[610,611]}");
         private readonly string _file = Path.Combine(Path.GetTempPath(), "platinum-" + Guid.NewGuid().ToString("N") + ".txt");
 
         private PlatinumDeviceViewModel Connect()

@@ -60,7 +60,7 @@ namespace Peldenor.Services.Tests
             core.CreateService(PeldenorCoreService.DefaultDeviceServiceName, ServiceTypes.DeviceService);
             var ds = core.GetDeviceService();
             var mqtt = new MQTTService("MQTT");
-            var peer = new ModbusTcpPeer();
+            var peer = new DevicePeer();
             var watcher = new MqttClient("127.0.0.1", port);
             string id = null;
             try

@@ -1,4 +1,5 @@
 using Peldenor.Configuration.SmartSensor;
+using Peldenor.Gateway.Tests;
 using Peldenor.Logger;
 using System;
 using System.Collections.Generic;
@@ -31,8 +32,8 @@ namespace Peldenor.SmartSensor.Tests
             string file = Path.Combine(Path.GetTempPath(), "ss-config-" + Guid.NewGuid() + ".json");
             try
             {
-                using (var source = new SmartSensorPeer())
-                using (var target = new SmartSensorPeer())
+                using (var source = ProgramManagerTests.Sensor())
+                using (var target = ProgramManagerTests.Sensor())
                 {
                     var names = new byte[] { (byte)'T', (byte)'a', (byte)'n', (byte)'k' };
                     source.Registers[0xF700] = (ushort)(names[0] << 8 | names[1]);

@@ -1,4 +1,5 @@
 using Peldenor.Configuration.SmartSensor;
+using Peldenor.Gateway.Tests;
 using Peldenor.Logger;
 using Peldenor.Sensor;
 using Peldenor.Sensor.CommLib;
@@ -12,7 +13,13 @@ namespace Peldenor.SmartSensor.Tests
 {
     public class ProgramManagerTests
     {
-        internal static DeviceViewModel Connect(SmartSensorPeer peer)
+        /// <summary>
+        /// A Smart Sensor: writing TRIGGER_REQUESTS (0xF013) sets SYSTEM_STATUS (0xF012) bits EXTRACT_VALID 0x0200,
+        /// DEVICE_READY 0x2000 and POWER_RESET 0x0010, as the device does when it has handled the request.
+        /// </summary>
+        internal static DevicePeer Sensor() => new DevicePeer(behaviours: "{kind:'setbits',at:['0xF013'],target:'0xF012',bits:'0x2210'}");
+
+        internal static DeviceViewModel Connect(DevicePeer peer)
         {
             var proxy = new CommunicationProxy(new TCPCommParams { DeviceAddress = "127.0.0.1", Port = peer.Port, EndPointAddress = 1, CommandTimeout = 3000 });
             proxy.SetEncoder(new ModbusTCPIPEncoder());
@@ -24,7 +31,7 @@ namespace Peldenor.SmartSensor.Tests
         [Fact]
         public void WritesParametersAndBlocksWithEndMarkerAndReadsThemBack()
         {
-            using (var peer = new SmartSensorPeer())
+            using (var peer = Sensor())
             {
                 var dvm = Connect(peer);
                 var pm = ProgramManager.CreateProgramManager(dvm);
@@ -75,7 +82,7 @@ namespace Peldenor.SmartSensor.Tests
         [Fact]
         public void ClearAllBlocksLeavesOnlyTheEndMarkerAndFreeParameters()
         {
-            using (var peer = new SmartSensorPeer())
+            using (var peer = Sensor())
             {
                 var dvm = Connect(peer);
                 var pm = ProgramManager.CreateProgramManager(dvm);

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using Peldenor.DeviceStandIn;
+
+namespace Peldenor.Gateway.Tests
+{
+    /// <summary>
+    /// A Modbus device for the tests on 127.0.0.1: the device stand-in's Modbus peer (stubs/devices) over a table of all
+    /// 65536 registers, each reading 0 until set. Framed as Modbus TCP, or (rtu) as Modbus RTU carried over the socket.
+    /// registers and behaviours are extra entries of the stand-in's table (JSON), e.g. Platinum's indexed profiles.
+    /// </summary>
+    internal sealed class DevicePeer : ModbusPeer, IDisposable
+    {
+        private readonly bool _rtu;
+        private readonly string _json;
+
+        public DevicePeer(bool rtu = false, string registers = "", string behaviours = "") : this(rtu,
+            "{registers:[{address:0,type:'block',length:65536}" + (registers == "" ? "" : "," + registers) + "],behaviours:[" + behaviours + "]}")
+        {
+        }
+
+        private DevicePeer(bool rtu, string json) : base(RegisterTable.Parse(json))
+        {
+            _rtu = rtu;
+            _json = json;
+            Start(0);
+        }
+
+        public DevicePeer Registers => this;
+
+        public ushort this[int register]
+        {
+            get { var w = new ushort[1]; Table.Read(register, w); return w[0]; }
+            set { Table.Write(register, new[] { value }); }
+        }
+
+        public ushort Get(int register) => this[register];
+
+        public uint GetUInt32(int register) => (uint)(this[register] << 16 | this[register + 1]);
+
+        public float GetFloat(int register) => BitConverter.ToSingle(BitConverter.GetBytes(GetUInt32(register)), 0);
+
+        public void SetFloat(int register, float value)
+        {
+            uint u = BitConverter.ToUInt32(BitConverter.GetBytes(value), 0);
+            this[register] = (ushort)(u >> 16);
+            this[register + 1] = (ushort)u;
+        }
+
+        /// <summary>Back to the table the peer started with (a device that lost its settings).</summary>
+        public void Clear()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, _json);
+            Table.Reload(file);
+            File.Delete(file);
+        }
+
+        protected override void Serve(Stream s, bool tcp) => base.Serve(s, tcp && !_rtu);
+
+        public void Dispose() => Stop();
+    }
+}
