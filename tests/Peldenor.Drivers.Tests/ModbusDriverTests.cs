@@ -1,4 +1,5 @@
 using System.Linq;
+using Peldenor.Gateway.Tests;
 using Peldenor.Sensor;
 using Xunit;
 
@@ -9,7 +10,7 @@ namespace Peldenor.Drivers.Tests
         [Fact]
         public void GenericModbusReadsDescriptorRegisterAndReportsException()
         {
-            using (var peer = Peer.ModbusTcp())
+            using (var peer = new DevicePeer())
             {
                 peer.SetFloat(0, 12.5f);
                 peer.SetUInt32(4, 123456);
@@ -20,7 +21,7 @@ namespace Peldenor.Drivers.Tests
                 peer.SetFloat(0, -3.25f);
                 Assert.Equal(-3.25f, Drive.Measure(dev)["Temperature"][0].Value);
                 // A Modbus exception reply is a read error: that channel is left out, the others are still read.
-                peer.ExceptionRegs.Add(0);
+                peer.Table.Exceptions.Add(new Peldenor.DeviceStandIn.ExceptionRange { From = 0, To = 0, Code = 2 });
                 Assert.Equal(2, dev.Read<int, float>(0, out float v));
                 r = Drive.Measure(dev);
                 Assert.False(r.ContainsKey("Temperature"));
@@ -41,7 +42,7 @@ namespace Peldenor.Drivers.Tests
         [Fact]
         public void iServer2ReadsFirmwareProbeNamesUnitsAndValues()
         {
-            using (var peer = Peer.ModbusTcp())
+            using (var peer = new DevicePeer())
             {
                 peer.SetUInt32(114, 0x01020304);
                 peer.Regs[435] = 2;                      // probe 1: two channels
@@ -69,7 +70,7 @@ namespace Peldenor.Drivers.Tests
         [Fact]
         public void OMDaqXLReadsAnalogAndDigitalChannels()
         {
-            using (var peer = Peer.ModbusTcp())
+            using (var peer = new DevicePeer())
             {
                 peer.SetFloat(530, 1.5f);
                 peer.SetFloat(560, 16.5f);
@@ -86,7 +87,7 @@ namespace Peldenor.Drivers.Tests
         [Fact]
         public void PlatinumReadsValuesFirmwareAndWritesSetPoint()
         {
-            using (var peer = Peer.ModbusTcp())
+            using (var peer = new DevicePeer())
             {
                 peer.SetUInt32(514, 0x02010003);
                 peer.SetFloat(528, 75.25f);
@@ -105,7 +106,7 @@ namespace Peldenor.Drivers.Tests
         [Fact]
         public void SmartSensorReadsFirmwareSensorNamesAndValuesOverRtu()
         {
-            using (var peer = Peer.ModbusRtu())
+            using (var peer = new DevicePeer(rtu: true))
             {
                 peer.SetUInt32(0xF002, 0x03230001);
                 peer.Regs[0xF00D] = 0x0200;               // two sensors, no outputs

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Peldenor.DeviceStandIn;
 
 namespace Peldenor.Gateway.Tests
@@ -28,6 +29,8 @@ namespace Peldenor.Gateway.Tests
 
         public DevicePeer Registers => this;
 
+        public DevicePeer Regs => this;
+
         public ushort this[int register]
         {
             get { var w = new ushort[1]; Table.Read(register, w); return w[0]; }
@@ -40,11 +43,20 @@ namespace Peldenor.Gateway.Tests
 
         public float GetFloat(int register) => BitConverter.ToSingle(BitConverter.GetBytes(GetUInt32(register)), 0);
 
-        public void SetFloat(int register, float value)
+        public void SetUInt32(int register, uint value)
         {
-            uint u = BitConverter.ToUInt32(BitConverter.GetBytes(value), 0);
-            this[register] = (ushort)(u >> 16);
-            this[register + 1] = (ushort)u;
+            this[register] = (ushort)(value >> 16);
+            this[register + 1] = (ushort)value;
+        }
+
+        public void SetFloat(int register, float value) => SetUInt32(register, BitConverter.ToUInt32(BitConverter.GetBytes(value), 0));
+
+        /// <summary>ASCII text, two characters a register, padded with zeros to bytes.</summary>
+        public void SetString(int register, string text, int bytes)
+        {
+            var b = new byte[bytes];
+            Encoding.ASCII.GetBytes(text).CopyTo(b, 0);
+            for (int i = 0; i < bytes / 2; i++) this[register + i] = (ushort)(b[2 * i] << 8 | b[2 * i + 1]);
         }
 
         /// <summary>Back to the table the peer started with (a device that lost its settings).</summary>
