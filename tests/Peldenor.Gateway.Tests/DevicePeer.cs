@@ -70,6 +70,8 @@ namespace Peldenor.Gateway.Tests
 
         protected override void Serve(Stream s, bool tcp) => base.Serve(s, tcp && !_rtu);
 
-        public void Dispose() => Stop();
+        // Leaves the peer's connections open (closing them sets the drivers' reconnecting while the test domain unloads,
+        // which can abort Mono) and its listener too: the stand-in stops both at once.
+        public void Dispose() { }
     }
 }
