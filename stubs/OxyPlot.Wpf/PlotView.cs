@@ -1,9 +1,8 @@
-// Stand-in for OxyPlot.Wpf.PlotView: a control showing an OxyPlot.Core PlotModel. It attaches itself to the model
-// (so PlotModel.InvalidatePlot reaches it), updates the model and draws it with OxyPlot's own layout through a WPF
-// drawing context (WpfRenderContext.cs). No tracker, zooming or panning with the mouse.
+// Stand-in for OxyPlot.Wpf.PlotView: a plain control holding an OxyPlot.Core PlotModel. It attaches itself to the
+// model (so PlotModel.InvalidatePlot reaches it) and updates the model; it draws nothing (no renderer, tracker,
+// zooming or panning).
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace OxyPlot.Wpf
 {
@@ -36,7 +35,7 @@ namespace OxyPlot.Wpf
             InvalidatePlot(true);
         }
 
-        /// <summary>Updates the model (its series read their data again when updateData is true) and redraws.</summary>
+        /// <summary>Updates the model (its series read their data again when updateData is true).</summary>
         public void InvalidatePlot(bool updateData = true)
         {
             if (!Dispatcher.CheckAccess())
@@ -50,19 +49,6 @@ namespace OxyPlot.Wpf
                 lock (Model.SyncRoot)
                     model.Update(updateData);
             }
-            InvalidateVisual();
-        }
-
-        protected override void OnRender(DrawingContext drawingContext)
-        {
-            base.OnRender(drawingContext);
-            drawingContext.DrawRectangle(Background ?? Brushes.Transparent, null, new Rect(RenderSize));
-            var model = (IPlotModel)Model;
-            if (model == null || ActualWidth <= 0 || ActualHeight <= 0)
-                return;
-            var context = new WpfRenderContext(drawingContext, VisualTreeHelper.GetDpi(this).PixelsPerDip);
-            lock (Model.SyncRoot)
-                model.Render(context, ClientArea);
         }
 
         public void HideTracker()

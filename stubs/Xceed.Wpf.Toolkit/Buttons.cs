@@ -1,4 +1,4 @@
-// Stand-in for Xceed.Wpf.Toolkit.IconButton and CollectionControlButton (editor buttons of the property grid).
+// Stand-in for Xceed.Wpf.Toolkit.IconButton and CollectionControlButton (buttons used as property grid editors).
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
@@ -9,7 +9,7 @@ namespace Xceed.Wpf.Toolkit
     {
     }
 
-    /// <summary>A button that lists the items of the collection it edits in a small window.</summary>
+    /// <summary>The button the collection editor shows for a collection property (its ItemsSource).</summary>
     public class CollectionControlButton : Button
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
@@ -24,15 +24,6 @@ namespace Xceed.Wpf.Toolkit
         {
             get { return (IEnumerable)GetValue(ItemsSourceProperty); }
             set { SetValue(ItemsSourceProperty, value); }
-        }
-
-        protected override void OnClick()
-        {
-            base.OnClick();
-            var list = new ListBox { ItemsSource = ItemsSource };
-            var window = new Window { Title = "Collection", Content = list, Width = 300, Height = 300,
-                                      Owner = Window.GetWindow(this), WindowStartupLocation = WindowStartupLocation.CenterOwner };
-            window.ShowDialog();
         }
     }
 }
