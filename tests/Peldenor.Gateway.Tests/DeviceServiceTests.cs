@@ -172,5 +172,14 @@ namespace Peldenor.Gateway.Tests
             Assert.Equal(24.5f, readings["0"][0].Value);
             Assert.Equal("%RH", readings["1"][0].Meta.Units);
         }
+
+        [Fact]
+        public void BuiltInGenericModelsCannotBeUnregistered()
+        {
+            var registry = DeviceRegistrationHelper.Instance;
+            Assert.False(registry.UnRegisterNewDevice(new DeviceDescripter { Model = "modbus" }));
+            Assert.NotNull(registry.Find("generic", "modbus"));
+            Assert.Empty(registry.GetCustomDevices());
+        }
     }
 }
