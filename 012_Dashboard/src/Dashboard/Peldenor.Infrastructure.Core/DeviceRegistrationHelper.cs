@@ -176,6 +176,10 @@ namespace Peldenor.Infrastructure.Core
             {
                 device.RegisterDescripters = new List<RegisterDescripter>();
             }
+            if (device.DescriptiveAttr == null)
+            {
+                device.DescriptiveAttr = new Dictionary<string, string>();
+            }
             provider.DeviceDescripters.RemoveAll(o => o.Model == device.Model);
             provider.AddDeviceRegisters(device);
             provider.SaveDeviceRegisters();
