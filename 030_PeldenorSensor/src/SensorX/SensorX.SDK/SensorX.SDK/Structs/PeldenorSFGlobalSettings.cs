@@ -102,6 +102,15 @@ namespace Peldenor.Sensor
             {
                 settings.UnitSelections.Add(option.MeasurementType, option.SelectedUnit);
             }
+            //the types drivers report with no unit conversion (registers of no measurement type, the passive device's
+            //"Unknow", the Platinum and iTH "System.Single") need a selection too
+            foreach (var type in new List<string>(Enum.GetNames(typeof(MeasurementTypes))) { "Unknow", "System.Single" })
+            {
+                if (!settings.UnitSelections.ContainsKey(type))
+                {
+                    settings.UnitSelections.Add(type, MeasurementTypes.Unknown.ToString());
+                }
+            }
             if (settings.DisplaySettings==null)
             {
                 settings.DisplaySettings = new DisplaySettings();
