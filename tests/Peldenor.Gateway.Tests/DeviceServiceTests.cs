@@ -174,6 +174,39 @@ namespace Peldenor.Gateway.Tests
         }
 
         [Fact]
+        public void PassiveDeviceReloadsFromItsSavedFileAndIsDeleted()
+        {
+            const string id = "AA-BB-CC-00-00-09";
+            GlobalParameters.Instance.PassiveReceiverPort = GatewayStartTests.FreePort().ToString();
+            var first = new DeviceService("wifi");
+            first.Start();
+            WaitFor(() => first.State, state => state == Peldenor.Infrastructure.Core.ServiceStates.STARTED);
+            using (var udp = new UdpClient(0))
+            {
+                var to = new IPEndPoint(IPAddress.Loopback, first.Settings.DataReceiverSettings.Port);
+                foreach (var line in new[] { "1;AA:BB:CC:00:00:09;status;END;deviceid:wifi9\r\n", "7;AA:BB:CC:00:00:09;deviceid:wifi9;+21.5 C\r\n" })
+                {
+                    udp.Send(Encoding.ASCII.GetBytes(line), line.Length, to);
+                }
+            }
+            Assert.True(WaitFor(() => first.Devices.ContainsKey(id), found => found));
+            // an alarm limit saves the passive device to devices/<name>.json
+            Assert.True(((Device)first.Devices[id]).SetAlarmDef(new SetAlarmDef { DeviceID = id, Source = "0", Channel = "0", AlarmDef = new AlarmDef { AlarmType = AlarmType.Above, ValueHigh = 40 } }));
+            var file = Path.Combine(EnvUtil.GetCurrentExePath(), "devices", "wifi9.json");
+            Assert.True(File.Exists(file));
+
+            GlobalParameters.Instance.PassiveReceiverPort = GatewayStartTests.FreePort().ToString();
+            var second = new DeviceService("wifi2");
+            second.Start();
+            Assert.True(WaitFor(() => second.Devices.ContainsKey(id), found => found));
+            first.DeleteDevice(id);
+            Assert.False(first.Devices.ContainsKey(id));
+            Assert.False(File.Exists(file));
+            first.Stop();
+            second.Stop();
+        }
+
+        [Fact]
         public void BuiltInGenericModelsCannotBeUnregistered()
         {
             var registry = DeviceRegistrationHelper.Instance;

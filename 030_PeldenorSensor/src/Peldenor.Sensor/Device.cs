@@ -288,6 +288,7 @@ namespace Peldenor.Sensor
             if (ConnectedDevices.ContainsKey(deviceID) == false)
             {
                 dev = new PassiveDevice();
+                dev.Settings.CommParams.DeviceAddress = deviceID;
                 dev.SetDeviceState(DeviceStatus.Active);
                 dev.Proxy = new CommunicationProxy { CommChannel = _comChannel, Encoder = _encoder };
                 if (SavedDeviceAlarmSettings.ContainsKey(deviceID))
