@@ -194,7 +194,7 @@ namespace Peldenor.Sensor
         public virtual bool Save()
         {
             string path = EnvUtil.GetCurrentExePath();
-            path        = Path.Combine(path, "devices", GetDeviceID() + ".json");
+            path        = Path.Combine(path, "devices", Path.GetFileName(GetDeviceID()) + ".json");
             return Save(path);
         }
 

@@ -420,7 +420,7 @@ namespace Peldenor.Infrastructure.Core
             if (saveSettings)
             {
                 var exePath = EnvUtil.GetCurrentExePath();
-                exePath = Path.Combine(exePath, "devices", settings.GetDeviceID() + ".json");
+                exePath = Path.Combine(exePath, "devices", Path.GetFileName(settings.GetDeviceID()) + ".json");
                 JsonUtil.SaveToJsonFile<DeviceSettings>(settings, exePath);
             }
 
@@ -660,7 +660,7 @@ namespace Peldenor.Infrastructure.Core
             }
             else
             {
-                exePath = Path.Combine(exePath, "devices", device.ID + ".json");
+                exePath = Path.Combine(exePath, "devices", Path.GetFileName(device.ID) + ".json");
             }
 
             try
