@@ -1,11 +1,15 @@
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Peldenor.Infrastructure.Core;
 using Peldenor.Infrastructure.ServiceManager;
 using Peldenor.LicensePack;
+using Peldenor.Sensor;
+using Peldenor.Sensor.Utils;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -53,6 +57,37 @@ namespace Peldenor.Gateway.Tests
             finally
             {
                 host.Stop();
+            }
+        }
+
+        [Fact]
+        public void PushSettingsKeepTheDeviceServiceAtTheNextStart()
+        {
+            var core = PeldenorCoreService.Instance;
+            var port = FreePort();
+            Assert.True(new DeviceService("push").SetDataReceiverSetttings(new PassiveDataReceiverSettings { Port = port }));
+            try
+            {
+                Assert.True(core.CreateService("restarted", ServiceTypes.DeviceService).Result);
+                core.StartService("restarted");
+                using (var udp = new UdpClient(0))
+                {
+                    udp.Client.ReceiveTimeout = 500;
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    var reply = "";
+                    for (int i = 0; i < 10 && reply == ""; i++)
+                    {
+                        udp.Send(Encoding.ASCII.GetBytes("WW-ED server\r\n"), 14, new IPEndPoint(IPAddress.Loopback, port));
+                        try { reply = Encoding.ASCII.GetString(udp.Receive(ref from)); } catch (SocketException) { }
+                    }
+                    Assert.Contains("serverport=" + port, reply);
+                }
+            }
+            finally
+            {
+                core.DeleteService("restarted");
+                File.Delete(GlobalParameters.FilePath);
+                File.Delete(Path.Combine(EnvUtil.GetCurrentExePath(), "deviceservice.json"));
             }
         }
 

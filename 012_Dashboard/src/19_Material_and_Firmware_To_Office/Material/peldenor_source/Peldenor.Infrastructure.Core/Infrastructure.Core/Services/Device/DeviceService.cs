@@ -1068,7 +1068,7 @@ namespace Peldenor.Infrastructure.Core
             {
                 Settings.DataReceiverSettings = request;
 
-                GlobalParameters.Instance.PassiveReceiverProtocol = Settings.DataReceiverSettings.Protocol.ToString();
+                GlobalParameters.Instance.PassiveReceiverProtocol = Settings.DataReceiverSettings.Type.ToString();
                 GlobalParameters.Instance.PassiveReceiverPort = Settings.DataReceiverSettings.Port.ToString();
 
                 GlobalParameters.Instance.Save();
