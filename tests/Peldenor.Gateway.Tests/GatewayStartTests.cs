@@ -50,6 +50,7 @@ namespace Peldenor.Gateway.Tests
                 {
                     var info = client.GetStringAsync(gp.GatewayURL + "ZalvatiaService/SystemInfo/0").Result;
                     Assert.Contains("memoryUsage", info);
+                    Assert.Equal(HttpStatusCode.BadRequest, client.GetAsync(gp.ServicesURL + "Service/Create?name=X&type=Bogus").Result.StatusCode);
                     var services = client.GetStringAsync(gp.ServicesURL + "Service/GetServices").Result;
                     Assert.Equal("[\"DeviceService\"]", services);
                 }

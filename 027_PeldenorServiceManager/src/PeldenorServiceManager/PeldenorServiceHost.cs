@@ -1,5 +1,10 @@
 using System;
+using System.Net;
+using System.Runtime.Serialization.Json;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
 using System.ServiceProcess;
 using Microsoft.Owin.Hosting;
@@ -56,7 +61,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             PeldenorLogger.Instance.Info("Firmware update API listening on " + firmwareURL);
 
             _servicesHost = new WebServiceHost(core, new Uri(GlobalParameters.Instance.ServicesURL));
-            _servicesHost.AddServiceEndpoint(typeof(IServicesManager), new WebHttpBinding(), "");
+            _servicesHost.AddServiceEndpoint(typeof(IServicesManager), new WebHttpBinding(), "").Behaviors.Add(new BadRequestForFaults());
             _servicesHost.Open();
             PeldenorLogger.Instance.Info("Services manager listening on " + GlobalParameters.Instance.ServicesURL);
         }
@@ -71,6 +76,30 @@ namespace Peldenor.Infrastructure.ServiceManager
                 PeldenorCoreService.Instance.StopService(name);
             }
             PeldenorLogger.Instance.Info("Peldenor Enterprise Gateway stopped.");
+        }
+
+        /// <summary>
+        /// Refuses a request the services manager can't take (e.g. Service/Create with an unknown type) with 400 and the reason:
+        /// Mono can't write the SOAP fault WCF makes for it on a web endpoint, and the process ends on that.
+        /// </summary>
+        private class BadRequestForFaults : IEndpointBehavior, IErrorHandler
+        {
+            public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+            {
+                fault = Message.CreateMessage(version, null, new PeldenorServiceResult { Result = false, Reason = error.Message }, new DataContractJsonSerializer(typeof(PeldenorServiceResult)));
+                fault.Properties[WebBodyFormatMessageProperty.Name] = new WebBodyFormatMessageProperty(WebContentFormat.Json);
+                fault.Properties[HttpResponseMessageProperty.Name] = new HttpResponseMessageProperty { StatusCode = HttpStatusCode.BadRequest, Headers = { { HttpResponseHeader.ContentType, "application/json; charset=utf-8" } } };
+            }
+
+            public bool HandleError(Exception error) { return false; }
+
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher) { endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(this); }
+
+            public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime) { }
+
+            public void Validate(ServiceEndpoint endpoint) { }
         }
     }
 }
