@@ -108,6 +108,22 @@ namespace Peldenor.Gateway.Tests
         }
 
         [Fact]
+        public void AMadeUpLicenceIsRefusedWithTheRegistrationsReason()
+        {
+            var file = Path.Combine(EnvUtil.GetCurrentExePath(), "license.lic");
+            File.WriteAllText(file, "made-up");
+            try
+            {
+                PeldenorCoreService.Instance.LoadLicense();
+                Assert.Equal(PeldenorLicenseManager.InvalidLicenseErrorMessage, PeldenorCoreService.Instance.LicenseMessage);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void ServicesManagerCreatesReportsAndDeletesAService()
         {
             IServicesManager manager = PeldenorCoreService.Instance;

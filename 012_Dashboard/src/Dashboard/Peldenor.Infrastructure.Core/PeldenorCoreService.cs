@@ -82,12 +82,14 @@ namespace Peldenor.Infrastructure.Core
         {
             var input = Path.Combine(EnvUtil.GetCurrentExePath(), "license.lic");
             var manager = new PeldenorLicenseManager(new PeldenorDesktopLicenseStoreManager(input));
-            HostID = PeldenorLicenseManager.GetAllMacAddress().FirstOrDefault();
+            HostID = PeldenorLicenseManager.GetAllMacAddress().FirstOrDefault(mac => !string.IsNullOrEmpty(mac));
+            LicenseResult registration = null;
             try
             {
                 if (File.Exists(input))
                 {
-                    LicenseMessage = manager.RegisterLicense().Message;
+                    registration = manager.RegisterLicense();
+                    LicenseMessage = registration.Message;
                 }
                 _license = manager.ValidateAndReturnLicenseInfo(SoftwareName, SoftwareVersion);
                 LicenceEdition = _license.LicType.ToString();
@@ -98,7 +100,7 @@ namespace Peldenor.Infrastructure.Core
             {
                 _license = null;
                 LicenceEdition = "None";
-                LicenseMessage = ex.Message;
+                LicenseMessage = registration?.MessageType == ENUM_MessageType.Error ? registration.Message : ex.Message;
                 IsTrialExpired = ex.Message.StartsWith("Trial license expired");
                 TrialRemains = 0;
             }
