@@ -112,6 +112,7 @@ namespace Peldenor.Infrastructure.Core
         public bool ValidateLicense(PeldenorLicense.ENUM_LicenseEdition edition)
         {
             return _license != null && !IsTrialExpired
+                && (_license.LicType != PeldenorLicense.ENUM_LicenseEdition.Basic || DateTime.Now <= _license.ExpirationDate)
                 && (_license.LicType == edition
                     || _license.LicType == PeldenorLicense.ENUM_LicenseEdition.Enterprise
                     || _license.LicType == PeldenorLicense.ENUM_LicenseEdition.Basic);
