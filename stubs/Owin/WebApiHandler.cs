@@ -25,8 +25,7 @@ namespace Owin
             HttpListenerRequest req = context.Request;
             using (var request = new HttpRequestMessage(new HttpMethod(req.HttpMethod), req.Url))
             {
-                if (req.HasEntityBody)
-                    request.Content = new StreamContent(req.InputStream);
+                request.Content = new StreamContent(req.InputStream);
                 foreach (string name in req.Headers.AllKeys)
                 {
                     if (!request.Headers.TryAddWithoutValidation(name, req.Headers[name]) && request.Content != null)
