@@ -4,6 +4,7 @@ using Peldenor.UISupport;
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace Peldenor.DeviceManager.Tests
@@ -29,8 +30,64 @@ namespace Peldenor.DeviceManager.Tests
         public ChildOnlyDeviceViewModel(DeviceViewModel parent, IUILogger iLog) : base(parent) { }
     }
 
+    /// <summary>
+    /// Runs in a domain based in the Device Manager's bin folder, as the exe does: loads the plug-ins the build placed in
+    /// RegisteredDevices and the types of each assembly they reference (those of the .NET Framework aside); returns the
+    /// models and the load errors.
+    /// </summary>
+    public class PluginFolderLoader : MarshalByRefObject
+    {
+        private static readonly string[] frameworkKeys = { "B7-7A-5C-56-19-34-E0-89", "31-BF-38-56-AD-36-4E-35", "B0-3F-5F-7F-11-D5-0A-3A" };
+
+        public string[] LoadPlugins()
+        {
+            var helper = new DeviceRegisterHelper();
+            helper.PrepareDeviceLibrary().Wait();
+            var lines = helper.AllDevices.Select(def => def.Model).ToList();
+            var references = helper.AllDevices.SelectMany(def => def.Assembly.GetReferencedAssemblies())
+                                   .Where(r => !frameworkKeys.Contains(BitConverter.ToString(r.GetPublicKeyToken() ?? new byte[0])));
+            foreach (var reference in references)
+            {
+                try
+                {
+                    Assembly.Load(reference).GetTypes();
+                }
+                catch (ReflectionTypeLoadException)
+                {
+                    // Loaded; some of its types derive from WPF types, which Mono does not have.
+                }
+                catch (Exception ex)
+                {
+                    lines.Add("load error: " + ex.Message);
+                }
+            }
+            // The run modes the Platinum status panel's converter parses.
+            lines.Add(Type.GetType("Peldenor.Platinum.Run_Modes, Peldenor.Platinum")?.FullName);
+            return lines.ToArray();
+        }
+    }
+
     public class DeviceRegisterHelperTests
     {
+        [Fact]
+        public void The_plugins_the_build_placed_load_with_their_references()
+        {
+            var tests = typeof(PluginFolderLoader).Assembly.Location;
+            var bin = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(tests), "../../../../build/Peldenor.DeviceManager/bin/Debug"));
+            // This assembly alone in a folder of its own, so that the domain takes the Device Manager's assemblies from its bin.
+            var copy = Path.Combine(Path.GetTempPath(), "dm-" + Guid.NewGuid().ToString("N"), Path.GetFileName(tests));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(tests, copy);
+            var domain = AppDomain.CreateDomain("DeviceManager", null, new AppDomainSetup { ApplicationBase = bin });
+            var loader = (PluginFolderLoader)domain.CreateInstanceFromAndUnwrap(copy, typeof(PluginFolderLoader).FullName);
+
+            var lines = loader.LoadPlugins();
+            Directory.Delete(Path.GetDirectoryName(copy), true);
+
+            Assert.Superset(new[] { "Platinum", "SmartSensor", "CN6xx", "ZWREC", "Peldenor.Platinum.Run_Modes" }.ToHashSet(), lines.ToHashSet());
+            Assert.DoesNotContain(lines, line => line?.StartsWith("load error") == true);
+        }
+
         [Fact]
         public void RegisterNewDevice_takes_the_device_view_model_type_of_the_plugin()
         {

@@ -195,9 +195,21 @@ namespace Peldenor.DeviceManager
                 types = ex.Types.Where(t => t != null).ToArray();
             }
 
-            return types.Where(t => t.IsClass && !t.IsAbstract && typeof(DeviceViewModel).IsAssignableFrom(t)
-                                    && t.GetConstructor(new[] { typeof(DeviceSettings), typeof(IUILogger) }) != null)
-                        .ToList();
+            return types.Where(t => IsDeviceViewModel(t)).ToList();
+        }
+
+        private static bool IsDeviceViewModel(Type t)
+        {
+            try
+            {
+                return t.IsClass && !t.IsAbstract && typeof(DeviceViewModel).IsAssignableFrom(t)
+                       && t.GetConstructor(new[] { typeof(DeviceSettings), typeof(IUILogger) }) != null;
+            }
+            catch (TypeLoadException)
+            {
+                // A type whose fields cannot load here (Mono reports it only when the type is used) is skipped too.
+                return false;
+            }
         }
 
         private static string ModelName(Type type)
