@@ -69,6 +69,17 @@ namespace Peldenor.DeviceManager
         private static DeviceRegisterHelper _instance;
         private readonly object _lock = new object();
 
+        static DeviceRegisterHelper()
+        {
+            // Names of types in the plug-ins (the property grid's [Editor] types, Type.GetType) are resolved in the load
+            // context, which does not see what LoadFrom loaded from RegisteredDevices: give it the loaded plug-in.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            {
+                var name = new AssemblyName(args.Name).Name;
+                return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(qq => qq.GetName().Name == name);
+            };
+        }
+
         public static DeviceRegisterHelper Instance
         {
             get
