@@ -4,7 +4,9 @@ using Peldenor.Logger;
 using Peldenor.Sensor;
 using Peldenor.Sensor.CommLib;
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using Xunit;
 
@@ -99,6 +101,46 @@ namespace Peldenor.Platinum.Tests
             Assert.Equal(1, _peer[673]);
             Assert.Equal(0.5f, _peer.GetFloat(678));
             Assert.Equal(1, _peer[2048]);
+        }
+
+        [Fact]
+        public void SerialConnectionTalksToTheBusAddress()
+        {
+            // Mono's SerialPort opens a pty only with the device stand-in's ptyshim.so preloaded: without it, this test
+            // runs again in a process that has it.
+            var shim = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(PlatinumConfigurationTests).Assembly.Location), "../../../../stubs/devices/bin/Debug/ptyshim.so"));
+            if (Environment.GetEnvironmentVariable("LD_PRELOAD") != shim)
+            {
+                var run = new ProcessStartInfo("mono", $"\"{Environment.GetCommandLineArgs()[0]}\" \"{typeof(PlatinumConfigurationTests).Assembly.Location}\" -noshadow -method {GetType().FullName}.{nameof(SerialConnectionTalksToTheBusAddress)}")
+                { UseShellExecute = false, RedirectStandardOutput = true };
+                run.EnvironmentVariables["LD_PRELOAD"] = shim;
+                using (var p = Process.Start(run))
+                {
+                    var output = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
+                    Assert.True(p.ExitCode == 0 && output.Contains("Failed: 0"), output);
+                }
+                return;
+            }
+
+            // A Platinum at Modbus address 1 (the stand-in's unit) on the other end of a pty.
+            _peer.StartPty(Path.Combine(Path.GetTempPath(), "platinum-" + Guid.NewGuid().ToString("N")));
+            var settings = new DeviceSettings
+            {
+                CommParams = new SerialCommParams { DeviceAddress = _peer.PtyPath, BaudRate = 115200, DataBits = 8, Parity = Parity.None, StopBits = System.IO.Ports.StopBits.One, CommandTimeout = 1000, EndPointAddress = 1 }
+            };
+            var dvm = new PlatinumDeviceViewModel(settings, null);
+            try
+            {
+                ushort id;
+                Assert.Equal(0, dvm.Proxy.Read(PlatinumRegisters.DEVICE_ID, out id));
+                Assert.Equal(0x1234, id);
+            }
+            finally
+            {
+                dvm.Dispose();
+                _peer.Stop();
+            }
         }
 
         public void Dispose()

@@ -66,6 +66,7 @@ namespace Peldenor.Configuration.Platinum
                 Proxy = new CommunicationProxy(ds.CommParams as SerialCommParams);
                 Proxy.SetEncoder(new ModbusRTUEncoder());
                 Proxy.SetAssembler(new ModbusRTUFrameAssembler());
+                Proxy.BusAddress = ds.CommParams.EndPointAddress;
             }
             else
             {
