@@ -89,6 +89,33 @@ namespace Peldenor.DeviceManager.Tests
         }
 
         [Fact]
+        public void The_workspace_plots_the_data_an_extraction_read()
+        {
+            var dvm = new TestMeterDeviceViewModel(new DeviceSettings(), null);
+            DataViewModel.Instance.SetDeviceViewModel(dvm);
+            DataViewModel.Instance.RefreshHistoricPlot();
+            Assert.Null(DataViewModel.Instance.HistoricPlot);
+
+            // What the Smart Sensor's extraction does as it reads the log records, while the workspace refreshes.
+            var start = new DateTime(2024, 5, 1, 12, 0, 0);
+            dvm.DeviceHistoricData.Add(new DataCollection { Name = "CO2" });
+            dvm.DeviceHistoricData.Add(new DataCollection { Name = "Temperature" });
+            DataExtractViewModel.Instance.SetDataPoint(dvm.DeviceHistoricData, "CO2", 400, start);
+            DataExtractViewModel.Instance.SetDataPoint(dvm.DeviceHistoricData, "Temperature", 21.5, start);
+            DataViewModel.Instance.RefreshHistoricPlot();
+            DataExtractViewModel.Instance.SetDataPoint(dvm.DeviceHistoricData, "CO2", 650, start.AddMinutes(1));
+            DataExtractViewModel.Instance.PreparedAnnotation(dvm.DeviceHistoricData, 800000000, "POWER_UP", 2, 0);
+            DataViewModel.Instance.RefreshHistoricPlot();
+
+            var plot = DataViewModel.Instance.HistoricPlot;
+            Assert.Equal(new[] { 2, 1 }, plot.PM.Series.Cast<OxyPlot.Series.LineSeries>().Select(ss => ss.Points.Count));
+            Assert.Equal(2, plot.PM.Annotations.Count);
+            Assert.Equal(21.5, plot.YMin);
+            Assert.Equal(650, plot.YMax);
+            DataViewModel.Instance.SetDeviceViewModel(null);
+        }
+
+        [Fact]
         public void RegisterNewDevice_takes_the_device_view_model_type_of_the_plugin()
         {
             var helper = new DeviceRegisterHelper();

@@ -1,6 +1,11 @@
+using OxyPlot;
+using OxyPlot.Annotations;
+using OxyPlot.Axes;
+using OxyPlot.Series;
 using Peldenor.Sensor;
 using Peldenor.UISupport;
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -16,7 +21,8 @@ namespace Peldenor.DeviceManager
     }
 
     /// <summary>
-    /// The data-log extraction of the selected device: its extraction options and the running extraction.
+    /// The data-log extraction of the selected device: its extraction options, the running extraction and the plot of
+    /// the data extracted (DeviceHistoricData).
     /// </summary>
     public class DataViewModel : ViewModel
     {
@@ -24,6 +30,8 @@ namespace Peldenor.DeviceManager
         private DeviceViewModel _device;
         private DataExtractViewModel _extractViewModel;
         private CancellationTokenSource _extractToken;
+        private MyPlotModel _historicPlot;
+        private int _plottedPoints;
 
         public static DataViewModel Instance
         {
@@ -46,6 +54,15 @@ namespace Peldenor.DeviceManager
             set { SetProperty(ref _extractViewModel, value); }
         }
 
+        /// <summary>
+        /// The extracted data of the selected device, a line per channel with the log's events (null until it has some).
+        /// </summary>
+        public MyPlotModel HistoricPlot
+        {
+            get { return _historicPlot; }
+            set { SetProperty(ref _historicPlot, value); }
+        }
+
         public bool IsExtracting
         {
             get { return _extractToken != null; }
@@ -59,6 +76,42 @@ namespace Peldenor.DeviceManager
             StopExtract();
             _device = dvm;
             ExtractViewModel = dvm != null && dvm.SupportDataExtract ? dvm.GetDeviceDataExtractViewMode(StartExtract) : null;
+            _plottedPoints = 0;
+            HistoricPlot = null;
+        }
+
+        /// <summary>
+        /// Plots the device's extracted data again when it has changed (the workspace calls it on every refresh, as an
+        /// extraction fills DeviceHistoricData in the background).
+        /// </summary>
+        public void RefreshHistoricPlot()
+        {
+            var data = _device?.DeviceHistoricData?.ToList();
+            int points = data?.Sum(qq => qq.Points.Count + qq.Annotations.Count) ?? 0;
+            if (points == _plottedPoints)
+                return;
+            _plottedPoints = points;
+            if (points == 0)
+            {
+                HistoricPlot = null;
+                return;
+            }
+
+            var pm = new PlotModel();
+            pm.Axes.Add(new DateTimeAxis { Position = AxisPosition.Bottom });
+            pm.Axes.Add(new LinearAxis { Position = AxisPosition.Left });
+            foreach (var collection in data)
+            {
+                var series = new LineSeries { Title = collection.Name };
+                lock (collection)
+                {
+                    series.Points.AddRange(collection.Points);
+                    foreach (var a in collection.Annotations)
+                        pm.Annotations.Add(new PointAnnotation { X = a.X, Y = a.Y, Shape = a.Shape, StrokeThickness = a.StrokeThickness, Fill = a.Fill, ToolTip = a.ToolTip });
+                }
+                pm.Series.Add(series);
+            }
+            HistoricPlot = new MyPlotModel(pm) { YMin = data.Min(qq => qq.MinValue), YMax = data.Max(qq => qq.MaxValue) };
         }
 
         /// <summary>

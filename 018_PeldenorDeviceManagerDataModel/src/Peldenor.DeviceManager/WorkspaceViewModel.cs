@@ -389,6 +389,7 @@ namespace Peldenor.DeviceManager
                         SelectedDeviceViewModel.RefreshData();
                         UpdateSelectedDeviceViewModelContextMenu();
                         RefreshDeviceModeDual();
+                        ChartsViewModel.RefreshHistoricPlot();
                     }
 
                     _isRefreshing = false;
