@@ -69,6 +69,17 @@ namespace Peldenor.DeviceManager
         private static DeviceRegisterHelper _instance;
         private readonly object _lock = new object();
 
+        static DeviceRegisterHelper()
+        {
+            // Names of types in the plug-ins (the property grid's [Editor] types, Type.GetType) are resolved in the load
+            // context, which does not see what LoadFrom loaded from RegisteredDevices: give it the loaded plug-in.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            {
+                var name = new AssemblyName(args.Name).Name;
+                return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(qq => qq.GetName().Name == name);
+            };
+        }
+
         public static DeviceRegisterHelper Instance
         {
             get
@@ -195,9 +206,21 @@ namespace Peldenor.DeviceManager
                 types = ex.Types.Where(t => t != null).ToArray();
             }
 
-            return types.Where(t => t.IsClass && !t.IsAbstract && typeof(DeviceViewModel).IsAssignableFrom(t)
-                                    && t.GetConstructor(new[] { typeof(DeviceSettings), typeof(IUILogger) }) != null)
-                        .ToList();
+            return types.Where(t => IsDeviceViewModel(t)).ToList();
+        }
+
+        private static bool IsDeviceViewModel(Type t)
+        {
+            try
+            {
+                return t.IsClass && !t.IsAbstract && typeof(DeviceViewModel).IsAssignableFrom(t)
+                       && t.GetConstructor(new[] { typeof(DeviceSettings), typeof(IUILogger) }) != null;
+            }
+            catch (TypeLoadException)
+            {
+                // A type whose fields cannot load here (Mono reports it only when the type is used) is skipped too.
+                return false;
+            }
         }
 
         private static string ModelName(Type type)
