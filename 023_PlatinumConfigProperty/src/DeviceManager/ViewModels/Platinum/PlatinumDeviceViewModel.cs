@@ -392,6 +392,7 @@ namespace Peldenor.Configuration.Platinum
             Proxy = new CommunicationProxy(serialParams);
             Proxy.SetEncoder(new ModbusRTUEncoder());
             Proxy.SetAssembler(new ModbusRTUFrameAssembler());
+            Proxy.BusAddress = serialParams.EndPointAddress;
 
         }
 
