@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using MongoDB.Bson;
@@ -8,19 +7,11 @@ using MongoDB.Bson.Serialization;
 using Peldenor.Infrastructure.Core;
 using Peldenor.Sensor;
 using Xunit;
-using Store = Peldenor.Infrastructure.Core.DataStore;
 
 namespace Peldenor.DataStore.Tests
 {
     public class DataStoreTests : IClassFixture<MongoStandIn>
     {
-        private readonly MongoStandIn _mongo;
-
-        public DataStoreTests(MongoStandIn mongo)
-        {
-            _mongo = mongo;
-        }
-
         private static string Local(DateTime utc)
         {
             return utc.ToLocalTime().ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
@@ -105,31 +96,6 @@ namespace Peldenor.DataStore.Tests
 
             Assert.True(DashboardManager.Instance.DeleteDashboard(id));
             Assert.Empty((List<BsonDocument>)DashboardManager.Instance.GetDashboardsOnId(id));
-        }
-
-        [Fact]
-        public void WithoutTheDatabaseReadersAnswerEmptyAndWritesReturnAtOnce()
-        {
-            MongoStandIn.Connect(MongoStandIn.FreePort());
-            try
-            {
-                Assert.False(Store.Instance.IsConnected);
-                var device = new Device { ID = "off" };
-                var watch = Stopwatch.StartNew();
-                DeviceEvents.Instance.SaveDeviceAlarm(device, new MeasurementAlarmEvent { DeviceID = "off", Source = "Temp" });
-                Assert.True(watch.ElapsedMilliseconds < 1000);
-                Assert.Equal("[]", DeviceEvents.Instance.GetDeviceAlarms("off", null, 0, long.MaxValue));
-                Assert.Empty(DeviceProperties.Instance.GetStaticProperties("off", null));
-                Assert.Equal("{\"types\":[],\"data\":[]}", DeviceMeasurements.Instance.GetMeasurements("off", "01/01/2020", "01/02/2020"));
-                string msg;
-                Assert.Equal(false, DashboardManager.Instance.AddNewDashboard("x", "me@example.org", "{}", "me", out msg));
-                Assert.Equal("Database not connected.", msg);
-                Assert.Equal("[]", Store.Instance.GetSystemUsage(0, long.MaxValue, false));
-            }
-            finally
-            {
-                MongoStandIn.Connect(_mongo.Port);
-            }
         }
     }
 }

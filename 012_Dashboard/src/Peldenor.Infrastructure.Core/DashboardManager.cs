@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using System;
-using System.Collections.Generic;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using System.Linq;
@@ -27,11 +26,6 @@ namespace Peldenor.Infrastructure.Core
 
         public object GetDashboardsOnUser(string email)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<BsonDocument>();
-            }
-
             var builder = Builders<BsonDocument>.Filter;
             var filter = builder.Eq("Owner", email) & builder.Eq("Type", "Dashboard");
             var result = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName).Find(filter).ToList();
@@ -45,11 +39,6 @@ namespace Peldenor.Infrastructure.Core
 
         public object GetDashboardsOnId(string id)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<BsonDocument>();
-            }
-
             var builder = Builders<BsonDocument>.Filter;
             var filter = builder.Eq("_id", ObjectId.Parse(id)) & builder.Eq("Type", "Dashboard");
             var result = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName).Find(filter).ToList();
@@ -59,11 +48,6 @@ namespace Peldenor.Infrastructure.Core
 
         public object UpdateDashboardsOnId(string id, string settings)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return false;
-            }
-
             var collection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName);
             var builder = Builders<BsonDocument>.Filter;
             var filter = builder.Eq("_id", ObjectId.Parse(id)) & builder.Eq("Type", "Dashboard");
@@ -80,11 +64,6 @@ namespace Peldenor.Infrastructure.Core
 
         public bool DeleteDashboard(string id)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return false;
-            }
-
             var collection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName);
             var builder = Builders<BsonDocument>.Filter;
             var filter = builder.Eq("_id", ObjectId.Parse(id)) & builder.Eq("Type", "Dashboard");
@@ -98,12 +77,6 @@ namespace Peldenor.Infrastructure.Core
 
         public object AddNewDashboard(string name, string email, string dashboardStr, string createdBy,  out string msg)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                msg = "Database not connected.";
-                return false;
-            }
-
            
             var builder = Builders<BsonDocument>.Filter;
             var filter = builder.Eq("Name", name) & builder.Eq("Type", "Dashboard");
@@ -126,12 +99,6 @@ namespace Peldenor.Infrastructure.Core
 
         public object ModifySensorDataPanel(string dashboardPanelId, string deviceid, string source, string channel, out string msg)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                msg = "Database not connected.";
-                return false;
-            }
-
             var collection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName);
 
             var builder = Builders<BsonDocument>.Filter;
@@ -167,11 +134,6 @@ namespace Peldenor.Infrastructure.Core
 
         public object GetSensorDataPanelOnId(string dashboardPanelId)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<BsonDocument>();
-            }
-
             var collection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName);
             var builder = Builders<BsonDocument>.Filter;
             var filter = builder.Eq("Name", dashboardPanelId) & builder.Eq("Type", "Panel");
@@ -182,11 +144,6 @@ namespace Peldenor.Infrastructure.Core
 
         public object GetDataChartPanelOnId(string dashboardPanelId)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<BsonDocument>();
-            }
-
             var collection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName);
             var builder = Builders<BsonDocument>.Filter;
             var filter = builder.Eq("Name", dashboardPanelId) & builder.Eq("Type", "Panel");

@@ -27,11 +27,6 @@ namespace Peldenor.Infrastructure.Core
 
         public List<string> GetDistinctDevices(long start, long end)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<string>();
-            }
-
             var builder = Builders<BsonDocument>.Filter;
             FilterDefinition<BsonDocument> filter = builder.Gte("Timestamp", start) & builder.Lt("Timestamp", end);
             return DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName).Distinct<string>("DeviceID", filter).ToList();
@@ -39,11 +34,6 @@ namespace Peldenor.Infrastructure.Core
 
         public List<string> GetDistinctDynamicProperties(string deviceID, string source, long start, long end)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<string>();
-            }
-
            
             var builder = Builders<BsonDocument>.Filter;
             FilterDefinition<BsonDocument> filter = builder.Gte("Timestamp", start) & builder.Lt("Timestamp", end) & builder.Eq("Static", false);
@@ -60,11 +50,6 @@ namespace Peldenor.Infrastructure.Core
 
         public List<BsonDocument> GetStaticProperties(string deviceID, string source)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<BsonDocument>();
-            }
-
             var builder = Builders<BsonDocument>.Filter;
 
             FilterDefinition<BsonDocument> filter = builder.Eq("Static", true);
@@ -81,11 +66,6 @@ namespace Peldenor.Infrastructure.Core
 
         public List<BsonDocument> GetDynamicProperties(string deviceID, string source, string property, long startTime, long endTime, bool downsample = false)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<BsonDocument>();
-            }
-
             var collection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName);
 
             var builder = Builders<BsonDocument>.Filter;

@@ -58,11 +58,6 @@ namespace Peldenor.Infrastructure.Core
 
         public void SaveDeviceAlarm(IDevice device, MeasurementAlarmEvent alarm)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return;
-            }
-
             var deviceevents = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>("DeviceAlarms");
             deviceevents.InsertOne(alarm.ToBsonDocument());
         }
@@ -94,11 +89,6 @@ namespace Peldenor.Infrastructure.Core
 
         public List<BsonDocument> RetrieveDeviceEventData(string collectionName, string deviceID, string source, Int64 startTime, Int64 endTime, bool smartDownSampling = false)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<BsonDocument>();
-            }
-
             var collection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName);
             //filter
             var builder = Builders<BsonDocument>.Filter;
@@ -117,10 +107,6 @@ namespace Peldenor.Infrastructure.Core
 
         public string GetEventsCounts(string eventName, long start, long end)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<BsonDocument>().ToJson();
-            }
 
             var coll = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(eventName);
 
@@ -139,11 +125,6 @@ namespace Peldenor.Infrastructure.Core
 
         public List<DowntimeDef> GetDeviceDownTime(string deviceID, string source, Int64 start, Int64 end)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<DowntimeDef>();
-            }
-
             var dt = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>("DeviceEvents");
 
             //filter
@@ -203,11 +184,6 @@ namespace Peldenor.Infrastructure.Core
 
         public List<BsonDocument> GetDeviceStatus(string deviceID, string source, Int64 start, Int64 end)
         {
-            if (!DataStore.Instance.IsConnected)
-            {
-                return new List<BsonDocument>();
-            }
-
             var dt = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>("DeviceEvents");
 
             //filter

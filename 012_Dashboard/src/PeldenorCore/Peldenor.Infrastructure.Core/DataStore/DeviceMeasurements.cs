@@ -734,11 +734,6 @@ namespace Peldenor.Infrastructure.Core
 
     public string GetMeasurementStatistics(string deviceID, string source, int channel, long startTime, long endTime)
     {
-      if (!DataStore.Instance.IsConnected)
-      {
-        return "";
-      }
-
       string collectionName = string.Format("{0}_{1}_{2}_Measurements", deviceID, source, channel);
 
       var dataCollection = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>(collectionName);
