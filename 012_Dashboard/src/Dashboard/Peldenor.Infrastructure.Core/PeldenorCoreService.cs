@@ -165,10 +165,7 @@ namespace Peldenor.Infrastructure.Core
                 case ServiceTypes.OPCDAService:
                     return new OPCDAService(name);
                 case ServiceTypes.MQTTService:
-                    if (GlobalParameters.Instance.EnableMqtt)
-                        return new MQTTService(name);
-                    PeldenorLogger.Instance.Info("MQTT service not created: EnableMqtt is off.");
-                    return null;
+                    return new MQTTService(name);
                 case ServiceTypes.ReportingService:
                     return new ReportingService(name);
                 default:
