@@ -152,8 +152,8 @@ namespace Peldenor.Opc.Tests
                 try
                 {
                     Assert.True(WaitFor(() => polls, n => n >= 2) >= 2);
-                    // OPCDAService checks the licence on every update: no licence here, so no item
-                    Assert.ThrowsAny<Exception>(() => new ufOpcSvrCustCore().GetItem(id.Replace('.', '_') + ".Value1"));
+                    // OPCDAService checks the licence on every update: no licence here, so no item for the device's first source
+                    Assert.ThrowsAny<Exception>(() => new ufOpcSvrCustCore().GetItem(id.Replace('.', '_') + ".Temperature"));
                 }
                 finally
                 {
