@@ -473,10 +473,6 @@ namespace Peldenor.Configuration.SmartSensor
                         fbRegisterBase = CreateFunctionBlock(word, fbRegisterBase, functionBlock);
 
                         break;
-                    case 0x2: // math
-                        functionBlock = new MathFunction() { FunctionBaseRegister = fbRegisterBase };
-                        fbRegisterBase = CreateFunctionBlock(word, fbRegisterBase, functionBlock);
-                        break;
                     case 0x1E: // end of program
                         return;
                 }

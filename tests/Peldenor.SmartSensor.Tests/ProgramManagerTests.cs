@@ -50,24 +50,20 @@ namespace Peldenor.SmartSensor.Tests
                 control.FunctionWordList.Add(0x7u | 0x8000u | (18u << 16) | 0x800000u | (9u << 24) | 0x80000000u);
                 control.FunctionWordList.Add(0x05u);
                 control.FunctionWordList.Add(0u);
-                // Math: enabled, one word.
-                var math = new MathFunction();
-                math.FunctionWordList.Add(0x3u | (2u << 8));
-                pm.FunctionBlockList = new List<IFunctionBlock> { alarm, control, math };
+                pm.FunctionBlockList = new List<IFunctionBlock> { alarm, control };
 
                 pm.WriteUserParameters(parameters);
                 pm.WriteFunctionBlock();
 
-                Assert.Equal(0xFFFFFF7Fu, peer.GetUInt32(0xF200 + 2 * 6));
+                Assert.Equal(0xFFFFFF7Fu, peer.GetUInt32(0xF200 + 2 * 5));
                 Assert.NotEqual(0, peer.Get(0xF00A) & (1 << 12));
 
                 var loaded = new ProgramManager(dvm);
 
-                Assert.Equal(new[] { SmartSensor_BlockType.ALARM, SmartSensor_BlockType.CONTROL, SmartSensor_BlockType.MATH },
+                Assert.Equal(new[] { SmartSensor_BlockType.ALARM, SmartSensor_BlockType.CONTROL },
                     loaded.FunctionBlockList.Select(ss => ss.FunctionType).ToArray());
                 Assert.Equal(alarm.FunctionWordList, loaded.FunctionBlockList[0].FunctionWordList);
                 Assert.Equal(control.FunctionWordList, loaded.FunctionBlockList[1].FunctionWordList);
-                Assert.Equal(math.FunctionWordList, loaded.FunctionBlockList[2].FunctionWordList);
                 Assert.Single(loaded.FunctionAlarmsBySensor(1));
                 Assert.Equal(1, loaded.FunctionBlockList[0].BlockOutputIndex);
                 Assert.Equal(1, loaded.FunctionControlByOutput(1).BlockOutputIndex);
