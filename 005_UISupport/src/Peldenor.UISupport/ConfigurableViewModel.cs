@@ -75,17 +75,13 @@ namespace Peldenor.UISupport
     }
 
     /// <summary>
-    /// Input or output; the other names are those the plug-ins use for the same two.
+    /// Input or output.
     /// </summary>
     public enum IOCategory
     {
         None,
         Input,
-        Output,
-        INPUT = Input,
-        SENSOR = Input,
-        AnalogInput = Input,
-        OUTPUT = Output
+        Output
     }
 
     /// <summary>

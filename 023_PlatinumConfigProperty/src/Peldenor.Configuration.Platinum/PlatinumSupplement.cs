@@ -3,14 +3,13 @@ using Peldenor.UISupport;
 namespace Peldenor.Configuration.Platinum
 {
     /// <summary>
-    /// PID control action (register base+1 of a PID block). RevDirect and ReverseDirect are the two names the code uses for 2.
+    /// PID control action (register base+1 of a PID block).
     /// </summary>
     public enum DeviceControlAction
     {
         Reverse = 0,
         Direct = 1,
-        RevDirect = 2,
-        ReverseDirect = 2
+        RevDirect = 2
     }
 
     /// <summary>

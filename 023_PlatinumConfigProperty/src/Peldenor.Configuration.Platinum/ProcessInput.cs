@@ -254,7 +254,7 @@ namespace Peldenor.Configuration.Platinum
 
             _dvm.Proxy.Read<int, ushort>(653, out nData);
             _tareOption = (nData == 1) ? TAREOption.Enabled
-                        : (nData == 2) ? TAREOption.Remote : TAREOption.None;
+                        : (nData == 2) ? TAREOption.Remote : TAREOption.Disabled;
 
             ProcessRange type;
             if (Enum.TryParse<ProcessRange>(rangeName, out type))

@@ -5,7 +5,6 @@ namespace Peldenor.Configuration.Platinum
         ABSOLUTE = 0,
         DEVIATION_SP1 = 1,
         DEVIATION_SP2 = 2,
-        DEVIATION_CSPT = 3,
-        Absolute = ABSOLUTE
+        DEVIATION_CSPT = 3
     }
 }

@@ -53,9 +53,7 @@ namespace Peldenor.Configuration.SmartSensor
     public enum DeviceControlMethod
     {
         Equal,
-        NotEquaL,
-        Simple = Equal,
-        ByPassSetPoint = NotEquaL
+        NotEquaL
     }
 
     /// <summary>
@@ -64,9 +62,7 @@ namespace Peldenor.Configuration.SmartSensor
     public enum DeviceControlAction
     {
         None,
-        On,
-        Heat = None,
-        Cool = On
+        On
     }
 
     public static class CollectionObjects

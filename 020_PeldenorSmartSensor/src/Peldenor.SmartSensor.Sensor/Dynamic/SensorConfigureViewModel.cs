@@ -226,7 +226,7 @@ namespace Peldenor.Configuration.SmartSensor
             Channel2 = new ObservableCollection<ObjectCodeName>();
             Refreshed = true;
             ioUpdated = ioCallback;
-            isSensorType = category.Equals(IOCategory.SENSOR) ? true : false;
+            isSensorType = category.Equals(IOCategory.Input) ? true : false;
 
             EnumerateIOs();
             UpdateFunctionControlStatus();

@@ -302,7 +302,7 @@ namespace Peldenor.Configuration.Platinum
                         //Isolated_DCPulse
                         HardwareOutputTypes.Add(new ObjectCodeName { Code = string.Format("{0}", idx), Name = "7" });
                         break;
-                    case OutputTypes.NotOutput:
+                    case OutputTypes.Null_Output:
                     default:
                         //not available or unkown
                         HardwareOutputTypes.Add(new ObjectCodeName { Code = string.Format("{0}", idx), Name = "0" });
@@ -330,9 +330,9 @@ namespace Peldenor.Configuration.Platinum
         private string GetDisplayPartNumber()
         {
             StringBuilder sb = new StringBuilder();
-            if (Brand == MB_BRAND.CN)
+            if (Brand == MB_BRAND.PELDENOR)
             {
-                if (Model == MB_Model.LX)
+                if (Model == MB_Model.CONTROLLER)
                 {
                     sb.Append("CN");
                 }
@@ -343,7 +343,7 @@ namespace Peldenor.Configuration.Platinum
             }
             else
             {
-                if (Model == MB_Model.LX)
+                if (Model == MB_Model.CONTROLLER)
                 {
                     sb.Append("PT");
                 }
@@ -366,7 +366,7 @@ namespace Peldenor.Configuration.Platinum
                     break;
             }
 
-            if (SecondDisplay == MB_DISPLAY_TYPE.NONE)
+            if (SecondDisplay == MB_DISPLAY_TYPE.NO_DISPLAY)
             {
                 sb.Append("D");
             }
@@ -376,7 +376,7 @@ namespace Peldenor.Configuration.Platinum
                 sb.Append("E");
             }
 
-            if (Brand == MB_BRAND.CN)
+            if (Brand == MB_BRAND.PELDENOR)
             {
                 sb.Append("PT");
             }

@@ -81,8 +81,7 @@ namespace Peldenor.Configuration.Platinum
     {
         Disabled = 0,
         Enabled,
-        Remote,
-        None = Disabled
+        Remote
     }
 
     public enum ThermalCoupleType

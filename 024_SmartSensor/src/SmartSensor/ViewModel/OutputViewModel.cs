@@ -104,7 +104,7 @@ namespace Peldenor.Configuration.SmartSensor
     [Browsable(false)]
     public override IOCategory Category
     {
-      get { return IOCategory.OUTPUT; }
+      get { return IOCategory.Output; }
     }
 
     // Display Duty Cycle
@@ -639,7 +639,7 @@ namespace Peldenor.Configuration.SmartSensor
       SensorConfigureViewModel inputsCVM = (configurableVMs?.Where(qq => qq.Name.Equals("Inputs")))?.FirstOrDefault() as SensorConfigureViewModel;
       if (inputsCVM != null)
       {
-        List<SensorViewModel> sensorVMs = inputsCVM.IOs.Where(qq => qq.Category.Equals(IOCategory.INPUT)).Cast<SensorViewModel>().Select(ss => (ss)).ToList();
+        List<SensorViewModel> sensorVMs = inputsCVM.IOs.Where(qq => qq.Category.Equals(IOCategory.Input)).Cast<SensorViewModel>().Select(ss => (ss)).ToList();
 
         if (sensorVMs == null)
         {

@@ -429,7 +429,7 @@ namespace Peldenor.Configuration.Platinum
 
             infomations.Add(new ObjectCodeName()
             {
-                Code = DeviceControlAction.ReverseDirect.ToString(),
+                Code = DeviceControlAction.RevDirect.ToString(),
                 Name = "Reverse/Direct",
 
             });

@@ -124,7 +124,7 @@ namespace Peldenor.Configuration.Platinum
 
         private void ReadOutputBreakDetect(OutputTypes outputType)
         {
-            if ((outputType != OutputTypes.NONE) && ((this._selectedOutputMode == OutputModes.PID) || (this._selectedOutputMode == OutputModes.ON_OFF) || (this._selectedOutputMode == OutputModes.PID_2)))
+            if ((outputType != OutputTypes.Null_Output) && ((this._selectedOutputMode == OutputModes.PID) || (this._selectedOutputMode == OutputModes.ON_OFF) || (this._selectedOutputMode == OutputModes.PID_2)))
             {
                 ushort num;
                 base.DeviceVM.Proxy.Read<MB_Output_Registers, ushort>((MB_Output_Registers) (this._baseReg + 20), out num, 2, 0);

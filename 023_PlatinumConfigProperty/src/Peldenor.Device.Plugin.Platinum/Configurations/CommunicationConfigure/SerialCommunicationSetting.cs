@@ -85,7 +85,7 @@ namespace Peldenor.Configuration.Platinum
                 DataBits enumVal;
                 if (Enum.TryParse<DataBits>(DataBitCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(value)).Select(ss => ((ObjectCodeName)ss).Code).First(), out enumVal))
                 {
-                    DeviceVM.Proxy.Write<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.DATA_BITS, (ushort)enumVal);
+                    DeviceVM.Proxy.Write<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.DATABITS, (ushort)enumVal);
                 }
                 SetProperty(ref _dataBits, value);
             }
@@ -105,7 +105,7 @@ namespace Peldenor.Configuration.Platinum
                 StopBits enumVal;
                 if (Enum.TryParse<StopBits>(StopBitCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(value)).Select(ss => ((ObjectCodeName)ss).Code).First(), out enumVal))
                 {
-                    DeviceVM.Proxy.Write<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.STOP_BITS, (ushort)enumVal);
+                    DeviceVM.Proxy.Write<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.STOPBITS, (ushort)enumVal);
                 }
                 SetProperty(ref _stopBits, value);
             }
@@ -129,10 +129,10 @@ namespace Peldenor.Configuration.Platinum
             DeviceVM.Proxy.Read<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.PARITY, out rawValue);
             enumName = Enum.GetName(typeof(Parity_Types), rawValue);
             _parity = ParityCollection.Where(qq => ((ObjectCodeName)qq).Code.Equals(enumName)).Select(ss => ((ObjectCodeName)ss).Name).FirstOrDefault();
-            DeviceVM.Proxy.Read<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.STOP_BITS, out rawValue);
+            DeviceVM.Proxy.Read<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.STOPBITS, out rawValue);
             enumName = Enum.GetName(typeof(StopBits), rawValue);
             _stopBits = StopBitCollection.Where(qq => ((ObjectCodeName)qq).Code.Equals(enumName)).Select(ss => ((ObjectCodeName)ss).Name).FirstOrDefault();
-            DeviceVM.Proxy.Read<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.DATA_BITS, out rawValue);
+            DeviceVM.Proxy.Read<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.DATABITS, out rawValue);
             enumName = Enum.GetName(typeof(DataBits), rawValue);
             _dataBits = DataBitCollection.Where(qq => ((ObjectCodeName)qq).Code.Equals(enumName)).Select(ss => ((ObjectCodeName)ss).Name).FirstOrDefault();
         }

@@ -280,7 +280,7 @@ namespace Peldenor.Configuration.Platinum
 
         private void SetAlarmAbsoluteDeviationVisible(AlarmModes alarmMode)
         {
-            if(alarmMode == AlarmModes.Absolute)
+            if(alarmMode == AlarmModes.ABSOLUTE)
             {
                 SetPropertyDisplayName(_dynamicCustomTypeDescriptor, "Absolute", "", true);
                 SetPropertyDisplayName(_dynamicCustomTypeDescriptor, "Deviation", string.Empty, false);

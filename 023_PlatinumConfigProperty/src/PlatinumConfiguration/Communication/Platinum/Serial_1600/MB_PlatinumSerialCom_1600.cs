@@ -14,8 +14,7 @@ namespace Peldenor.Configuration.Platinum
 
     public enum MB_Serial_Parameters
     {
-        SERIAL_MODE = 1616, BAUD_RATE, PARITY, DATABITS, STOPBITS,
-        DATA_BITS = DATABITS, STOP_BITS = STOPBITS
+        SERIAL_MODE = 1616, BAUD_RATE, PARITY, DATABITS, STOPBITS
     };
 
     public enum MB_Comm_Registers

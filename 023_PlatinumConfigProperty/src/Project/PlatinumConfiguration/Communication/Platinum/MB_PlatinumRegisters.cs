@@ -1,13 +1,13 @@
 namespace Peldenor.Configuration.Platinum
 {
-    public enum MB_BRAND { PELDENOR, PELREVAN, CUSTOM, NO_BRAND, CN = PELDENOR };
-    public enum MB_Model { CONTROLLER, METER, NO_MODEL = 7, LX = CONTROLLER };
+    public enum MB_BRAND { PELDENOR, PELREVAN, CUSTOM, NO_BRAND };
+    public enum MB_Model { CONTROLLER, METER, NO_MODEL = 7 };
     public enum MB_Package { DIN_32, DIN_16, DIN_8, DIN_8_COMPACT, NO_PACKAGE = 7 };
     public enum MB_POWER_SUPPLY { AC_POWER, DC_POWER, AC_DC_POWER, NO_POWER };
 
     public enum MB_DISPLAY_TYPE
     {
-        SMALL_DISPLAY, LARGE_DISPLAY, SIX_DIGIT_DISPLAY, LCD_DISPLAY, NO_DISPLAY = 15, NONE = NO_DISPLAY
+        SMALL_DISPLAY, LARGE_DISPLAY, SIX_DIGIT_DISPLAY, LCD_DISPLAY, NO_DISPLAY = 15
     };
     public enum MB_Commands
     {

@@ -288,7 +288,7 @@ namespace Peldenor.Configuration.SmartSensor
             }
         }
 
-        public override IOCategory Category => IOCategory.AnalogInput;
+        public override IOCategory Category => IOCategory.Input;
 
         [Browsable(false)]
         public override bool IsEnabled

@@ -19,7 +19,6 @@ namespace Peldenor.Configuration.Platinum
     public enum OutputTypes
     {
         Null_Output = 0x00, SPSTRelay = 0x01, SSR = 0x02, SPDTRelay = 0x04, DCPulse = 0x08, Analog = 0x10,
-        Isolated_Analog = 0x20, Isolated_DCPulse = 0x40, TypeMask = 0x0FFF,
-        NONE = Null_Output, NotOutput = Null_Output
+        Isolated_Analog = 0x20, Isolated_DCPulse = 0x40, TypeMask = 0x0FFF
     };
 }
