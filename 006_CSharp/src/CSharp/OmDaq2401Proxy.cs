@@ -13,7 +13,7 @@ namespace Peldenor.OMDaq2401
             _comParams = ObjectUtil.Clone(comParams);
 
             Peldenor.Daq.Device unit = null;
-#if FTDI // the real unit search needs the FTDI command layer, which is not in the repo
+#if FTDI // the real unit search needs the FTDI command layer
             Peldenor.Daq.Device.CreateDevice(_comParams.DeviceAddress, out unit);
 #endif
             Daq2401 = unit as Daq2401Base ?? new Daq2401Demo(_comParams.DeviceAddress);

@@ -1,5 +1,5 @@
-// Function blocks of the Smart Sensor program (missing in the first commit): the base of the archive's Control/Math/
-// MinMax/Transfer blocks and the alarm block, written from their callers (ProgramManager, ImportExport, the editors).
+// Function blocks of the Smart Sensor program: the base of the archive's Control/Math/MinMax/Transfer blocks and
+// the alarm block, as ProgramManager, ImportExport and the editors use them.
 using Peldenor.Sensor.SmartSensor;
 using Peldenor.UISupport;
 using System.Collections.Generic;

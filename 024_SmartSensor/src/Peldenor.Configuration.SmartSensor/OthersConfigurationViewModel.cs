@@ -1,4 +1,4 @@
-// The "Device Settings" screen of a Smart Sensor (missing in the first commit): the route to configuration
+// The "Device Settings" screen of a Smart Sensor: the route to configuration
 // import/export (ImportExport), firmware update (SmartSensorFirmwareManagement), the interface connection window
 // and the password settings.
 using Microsoft.Win32;

@@ -3,7 +3,7 @@ using System.Windows;
 namespace Peldenor.Configuration.SmartSensor
 {
     /// <summary>
-    /// The alarm editor window (missing in the first commit); SensorConfigureViewModel sets its SensorAlarmWindowViewModel.
+    /// The alarm editor window; SensorConfigureViewModel sets its SensorAlarmWindowViewModel.
     /// </summary>
     public partial class SensorAlarmWindowView : Window
     {

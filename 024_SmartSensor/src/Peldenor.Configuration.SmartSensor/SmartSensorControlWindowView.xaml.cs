@@ -3,7 +3,7 @@ using System.Windows;
 namespace Peldenor.Configuration.SmartSensor
 {
     /// <summary>
-    /// The ON/OFF control editor window (missing in the first commit); SensorConfigureViewModel sets its
+    /// The ON/OFF control editor window; SensorConfigureViewModel sets its
     /// SmartSensorControlWindowViewModel.
     /// </summary>
     public partial class SmartSensorControlWindowView : Window

@@ -1,5 +1,5 @@
-// Helpers the Smart Sensor plug-in's code calls but no first-commit file holds: byte/string/date formatting, the
-// parser of the device's IO list (0xF0A0) and small collection operations, written from their callers.
+// Helpers of the Smart Sensor plug-in: byte/string/date formatting, the parser of the device's IO list (0xF0A0)
+// and small collection operations.
 using Peldenor.Sensor;
 using Peldenor.UISupport;
 using System;

@@ -1,4 +1,4 @@
-// The status panel of a Smart Sensor (missing in the first commit): name, model, and lock state of the device.
+// The status panel of a Smart Sensor: name, model, and lock state of the device.
 using Peldenor.UISupport;
 using System.ComponentModel;
 

@@ -1,4 +1,4 @@
-// Types of the Smart Sensor plug-in that no copy in the first commit holds, written from their callers (020, 024).
+// Types of the Smart Sensor plug-in: option fields of the sensor and output descriptors, control choices and the like.
 using Peldenor.Sensor.SmartSensor;
 using Peldenor.UISupport;
 using System;

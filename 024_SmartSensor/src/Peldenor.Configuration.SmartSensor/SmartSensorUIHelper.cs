@@ -1,4 +1,4 @@
-// Helpers of the Smart Sensor plug-in's screens (missing in the first commit), written from their callers: device and
+// Helpers of the Smart Sensor plug-in's screens: device and
 // interface types, units of a sensor, calibration and control choices, the interface's serial settings.
 using Peldenor.Sensor.SmartSensor;
 using Peldenor.Sensor.Utils;

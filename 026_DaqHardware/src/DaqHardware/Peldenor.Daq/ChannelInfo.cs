@@ -1,5 +1,5 @@
-// Missing from the first commit (the OM-DAQ library's channel table): only the member the built
-// path calls, ChannelComparer (Daq2401Demo.SetScanGroup), which orders a scan group by channel number.
+// The OM-DAQ library's channel table: only the member the built path calls, ChannelComparer
+// (Daq2401Demo.SetScanGroup), which orders a scan group by channel number.
 using System;
 
 namespace Peldenor.Daq

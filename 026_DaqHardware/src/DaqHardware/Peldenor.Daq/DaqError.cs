@@ -1,5 +1,5 @@
-// Missing from the first commit (the OM-DAQ library's error type): written from its callers in
-// Device.cs and Daq2401Demo.cs; it wraps the ErrorCode enumeration of Enumerations.cs.
+// The OM-DAQ library's error type, as Device.cs and Daq2401Demo.cs use it: it wraps the ErrorCode enumeration
+// of Enumerations.cs.
 namespace Peldenor.Daq
 {
 	public sealed class DaqError

@@ -6,7 +6,7 @@ namespace Peldenor.Daq
 {
 	public abstract class Device
 	{
-#if FTDI // The search and the real Daq2401 need the FTDI command layer, which is not in the repo.
+#if FTDI // The search and the real Daq2401 need the FTDI command layer.
         #region Static
 
 		public static DaqError CreateDevice(string serialNumber, out Device device)

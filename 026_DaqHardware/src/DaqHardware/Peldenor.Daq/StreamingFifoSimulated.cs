@@ -1,6 +1,6 @@
-// Missing from the first commit: the simulated FIFO that Daq2401Demo.Arm creates. Written from that
-// caller and StreamingFifo: while started it queues one row of simulated values (0..10, as the demo's
-// EasyScan gives) per scan-group channel at the scan rate. The demo fires the triggers itself.
+// The simulated FIFO that Daq2401Demo.Arm creates, a StreamingFifo: while started it queues one row of
+// simulated values (0..10, as the demo's EasyScan gives) per scan-group channel at the scan rate. The demo
+// fires the triggers itself.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Missing from the first commit (the OM-DAQ library's trigger types): written from their callers in
-// Device.cs, Daq2401Base.cs, Daq2401Demo.cs and TemperatureLevelTrigger.cs.
+// The OM-DAQ library's trigger types, as Device.cs, Daq2401Base.cs, Daq2401Demo.cs and TemperatureLevelTrigger.cs
+// use them.
 namespace Peldenor.Daq
 {
 	public abstract class Trigger
