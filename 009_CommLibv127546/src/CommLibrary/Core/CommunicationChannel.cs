@@ -82,13 +82,13 @@ namespace Peldenor.Sensor.CommLib
         /// <summary>
         /// Gets if the communication channel has been opened
         /// </summary>
-        public virtual bool IsChannelConnected() => IsConnected;
-
         public virtual bool IsConnected
         {
             get { return _isConnected; }
             set { _isConnected = value; }
         }
+
+        public virtual bool IsChannelConnected() => IsConnected;
 
         public event DataReceived OnDataReceivedEvent;
 
