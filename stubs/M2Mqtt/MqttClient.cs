@@ -262,7 +262,7 @@ namespace uPLibrary.Networking.M2Mqtt
                             }
                             var message = new byte[body.Length - offset];
                             Array.Copy(body, offset, message, 0, message.Length);
-                            _received.Add(new MqttMsgPublishEventArgs(topic, message, (byte)qos, (header & 1) != 0));
+                            _received.Add(new MqttMsgPublishEventArgs(topic, message));
                             break;
                         case 4: // PUBACK
                         case 9: // SUBACK

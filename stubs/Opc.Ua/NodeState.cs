@@ -7,26 +7,13 @@ using System.Linq;
 
 namespace Opc.Ua
 {
-    [Flags]
-    public enum NodeStateChangeMasks
-    {
-        None = 0,
-        Children = 1,
-        References = 2,
-        Value = 4,
-        StatusCode = 8
-    }
-
     public class NodeStateReference
     {
-        public NodeStateReference(NodeId referenceTypeId, bool isInverse, NodeId targetId)
+        public NodeStateReference(bool isInverse, NodeId targetId)
         {
-            ReferenceTypeId = referenceTypeId;
             IsInverse = isInverse;
             TargetId = targetId;
         }
-
-        public NodeId ReferenceTypeId { get; private set; }
 
         public bool IsInverse { get; private set; }
 
@@ -45,11 +32,6 @@ namespace Opc.Ua
         public QualifiedName BrowseName { get; set; }
 
         public LocalizedText DisplayName { get; set; }
-
-        /// <summary>
-        /// What changed since the last ClearChangeMasks.
-        /// </summary>
-        public NodeStateChangeMasks ChangeMasks { get; protected set; }
 
         /// <summary>
         /// Names the node; with assignNodeIds the children get ids from the context's NodeIdFactory.
@@ -81,7 +63,6 @@ namespace Opc.Ua
                 child.Parent = this;
                 _children.Add(child);
             }
-            ChangeMasks |= NodeStateChangeMasks.Children;
         }
 
         public void RemoveChild(BaseInstanceState child)
@@ -90,7 +71,6 @@ namespace Opc.Ua
             {
                 _children.Remove(child);
             }
-            ChangeMasks |= NodeStateChangeMasks.Children;
         }
 
         public IList<BaseInstanceState> GetChildren()
@@ -101,7 +81,7 @@ namespace Opc.Ua
             }
         }
 
-        public BaseInstanceState FindChild(QualifiedName browseName)
+        private BaseInstanceState FindChild(QualifiedName browseName)
         {
             return GetChildren().FirstOrDefault(c => browseName.Equals(c.BrowseName));
         }
@@ -110,9 +90,8 @@ namespace Opc.Ua
         {
             lock (_references)
             {
-                _references.Add(new NodeStateReference(referenceTypeId, isInverse, targetId));
+                _references.Add(new NodeStateReference(isInverse, targetId));
             }
-            ChangeMasks |= NodeStateChangeMasks.References;
         }
 
         /// <summary>
@@ -125,8 +104,6 @@ namespace Opc.Ua
             {
                 removed = _references.RemoveAll(r => r.TargetId.Equals(targetId));
             }
-            if (removed > 0)
-                ChangeMasks |= NodeStateChangeMasks.References;
             return removed > 0;
         }
 
@@ -150,14 +127,11 @@ namespace Opc.Ua
             return true;
         }
 
+        /// <summary>
+        /// The stack reports the changes to subscribed clients here; this address space has no clients (no endpoint).
+        /// </summary>
         public void ClearChangeMasks(ISystemContext context, bool includeChildren)
         {
-            ChangeMasks = NodeStateChangeMasks.None;
-            if (includeChildren)
-            {
-                foreach (var child in GetChildren())
-                    child.ClearChangeMasks(context, true);
-            }
         }
 
         public override string ToString()
@@ -217,7 +191,6 @@ namespace Opc.Ua
             set
             {
                 _value = value;
-                ChangeMasks |= NodeStateChangeMasks.Value;
             }
         }
 
@@ -229,7 +202,6 @@ namespace Opc.Ua
         {
             StatusCode = statusCode;
             Timestamp = timestamp;
-            ChangeMasks |= NodeStateChangeMasks.StatusCode;
             base.SetStatusCode(context, statusCode, timestamp);
         }
     }

@@ -12,8 +12,7 @@ namespace Xceed.Wpf.Toolkit
     public enum WizardPageType
     {
         Exterior,
-        Interior,
-        Blank
+        Interior
     }
 
     public class WizardPage : ContentControl

@@ -124,11 +124,7 @@ const hello = () => ({
 
 const commands = {
   hello, ismaster: hello,
-  buildinfo: () => ({ version: '6.0.0', versionArray: [6, 0, 0, 0], gitVersion: 'stand-in', bits: 64, maxBsonObjectSize: 16777216, ok: 1 }),
   ping: () => ({ ok: 1 }),
-  endsessions: () => ({ ok: 1 }),
-  getlasterror: () => ({ n: 0, err: null, ok: 1 }),
-  listdatabases: () => ({ databases: [...dbs.keys()].map(name => ({ name, sizeOnDisk: 0, empty: false })), totalSize: 0, ok: 1 }),
   listcollections(cmd, db) {
     const names = [...(dbs.get(db) || new Map()).keys()];
     let docs = names.map(name => ({ name, type: 'collection', options: {}, info: { readOnly: false }, idIndex: { v: 2, key: { _id: 1 }, name: '_id_' } }));
@@ -145,17 +141,11 @@ const commands = {
     if (c) dbs.get(db).delete(cmd.drop);
     return { ns: `${db}.${cmd.drop}`, nIndexesWas: c ? c.indexes.length : 0, ok: 1 };
   },
-  dropdatabase: (cmd, db) => (dbs.delete(db), { dropped: db, ok: 1 }),
   createindexes(cmd, db) {
     const created = !coll(db, cmd.createIndexes);
     const c = coll(db, cmd.createIndexes, true), before = c.indexes.length;
     for (const ix of cmd.indexes) if (!c.indexes.some(x => x.name === ix.name)) c.indexes.push({ v: 2, ...ix });
     return { createdCollectionAutomatically: created, numIndexesBefore: before, numIndexesAfter: c.indexes.length, ok: 1 };
-  },
-  listindexes(cmd, db) {
-    const c = coll(db, cmd.listIndexes);
-    if (!c) throw fail(26, 'NamespaceNotFound', `ns does not exist: ${db}.${cmd.listIndexes}`);
-    return batch({ ns: `${db}.${cmd.listIndexes}`, docs: [...c.indexes] }, num(cmd.cursor && cmd.cursor.batchSize), true);
   },
   insert(cmd, db) {
     const c = coll(db, cmd.insert, true), writeErrors = [];
@@ -239,7 +229,7 @@ const commands = {
     return batch({ ns: `${db}.${cmd.aggregate}`, docs }, num(cmd.cursor && cmd.cursor.batchSize), true);
   },
 };
-const writes = new Set(['create', 'drop', 'dropdatabase', 'createindexes', 'insert', 'update', 'findandmodify', 'delete']);
+const writes = new Set(['create', 'drop', 'createindexes', 'insert', 'update', 'findandmodify', 'delete']);
 
 function run(cmd, db) {
   const name = Object.keys(cmd)[0] || '';

@@ -5,20 +5,14 @@ namespace uPLibrary.Networking.M2Mqtt.Messages
 {
     public class MqttMsgPublishEventArgs : EventArgs
     {
-        public MqttMsgPublishEventArgs(string topic, byte[] message, byte qosLevel, bool retain)
+        public MqttMsgPublishEventArgs(string topic, byte[] message)
         {
             Topic = topic;
             Message = message;
-            QosLevel = qosLevel;
-            Retain = retain;
         }
 
         public string Topic { get; private set; }
 
         public byte[] Message { get; private set; }
-
-        public byte QosLevel { get; private set; }
-
-        public bool Retain { get; private set; }
     }
 }

@@ -1,8 +1,7 @@
 // Stand-in for the OPC UA stack's Opc.Ua.Export.UANodeSet: reads the objects of a UANodeSet XML document
-// (NamespaceUris, Aliases, UAObject with DisplayName and References) into in-memory nodes. Other node classes are skipped.
+// (NamespaceUris, UAObject with DisplayName and References) into in-memory nodes. Other node classes are skipped.
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Xml.Linq;
 
 namespace Opc.Ua.Export
@@ -36,7 +35,6 @@ namespace Opc.Ua.Export
                     throw new InvalidDataException("Unknown namespace in node set: " + uri.Value);
                 indexes.Add((ushort)index);
             }
-            var aliases = _root.Elements(Ns + "Aliases").Elements(Ns + "Alias").ToDictionary(a => (string)a.Attribute("Alias"), a => a.Value.Trim());
 
             var nodes = new List<NodeState>();
             foreach (var element in _root.Elements(Ns + "UAObject"))
@@ -52,15 +50,7 @@ namespace Opc.Ua.Export
                 node.SymbolicName = (string)element.Attribute("SymbolicName") ?? node.BrowseName.Name;
                 node.DisplayName = new LocalizedText((string)element.Element(Ns + "DisplayName") ?? node.BrowseName.Name);
                 foreach (var reference in element.Elements(Ns + "References").Elements(Ns + "Reference"))
-                {
-                    string type = (string)reference.Attribute("ReferenceType");
-                    string alias;
-                    if (aliases.TryGetValue(type, out alias))
-                        type = alias;
-                    node.AddReference(Map(NodeId.Parse(type), indexes), (string)reference.Attribute("IsForward") == "false",
-                        Map(NodeId.Parse(reference.Value.Trim()), indexes));
-                }
-                node.ClearChangeMasks(context, true);
+                    node.AddReference(null, (string)reference.Attribute("IsForward") == "false", Map(NodeId.Parse(reference.Value.Trim()), indexes));
                 nodes.Add(node);
             }
             return nodes;
