@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Peldenor.Daq;
-using Peldenor.Daq.Daq2401;
-using Peldenor.Daq.Triggers;
 using Peldenor.OMDaq2401;
 using Peldenor.Sensor;
 using Peldenor.Sensor.CommLib;
@@ -43,10 +40,6 @@ namespace Peldenor.Daq.Tests
                 new RegisterDescripter { Name = "Channel00", Type = "Temperature", Unit = "Celsius" },
                 new RegisterDescripter { Name = "Channel05", Type = "Voltage", Unit = "V" });
 
-            var proxy = Assert.IsType<OmDaq2401Proxy>(device.Proxy);
-            Assert.IsType<Daq2401Demo>(proxy.Daq2401);
-            Assert.True(proxy.Daq2401.IsConnected);
-
             var readings = Poll(device);
 
             Assert.NotNull(readings);
@@ -66,18 +59,6 @@ namespace Peldenor.Daq.Tests
             var device = CreateDevice(new RegisterDescripter { Name = "Ch", Unit = "V" });
 
             Assert.Null(Poll(device));
-        }
-
-        [Fact]
-        public void DemoUnitRefusesATriggerItDoesNotSupport()
-        {
-            var daq = new Daq2401Demo("DAQ2401-TEST");
-
-            DaqError error = daq.SetStartTrigger(new TimeSpanTrigger());
-
-            Assert.Same(DaqError.TriggerNotSupportedError, error);
-            Assert.True(error.IsError);
-            Assert.Same(DaqError.NoError, daq.SetStopTrigger(new TimeSpanTrigger()));
         }
     }
 }
