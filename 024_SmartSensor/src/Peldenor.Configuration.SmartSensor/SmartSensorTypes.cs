@@ -1,4 +1,4 @@
-// Types of the Smart Sensor plug-in that no copy in the first commit holds, written from their callers (020, 024).
+// Types of the Smart Sensor plug-in: option fields of the sensor and output descriptors, control choices and the like.
 using Peldenor.Sensor.SmartSensor;
 using Peldenor.UISupport;
 using System;
@@ -53,9 +53,7 @@ namespace Peldenor.Configuration.SmartSensor
     public enum DeviceControlMethod
     {
         Equal,
-        NotEquaL,
-        Simple = Equal,
-        ByPassSetPoint = NotEquaL
+        NotEquaL
     }
 
     /// <summary>
@@ -64,9 +62,7 @@ namespace Peldenor.Configuration.SmartSensor
     public enum DeviceControlAction
     {
         None,
-        On,
-        Heat = None,
-        Cool = On
+        On
     }
 
     public static class CollectionObjects
