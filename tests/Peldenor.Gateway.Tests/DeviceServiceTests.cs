@@ -190,6 +190,7 @@ namespace Peldenor.Gateway.Tests
                 }
             }
             Assert.True(WaitFor(() => first.Devices.ContainsKey(id), found => found));
+            WaitFor(() => ((Device)first.Devices[id]).LastMeasurements, m => m.ContainsKey("0"));
             // an alarm limit saves the passive device to devices/<name>.json
             Assert.True(((Device)first.Devices[id]).SetAlarmDef(new SetAlarmDef { DeviceID = id, Source = "0", Channel = "0", AlarmDef = new AlarmDef { AlarmType = AlarmType.Above, ValueHigh = 40 } }));
             var file = Path.Combine(EnvUtil.GetCurrentExePath(), "devices", "wifi9.json");
