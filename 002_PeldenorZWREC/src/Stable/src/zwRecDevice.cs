@@ -42,6 +42,8 @@ namespace Peldenor.ZWRec
         {
             Dictionary<string, List<MeasuredValue>> readings;
             Read(200, out readings, 0);
+            if (readings == null)
+                return readings;
 
             var keys = new List<string>();
 
@@ -306,7 +308,7 @@ namespace Peldenor.ZWRec
                 foreach (var r in cc.Channels)
                 {
                     var currKey = $"{r.Device}.{r.Source}.{r.Channel}";
-                    if (Settings.AlarmSettings.AlarmDefs.ContainsKey(currKey))
+                    if (Settings.AlarmSettings.AlarmDefs != null && Settings.AlarmSettings.AlarmDefs.ContainsKey(currKey))
                     {
                         cc.AlarmDefs.Add(new SetAlarmDef()
                         {
@@ -329,7 +331,7 @@ namespace Peldenor.ZWRec
                 }
 
                 var cKey = $"{ID}.{cc.Name}.Battery";
-                if (Settings.AlarmSettings.AlarmDefs.ContainsKey(cKey))
+                if (Settings.AlarmSettings.AlarmDefs != null && Settings.AlarmSettings.AlarmDefs.ContainsKey(cKey))
                 {
                     cc.AlarmDefs.Add(new SetAlarmDef()
                     {
@@ -368,10 +370,10 @@ namespace Peldenor.ZWRec
             if (!_internalEndDeviceMeta.ContainsKey(meta_key))
                 return endpointState;
 
-            endpointState.AlarmCleared = Alarms
+            endpointState.AlarmCleared = (Alarms?
                 .Where(qq => qq.Key.Contains(key) && qq.Value.AlarmCategory == AlarmCategory.Alarm)?
                 .Select(ss => ss.Key)
-                .Count()==0;
+                .Count() ?? 0)==0;
 
             foreach (var k in _internalEndDeviceMeta[meta_key].Keys)
             {
