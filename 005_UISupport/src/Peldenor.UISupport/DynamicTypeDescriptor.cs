@@ -79,7 +79,7 @@ namespace Peldenor.UISupport
         {
             if (attributes == null || attributes.Length == 0)
                 return _properties;
-            return new PropertyDescriptorCollection(_properties.Cast<PropertyDescriptor>().Where(pd => pd.Attributes.Contains(attributes)).ToArray());
+            return new PropertyDescriptorCollection(_properties.Cast<PropertyDescriptor>().Where(pd => attributes.All(a => a is BrowsableAttribute b ? b.Browsable == pd.IsBrowsable : pd.Attributes.Contains(a))).ToArray());
         }
     }
 
