@@ -113,6 +113,8 @@ namespace Peldenor.UISupport
                 var cast = param as UsbParams;
                 var sp = new UsbParams
                 {
+                    AsyncRead = cast.AsyncRead,
+                    TransactionTimeout = cast.TransactionTimeout,
                     CommandTimeout = cast.CommandTimeout,
                     DeviceAddress = cast.DeviceAddress,
                     EndPointAddress = cast.EndPointAddress
@@ -125,6 +127,8 @@ namespace Peldenor.UISupport
                 var cast = param as USBConfiguration;
                 var sp = new UsbParams
                 {
+                    AsyncRead = cast.AsyncRead,
+                    TransactionTimeout = cast.TransactionTimeout,
                     CommandTimeout = cast.CommandTimeout,
                     DeviceAddress = cast.DeviceAddress,
                     EndPointAddress = int.Parse(cast.EndPointAddress)
