@@ -82,6 +82,7 @@ namespace Peldenor.UISupport
         private readonly MessageEventAggregator<T> EventAggregator;
         public readonly WeakReference TargetObjet;
         public readonly bool IsStatic;
+        private readonly object closureTarget;
         bool isDisposed;
 
         public Subscription(Action<T> action, MessageEventAggregator<T> eventAggregator)
@@ -89,6 +90,8 @@ namespace Peldenor.UISupport
             MethodInfo = action.Method;
             if (action.Target == null) IsStatic = true;
             TargetObjet = new WeakReference(action.Target);
+            if (action.Target != null && action.Target.GetType().IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false))
+                closureTarget = action.Target;
             EventAggregator = eventAggregator;
         }
 
