@@ -17,7 +17,7 @@ namespace Peldenor.UISupport
             long ticks = DateTime.Now.Ticks - DateTime.Ticks;
             ElapsedSpan = new TimeSpan(ticks);
             Counter = count;
-            return ElapsedSpan.Minutes.Equals(timeout);
+            return ElapsedSpan.TotalMinutes >= timeout;
         }
 
         public bool UpdateStatusCheckTimeout(int timeout = 10)
@@ -25,7 +25,7 @@ namespace Peldenor.UISupport
             long ticks = DateTime.Now.Ticks - DateTime.Ticks;
             ElapsedSpan = new TimeSpan(ticks);
             Counter = Progress;
-            return ElapsedSpan.Minutes.Equals(timeout);
+            return ElapsedSpan.TotalMinutes >= timeout;
         }
 
         public override string ToString()

@@ -171,6 +171,7 @@ namespace Peldenor.Configuration.SmartSensor
             byte[] record_data = new byte[_recordSize];
             _dvm.UILogger.LogInformation("Start firmware upgrading...", string.Empty);
             _dvm.ProgressStatus.Progress = 0;
+            _dvm.ProgressStatus.DateTime = DateTime.Now;
             while (!string.IsNullOrEmpty((current = stream.ReadLine())))
             {
                 status = 0;

@@ -1008,6 +1008,7 @@ namespace Peldenor.SmartSensor
 
             bool next = true;
             int count = 0;
+            ProgressStatus.DateTime = DateTime.Now;
             uint extractTime = 0;
 
             // Set the extract range to max if the user did not select any specific range

@@ -1125,6 +1125,7 @@ namespace Peldenor.Configuration.SmartSensor
             }
             bool next = true;
             int recordCount = 0;
+            this.ProgressStatus.DateTime = DateTime.Now;
             uint extractTime = 0;
             uint extractMaxTime = type == DataExtractType.ExtractRange ? currentEndTime : 0xffffffff;
             this.UILogger.LogDebug("ReadExtract", "Start extracting...");
