@@ -44,8 +44,9 @@ namespace Peldenor.Logger
                 CreateNewLogFileOnExceeding();
 
             }
-            if (!Directory.Exists(logDir) && !File.Exists(logDir + logFileName))
+            if (!Directory.Exists(logDir) && !File.Exists(logDir) && !File.Exists(logDir + logFileName))
             {
+                Directory.CreateDirectory(defaultFileLogPath);
                 logDir = Path.Combine(defaultFileLogPath, logFileName);
                 return true;
             }
