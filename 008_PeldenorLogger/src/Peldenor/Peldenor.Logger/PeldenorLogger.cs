@@ -1,7 +1,6 @@
 using log4net;
 using log4net.Appender;
 using log4net.Layout;
-using log4net.Config;
 
 namespace Peldenor.Logger
 {
@@ -30,7 +29,10 @@ namespace Peldenor.Logger
 
                     patternLayout.ActivateOptions();
                     roller.ActivateOptions();
-                    BasicConfigurator.Configure(roller);
+                    var logger = (log4net.Repository.Hierarchy.Logger)LogManager.GetLogger("Peldenor.Infrastructure.ServiceManager").Logger;
+                    logger.Additivity = false;
+                    logger.AddAppender(roller);
+                    logger.Repository.Configured = true;
 
                     _instance = LogManager.GetLogger("Peldenor.Infrastructure.ServiceManager");
                     
@@ -68,7 +70,11 @@ namespace Peldenor.Logger
 
             patternLayout.ActivateOptions();
             roller.ActivateOptions();
-            BasicConfigurator.Configure(roller);
+            var logger = (log4net.Repository.Hierarchy.Logger)LogManager.GetLogger(appName).Logger;
+            logger.Additivity = false;
+            logger.RemoveAllAppenders();
+            logger.AddAppender(roller);
+            logger.Repository.Configured = true;
 
             _instance = LogManager.GetLogger(appName);
 
@@ -104,7 +110,10 @@ namespace Peldenor.Logger
 
                     patternLayout.ActivateOptions();
                     roller.ActivateOptions();
-                    BasicConfigurator.Configure(roller);
+                    var logger = (log4net.Repository.Hierarchy.Logger)LogManager.GetLogger("LayerNGateway").Logger;
+                    logger.Additivity = false;
+                    logger.AddAppender(roller);
+                    logger.Repository.Configured = true;
 
                     _instance = LogManager.GetLogger("LayerNGateway");
 
