@@ -64,7 +64,12 @@ namespace Peldenor.Sensor.CommLib
                 int readSize = tcpStream.EndRead(result);
                 if (readSize == 0)
                 {
-                    tcpStream.BeginRead(_asyncReceiveBuf, 0, _maxReceiveBufferSize, DataReceived, tcpStream);
+                    IsConnected = false;
+                    try
+                    {
+                        Close();
+                    }
+                    catch { }
                     return;
                 }
 
@@ -178,6 +183,7 @@ namespace Peldenor.Sensor.CommLib
                 }
                 catch (Exception)
                 {
+                    _ioFailsCount++;
                     if (_ioFailsCount >= 3)
                     {
                         IsConnected = false;
@@ -189,7 +195,7 @@ namespace Peldenor.Sensor.CommLib
                         _ioFailsCount = 0;
                         throw new DeviceDisconnectedException("Device is disconnected.");
                     }
-                    return true;
+                    return false;
                 }
                 
             }
