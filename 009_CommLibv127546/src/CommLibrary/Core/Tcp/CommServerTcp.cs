@@ -76,7 +76,7 @@ namespace Peldenor.Sensor.CommLib
         public override bool Close()
         {
             _isClosing = true;
-            _tcpListener.Stop();
+            _tcpListener?.Stop();
             return true;
         }
 
