@@ -422,7 +422,7 @@ namespace Peldenor.CN6xx
             await Task.Run(() =>
             {
                 _dvm.Proxy.Write<int, ushort>(3 + _pidBase, (ushort)PidGeneral.NumberSegments);
-                for (int i = 0; i < PidGeneral.NumberSegments; i++)
+                for (int i = 0; i < PidGeneral.NumberSegments && i < PidRampSoak.PidSegments.Count; i++)
                 {
                     _dvm.Proxy.Write<int, float>(_segBase + i * CN6xxDef.SizeOfSegment, PidRampSoak.PidSegments[i].SetPoint);
                     _dvm.Proxy.Write<int, float>(_segBase + i * CN6xxDef.SizeOfSegment + 2, PidRampSoak.PidSegments[i].Slope);
