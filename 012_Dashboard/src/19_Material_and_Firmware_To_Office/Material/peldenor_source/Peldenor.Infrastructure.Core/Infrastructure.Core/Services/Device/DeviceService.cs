@@ -532,7 +532,7 @@ namespace Peldenor.Infrastructure.Core
                 {
                     PeldenorBaseEvent evt_ = peldenorEvent as PeldenorBaseEvent;
 
-                    if ((evt_ != null) && ((evt_.EventType == "Alarm") || (evt_.EventType == "Offline")))
+                    if ((evt_ != null) && (string.Equals(evt_.EventType, "Alarm", StringComparison.OrdinalIgnoreCase) || string.Equals(evt_.EventType, "Offline", StringComparison.OrdinalIgnoreCase)))
                     {
                         string curPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                         using (var mmf = MemoryMappedFile.CreateFromFile(Path.Combine(curPath, "event.data"), FileMode.OpenOrCreate, "SharedDeviceEvent", 1024))
