@@ -58,6 +58,11 @@ namespace Peldenor.Infrastructure.Core
 
         public void SaveDeviceAlarm(IDevice device, MeasurementAlarmEvent alarm)
         {
+            if (!DataStore.Instance.IsConnected)
+            {
+                return;
+            }
+
             var deviceevents = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>("DeviceAlarms");
             deviceevents.InsertOne(alarm.ToBsonDocument());
         }
@@ -151,7 +156,8 @@ namespace Peldenor.Infrastructure.Core
                     case "Stopped":
                     case "Offline":
                         {
-                            startTime = (long)evts[i].GetValue("Timestamp").AsDouble;
+                            if (!isTimerRunning)
+                                startTime = (long)evts[i].GetValue("Timestamp").AsDouble;
                             isTimerRunning = true;
                             break;
                         }
