@@ -149,7 +149,7 @@ namespace Peldenor.Infrastructure.Core
                 return false;
             }
 
-            await Task.Factory.StartNew(async () =>
+            var sent = await await Task.Factory.StartNew(async () =>
             {
                 switch (actionTrigger.TriggerType)
                 {
@@ -183,7 +183,7 @@ namespace Peldenor.Infrastructure.Core
                         var cancelToken = actionTrigger.TokenSource.Token;
                         if (cancelToken.IsCancellationRequested)
                         {
-                            return;
+                            return false;
                         }
                     }
                     var filter = builder.Gte("T", lastReadingTicks) & builder.Lte("T", reportTicks);
@@ -363,18 +363,19 @@ namespace Peldenor.Infrastructure.Core
                     if (string.IsNullOrEmpty(recipient))
                     {
                         FileLogger.Instance.Info(String.Format("{0}(Invalid email info): Report[{1}-{2}({3})]-No email was sent.", "CreateSendReport", actionTrigger.TriggerType, actionTrigger.ReportName, Thread.CurrentThread.ManagedThreadId));
-                        return;
+                        return false;
                     }
 
-                    await SendMail(actionTrigger.TriggerType.ToString(), actionTrigger.Description, recipient, filePath);
+                    return await SendMail(actionTrigger.TriggerType.ToString(), actionTrigger.Description, recipient, filePath);
                 }
                 catch (Exception ex)
                 {
                     FileLogger.Instance.Error(String.Format("Exception: Report[{0}-{1}({2})]-{3}_{4}\r\n{5}", actionTrigger.TriggerType, actionTrigger.ReportName, Thread.CurrentThread.ManagedThreadId, "CreateSendReport", ex.Message, ex.StackTrace));
+                    return false;
                 }
             });
 
-            return true;
+            return sent;
         }
 
         private async Task<bool> SendMail(string reportType, string sensors, string recipients, string fileName)
