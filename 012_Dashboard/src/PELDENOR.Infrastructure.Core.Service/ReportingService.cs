@@ -103,9 +103,10 @@ namespace Peldenor.Infrastructure.Core
                 return;
             }
             var due = (long)Math.Max(0, (at - DateTime.Now).TotalMilliseconds);
+            var rearm = due > uint.MaxValue - 1L;
             lock (_timers)
             {
-                _timers.Add(new Timer(_ => Run(trigger, at), null, due, Timeout.Infinite));
+                _timers.Add(new Timer(_ => { if (rearm) Schedule(trigger, at); else Run(trigger, at); }, null, rearm ? uint.MaxValue - 1L : due, Timeout.Infinite));
             }
         }
 
