@@ -318,6 +318,7 @@ namespace Peldenor.Infrastructure.Core
             catch (Exception ex)
             {
                 PeldenorLogger.Instance.Error("OPC Write Error: " + ex.Message);
+                return unchecked((int)0x80004005); // E_FAIL
             }
 
             return OpcResultCodes.S_OK;
