@@ -62,7 +62,7 @@ namespace Peldenor.Infrastructure.Core
             filter = filter & builder.Lte("Timestamp", end);
             var sort = Builders<BsonDocument>.Sort.Descending("Timestamp");
             var result = DataStore.Instance.MongoDBInstance.GetCollection<BsonDocument>("Locations")
-                .Find(filter).Sort(sort).Limit(1).Project(Builders<BsonDocument>.Projection.Exclude("_id")).ToEnumerable();
+                .Find(filter).Sort(sort).Project(Builders<BsonDocument>.Projection.Exclude("_id")).ToEnumerable();
             if (result == null || result.Count() == 0) return null;
             List<GeoLocation> l = new List<GeoLocation>();
             foreach (BsonDocument i in result)
