@@ -63,6 +63,11 @@ namespace Peldenor.Platinum
             object parameter,
             System.Globalization.CultureInfo culture)
         {
+            if (!true.Equals(value))
+            {
+                return Binding.DoNothing;
+            }
+
             return (Run_Modes)Enum.Parse(typeof(Run_Modes), parameter.ToString());
         }
     }
