@@ -385,7 +385,7 @@ namespace Peldenor.Platinum
             output.VALLEY_VALUE = ReadFloatValue(552);
             output.PID_OUTPUT = ReadFloatValue(554);
             output.CURRENT_INPUT_VALID = ReadIntValue(556);
-            output.ALARM_STATE = ReadLongValue(557);
+            output.ALARM_STATE = ReadIntValue(557);
             output.RAMP_SOAK_STATE = ReadIntValue(558);
             return output;
         }
@@ -973,7 +973,7 @@ namespace Peldenor.Platinum
             {
                 return false;
             }
-            if (!WriteLongValue(557, val.ALARM_STATE))
+            if (!WriteIntValue(557, (ushort)val.ALARM_STATE))
             {
                 return false;
             }
