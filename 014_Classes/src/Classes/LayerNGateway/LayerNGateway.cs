@@ -238,7 +238,7 @@ namespace Peldenor.LayerN
                 changes.Add(new
                 {
                     N = name,
-                    V = int.Parse(r.InitValue) < 120 ? "120" : r.InitValue.ToString(),
+                    V = name == "EventInterval" && int.Parse(r.InitValue) < 120 ? "120" : r.InitValue.ToString(),
                 });
             }
 
