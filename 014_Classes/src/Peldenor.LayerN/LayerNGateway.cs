@@ -72,7 +72,7 @@ namespace Peldenor.LayerN
                                         name = value.Name.ToString();
                                         break;
                                     case 1:
-                                        name = string.Format("{0}_{1}", value.Name.ToString(), (suffix));
+                                        name = string.Format("{0}_{1}", value.Name.ToString(), (suffix++));
                                         break;
                                     default:
                                         name = string.Format("{0}_{1}", value.Name.ToString(), (suffix++));
