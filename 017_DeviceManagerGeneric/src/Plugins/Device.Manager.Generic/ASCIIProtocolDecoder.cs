@@ -40,9 +40,10 @@ namespace Peldenor.GenericDevice
                 return -2;
             }
             int result = 0;
-            if (texts[0].StartsWith(_lastCmd))
+            string sentCmd = _lastCmd.TrimEnd('\r', '\n');
+            if (sentCmd.Length > 0 && texts[0].StartsWith(sentCmd))
             {
-                texts[0] = texts[0].Replace(_lastCmd, "");
+                texts[0] = texts[0].Substring(sentCmd.Length);
             }
             try
             {
