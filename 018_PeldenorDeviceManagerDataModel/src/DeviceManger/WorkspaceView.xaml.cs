@@ -134,7 +134,7 @@ namespace Peldenor.DeviceManager
             {
                 return;
             }
-            if (vm.SelectedDeviceViewModel.IsDeviceLocked)
+            if (vm.SelectedDeviceViewModel == null || vm.SelectedDeviceViewModel.IsDeviceLocked)
             {
                 return;
             }
