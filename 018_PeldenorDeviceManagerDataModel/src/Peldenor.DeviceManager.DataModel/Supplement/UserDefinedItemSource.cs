@@ -22,7 +22,7 @@ namespace Peldenor.UISupport
         }
         public string GetItem(int index)
         {
-            return _itemCollection[index].ToString();
+            return _itemCollection[index].Value.ToString();
         }
         public int GetSelectedIndex(string str)
         {
