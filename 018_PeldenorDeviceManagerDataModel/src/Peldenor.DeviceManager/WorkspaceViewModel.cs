@@ -25,6 +25,7 @@ namespace Peldenor.DeviceManager
         #region Fields
         private object workspaceVMObj = new object();
         private object vmObj = new object();
+        private object portsCountObj = new object();
         private Timer _timer;
         private bool _isRefreshing;
         private MessageEventAggregator<ConnectedDeviceCollection> messageAggregator;
@@ -340,10 +341,13 @@ namespace Peldenor.DeviceManager
                                 }
                             }
 
-                            SerialPortMonitor.Instance.PortsToBeCompeleted--;
-                            if (SerialPortMonitor.Instance.PortsToBeCompeleted == 0)
+                            lock (portsCountObj)
                             {
-                                this.Mode = Mode.Device;
+                                SerialPortMonitor.Instance.PortsToBeCompeleted--;
+                                if (SerialPortMonitor.Instance.PortsToBeCompeleted == 0)
+                                {
+                                    this.Mode = Mode.Device;
+                                }
                             }
                         });
                     }
@@ -385,14 +389,20 @@ namespace Peldenor.DeviceManager
                 {
                     await Application.Current?.Dispatcher.BeginInvoke( new Action(() =>
                     {
+                    try
+                    {
                     if (SelectedDeviceViewModel != null){
                         SelectedDeviceViewModel.RefreshData();
                         UpdateSelectedDeviceViewModelContextMenu();
                         RefreshDeviceModeDual();
                         ChartsViewModel.RefreshHistoricPlot();
                     }
-
+                    }
+                    catch (Exception ee) { App.Container.logViewer.VM.LogError("_timer_Elapsed", ee.Message + "\r\n" + ee.StackTrace); }
+                    finally
+                    {
                     _isRefreshing = false;
+                    }
                    }) ) ;
                 }
                 catch { }
@@ -680,7 +690,11 @@ namespace Peldenor.DeviceManager
 
                 var deviceVM = window.GetIniatedDeviceViewModel();
                 if (deviceVM == null)
+                {
+                    IsBusy = false;
+                    this.Mode = this._lastMode;
                     return;
+                }
 
                 if (deviceVM.Init())
                 {
