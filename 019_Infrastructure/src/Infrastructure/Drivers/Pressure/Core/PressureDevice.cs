@@ -102,7 +102,7 @@ namespace Peldenor.Pressue
         {
             string addrPrefix = "";
             string addrRspPrefix = "";
-            if (_commProxy != null && !_commProxy.IsConnected)
+            if (_commProxy == null || !_commProxy.IsConnected)
             {
                 return;
             }
@@ -121,6 +121,10 @@ namespace Peldenor.Pressue
             if (resp != null)
             {
                 var parts = resp.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length == 0)
+                {
+                    return;
+                }
                 if (!string.IsNullOrEmpty(addrRspPrefix))
                 {
                     _pressureDeviceMeta.SerialID = parts[0].Replace(addrRspPrefix, "");
@@ -223,7 +227,7 @@ namespace Peldenor.Pressue
 
 
         public override bool SetAdditionalDeviceConfig(string config) {
-            if (_commProxy != null && !_commProxy.IsConnected)
+            if (_commProxy == null || !_commProxy.IsConnected)
             {
                 return false;
             }
