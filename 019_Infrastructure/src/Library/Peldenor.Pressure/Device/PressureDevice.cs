@@ -78,7 +78,7 @@ namespace Peldenor.Pressure
         {
             string busaddress_write = "";
             string busaddress_read = "";
-            if (_commProxy != null && !_commProxy.IsConnected)
+            if (_commProxy == null || !_commProxy.IsConnected)
                 return;
 
             if (_commProxy.BusAddress >= 1)
@@ -91,7 +91,7 @@ namespace Peldenor.Pressure
             var cmd = busaddress_write + "ENQ\r\n";
             string rsp;
             int state = TransactASCIICmd(cmd, out rsp);
-            if (rsp != null)
+            if (state == 1 && rsp != null && rsp.Trim('\r', '\n').Length > 0)
             {
                 var lines = rsp.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 if (!string.IsNullOrEmpty(busaddress_read)) _pressureDeviceMeta.SerialID = lines[0].Replace(busaddress_read, "");
@@ -162,7 +162,7 @@ namespace Peldenor.Pressure
             Dictionary<string, List<MeasuredValue>> mvals = new Dictionary<string, List<MeasuredValue>>();
             string busaddress_write = "";
             string busaddress_read = "";
-            if (_commProxy != null && !_commProxy.IsConnected)
+            if (_commProxy == null || !_commProxy.IsConnected)
                 return null;
 
             if (_commProxy.BusAddress >= 1)
@@ -173,18 +173,21 @@ namespace Peldenor.Pressure
 
             var cmd = busaddress_write + "P\r\n";
             string rsp;
-            TransactASCIICmd(cmd, out rsp);
+            if (TransactASCIICmd(cmd, out rsp) != 1 || rsp == null)
+                return null;
             float value;
             if (_commProxy.BusAddress >= 1)
             {
                 var busaddress = string.Format("@{0:D3}", _commProxy.BusAddress);
                 var args = rsp.Replace(busaddress, "").Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (args.Length == 0) return null;
                 float val = float.Parse(args[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
                 value = ConvertUtil.ConvertType<float>(val);
             }
             else
             {
                 var args = rsp.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (args.Length == 0) return null;
                 float val = float.Parse(args[0], System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture);
                 value = ConvertUtil.ConvertType<float>(val);
             }
