@@ -396,7 +396,7 @@ namespace Peldenor.Configuration.SmartSensor
                 Refreshed = false;
                 Refreshed = DeviceVM.RefreshDevice();
             }
-            else if (svm?._parameters?.Count > 1)
+            else if (svm?._parameters?.Count > 0)
             {
                 Refreshed = false;
                 await Task.Delay(2000);
