@@ -310,6 +310,9 @@ namespace Peldenor.SmartSensor
 
                 var step = SmartSensorUIHelper.GetUserParameterStep(vm.ipsoPrecision);
                 _deadBandValue = ParameterFactory.Create(nameof(DeadBandValue), nameof(DeadBandValue), deadBandValue, 0, float.MaxValue, step);
+            } else {
+                var step = SmartSensorUIHelper.GetUserParameterStep(vm.ipsoPrecision);
+                _deadBandValue = ParameterFactory.Create(nameof(DeadBandValue), nameof(DeadBandValue), 0, 0, float.MaxValue, step);
             }
         }
 
@@ -318,8 +321,8 @@ namespace Peldenor.SmartSensor
             _controlEnabled = (FunctionWordList[0] & 1U) != 0;
             ControlMethod = (FunctionWordList.Count > 2 && FunctionWordList[2] == 0) ? DeviceControlMethod.Simple : DeviceControlMethod.ByPassSetPoint;
 
-            SelectedActionIndex = ((FunctionWordList[0] & BitFieldUInt32.Bit1) != 0 && (FunctionWordList[1] & BitFieldUInt32.Bit1) == 0) ? 0 :
-                                ((FunctionWordList[0] & BitFieldUInt32.Bit1) == 0 && (FunctionWordList[1] & BitFieldUInt32.Bit1) != 0) ? 1 : 0;
+            SelectedActionIndex = ((FunctionWordList[0] & 0x80000000U) != 0 && (FunctionWordList[1] & 0x80000000U) == 0) ? 0 :
+                                ((FunctionWordList[0] & 0x80000000U) == 0 && (FunctionWordList[1] & 0x80000000U) != 0) ? 1 : 0;
             
             if (!IsDeadBandValue)
             {
