@@ -243,7 +243,7 @@ namespace Peldenor.SmartSensor
             set
             {
                 _type = value;
-                SetOptions();
+                Task.Run(() => SetOptions()).Wait();
                 RetrieveDefinitions();
                 RetrieveSensorSpaceInfo();
             }
@@ -648,7 +648,7 @@ namespace Peldenor.SmartSensor
         private void WriteSmartSensorConfiguration(bool value, SmartSensor_Config config)
         {
             _sensorConfig = value ? _sensorConfig |= (byte)config : _sensorConfig &= (byte)~(byte)config;
-            byte[] data = new byte[] { 0, _sensorConfig };
+            byte[] data = new byte[] { _sensorByte, _sensorConfig };
             DeviceVM.Proxy.Write(comn_rgsDescrSizesRangeTypeStart + comn_ssRegLen * _sensorIndex + 1, data);
         }
 
