@@ -192,7 +192,8 @@ namespace Peldenor.SmartSensor
                         string channelRuntimeName = (tmpArray == null) ? String.Empty : SmartSensorEncoder.GetString(tmpArray);
                         metaData.MeasurementMetaExt.Name = channelRuntimeName;
 
-                        regDevice.Enabled = reg.Enabled = true;
+                        if (regDevice != null) { regDevice.Enabled = true; }
+                        if (reg != null) { reg.Enabled = true; }
                     }
 
                     byte[] Measurements = new byte[8];
