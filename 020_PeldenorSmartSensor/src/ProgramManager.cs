@@ -93,7 +93,7 @@ namespace Peldenor.Configuration.SmartSensor
             {
                 deviceVM = dvm,
                 FunctionBlockList = new List<IFunctionBlock>(),
-                UserDefinedParameters = new List<UserParameter>(),
+                UserDefinedParameters = SmartSensorFunctionHelper.CreateUserParameterList(),
 
             };
         }
