@@ -909,7 +909,7 @@ namespace Peldenor.SmartSensor
             // Check Logger Status before extracting
             UILogger.LogDebug("ExtractData", " Checking extract status ...");
             ushort sysStatus = 0;
-            while ((sysStatus & (ushort)SmartSensor_Status.SH_STATUS_LOG_RDY) == 0)
+            while ((sysStatus & (ushort)SmartSensor_Status.SH_STATUS_LOG_RDY) == 0 && !token.IsCancellationRequested)
             {
                 Proxy.Read((int)SS_Modbus_Register.SS_SENSOR_SYSTEM_STATUS, out sysStatus);
             }
@@ -958,7 +958,7 @@ namespace Peldenor.SmartSensor
 
             if (setting.Type != DataExtractType.EraseNew)
             {
-                ReadExtract(setting.Type, endDtValue, token);
+                ReadExtract(setting.Type, endDtValue, token).GetAwaiter().GetResult();
             }
         }
 
@@ -1033,6 +1033,11 @@ namespace Peldenor.SmartSensor
                     {
                         if (!await ReadDeviceData(extractTime & timeMask, token))
                         {
+                            if (ProgressStatus.UpdateStatusCheckTimeout(count, 20) || token.IsCancellationRequested)
+                            {
+                                ProgressStatus.Progress = 100;
+                                next = false;
+                            }
                             continue;
                         }
                     }
@@ -1197,8 +1202,8 @@ namespace Peldenor.SmartSensor
             var data = DeviceHistoricData.Where(qq => qq.Name.Equals(deviceName)).Select(ss => ss).FirstOrDefault();
             if (data != null)
             {
-                maxValue = data.Points.Where(qq => qq.Y > valueByUnit).Select(ss => ss.Y).FirstOrDefault();
-                minValue = data.Points.Where(qq => qq.Y < valueByUnit).Select(ss => ss.Y).FirstOrDefault();
+                maxValue = data.Points.Where(qq => qq.Y > valueByUnit).Select(ss => ss.Y).DefaultIfEmpty(valueByUnit).Max();
+                minValue = data.Points.Where(qq => qq.Y < valueByUnit).Select(ss => ss.Y).DefaultIfEmpty(valueByUnit).Min();
 
                 data.MaxValue = maxValue > valueByUnit ? maxValue : valueByUnit;
                 data.MinValue = minValue > valueByUnit ? valueByUnit : minValue;
