@@ -299,7 +299,7 @@ namespace Peldenor.SmartSensor
             {
                 await Task.Delay(250);
                 base.DeviceVM.Proxy.Read(_calibrationTrigger, out _calibrationStatus);
-                if ((_calibrationStatus & 0x1000) != 0)
+                if ((_calibrationStatus & 0x1000) == 0)
                     break;
             }
         }
@@ -327,7 +327,7 @@ namespace Peldenor.SmartSensor
             {
                 await Task.Delay(250);
                 base.DeviceVM.Proxy.Read(_calibrationTrigger, out _calibrationStatus);
-                if ((_calibrationStatus & 0x1000) != 0)
+                if ((_calibrationStatus & 0x1000) == 0)
                     break;
             }
         }
