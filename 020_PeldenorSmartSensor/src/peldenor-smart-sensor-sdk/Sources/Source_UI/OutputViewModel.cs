@@ -102,7 +102,10 @@ namespace Peldenor.SmartSensor
             }
             set
             {
-                SetStringValue(value);
+                if (SetStringValue(value))
+                {
+                    SetProperty(ref _valueCollection, value);
+                }
             }
         }
 
