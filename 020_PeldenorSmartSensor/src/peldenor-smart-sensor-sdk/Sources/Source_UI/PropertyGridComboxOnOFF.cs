@@ -27,7 +27,7 @@ namespace Peldenor.SmartSensor
                                                                                     : onOff.Where(qq => ((ObjectCodeName)qq).Code.Equals("0")).FirstOrDefault();
                     comboBox = new CustomComboBox<ObservableObjects>(onOff, "Name", "Code", "DataContext", initialValue);
                 }
-                comboBox.SelectionChanged += Combox_SelectionChanged;
+                if (comboBox != null) comboBox.SelectionChanged += Combox_SelectionChanged;
             }
             return comboBox;
         }
@@ -38,7 +38,7 @@ namespace Peldenor.SmartSensor
             {
                 return;
             }
-            if (e.AddedItems?.Count < 1 && e.RemovedItems?.Count < 1)
+            if (e.AddedItems == null || e.AddedItems.Count < 1)
             {
                 e.Handled = true;
                 return;
