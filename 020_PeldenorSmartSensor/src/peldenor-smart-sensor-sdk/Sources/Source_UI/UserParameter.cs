@@ -49,7 +49,7 @@ namespace Peldenor.SmartSensor
         public int ObjectIndex { get; set; }
         public bool FoundDisplayNamePrefixMatched(string prefix)
         {
-            return DisplayName.ToLower().Contains(prefix.ToLower());
+            return DisplayName != null && DisplayName.ToLower().Contains(prefix.ToLower());
         }
 
         public override int GetHashCode()
