@@ -383,7 +383,7 @@ namespace Peldenor.Configuration.CN6xx
 
                 DeviceVM.Proxy.Read(CN6xxSystemRegisters.SYSTEM_ALARM_TYPE, out val);
                 _selectedAlarmType = SystemAlarmTypes.Where(ss => ss.Code.Equals((CN6xxAlarmType)val)).FirstOrDefault();
-                AlarmLatchVisible = (_selectedAlarmType.Code == CN6xxAlarmType.ALARM_SPLIT_A_B) ? false : true;
+                AlarmLatchVisible = (_selectedAlarmType?.Code == CN6xxAlarmType.ALARM_SPLIT_A_B) ? false : true;
 
                 if (AlarmLatchVisible)
                 {
