@@ -235,7 +235,7 @@ namespace Peldenor.Configuration.Platinum
 
             Display = (MB_DISPLAY_TYPE)(config & 0x0f);
             SecondDisplay = (MB_DISPLAY_TYPE)((((config & 0xf0) >> 4) & 0x0f));
-            Power = (MB_POWER_SUPPLY)((config >> 8) & 0x0f);
+            Power = (MB_POWER_SUPPLY)((config >> 8) & 0x03);
             Brand = (MB_BRAND)((config >> 10) & 0x03);
             Package = (MB_Package)((config >> 12) & 0x07);
             Model = (MB_Model)((config >> 16) & 0x07);
