@@ -80,7 +80,7 @@ namespace Peldenor.Configuration.Platinum
                     .FirstOrDefault() as ObjectCodeName;
                 return Excitations.FindObject(collection);
             }
-            return GetSelectedIndex(propName, propValue);
+            return -1;
         }
 
         /// <summary>
