@@ -160,7 +160,7 @@ namespace Peldenor.Configuration.Platinum
             ObjectCodeName component = Enumerable.FirstOrDefault<ObjectBase>(Enumerable.Where<ObjectBase>(this.OutputModeCollection, delegate (ObjectBase qq) {
                 return ((ObjectCodeName) qq).Code.Equals(code);
             })) as ObjectCodeName;
-            if ((this.OutputModeCollection.Count == 1) && (component == null))
+            if ((this.OutputModeCollection.Count >= 1) && (component == null))
             {
                 name = (this.OutputModeCollection[0] as ObjectCodeName).Name;
             }
