@@ -462,10 +462,10 @@ namespace Peldenor.Configuration.Platinum
                     switch (configurable.DataType.ToLower())
                     {
                         case "uint16":
-                            _dvm.Proxy.Write<int, Int16>(reg, Convert.ToInt16(configurable.Data));
+                            _dvm.Proxy.Write<int, UInt16>(reg, Convert.ToUInt16(configurable.Data));
                             break;
                         case "uint32":
-                            _dvm.Proxy.Write<int, Int32>(reg, Convert.ToInt32(configurable.Data));
+                            _dvm.Proxy.Write<int, UInt32>(reg, Convert.ToUInt32(configurable.Data));
                             break;
                         case "float":
                             if (!Single.IsNaN(Convert.ToSingle(configurable.Data)))
