@@ -282,7 +282,9 @@ namespace Peldenor.Configuration.Platinum
                         if (nData == 0)
                             rangeName = Enum.GetName(typeof(RangeTypeOption), 1);
 
-                        RangeSubType = ProcessRangeTypeOption05VCollection.Where(qq => ((ObjectCodeName)qq).Code.Equals(rangeName)).Select(ss => ((ObjectCodeName)ss).Name).FirstOrDefault();
+                        string subTypeName = ProcessRangeTypeOption05VCollection.Where(qq => ((ObjectCodeName)qq).Code.Equals(rangeName)).Select(ss => ((ObjectCodeName)ss).Name).FirstOrDefault();
+                        if (subTypeName != null)
+                            RangeSubType = subTypeName;
                     }
                     else
                         _rangeSubType = ProcessRangeTypeAllOptionCollection.Where(qq => ((ObjectCodeName)qq).Code.Equals(rangeName)).Select(ss => ((ObjectCodeName)ss).Name).FirstOrDefault();
