@@ -118,7 +118,7 @@ namespace Peldenor.Configuration.Platinum
             DeviceVM.Proxy.Read<MB_Serial_Parameters, ushort>(MB_Serial_Parameters.SERIAL_MODE, out rawValue);
             var enumName = Enum.GetName(typeof(Serial_Modes), rawValue);
 
-            if (Enum.IsDefined(typeof(Serial_Modes), enumName))
+            if (enumName != null && Enum.IsDefined(typeof(Serial_Modes), enumName))
             {
                 _serialMode = (Serial_Modes)rawValue;
             }
