@@ -169,6 +169,7 @@ namespace Peldenor.Configuration.Platinum
                     SetStatus(true);
 
                     DeviceVM.ProgressStatus = new ProgressStatus() { Progress = 0, DateTime = DateTime.Now, Counter = 0 };
+                    Exception importError = null;
                     Task.Run(() =>
                     {
                         DeviceVM.ProgressStatus.Progress = 0;
@@ -178,6 +179,7 @@ namespace Peldenor.Configuration.Platinum
                         }
                         catch (Exception ex)
                         {
+                            importError = ex;
                         }
 
                         DeviceVM.ProgressStatus.Progress = int.MaxValue;  // stop timer
@@ -200,6 +202,8 @@ namespace Peldenor.Configuration.Platinum
                         }
                     });
                     await countUpTask;
+                    if (importError != null)
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(importError).Throw();
 
                     // Refresh all contents after finish import.
                     if (DeviceVM.ProgressStatus.Progress == int.MaxValue)
@@ -269,6 +273,8 @@ namespace Peldenor.Configuration.Platinum
                         }
                         catch (Exception ex)
                         {
+                            succeeded = false;
+                            DeviceVM.UILogger.LogError("DoExport", ex.Message + "\r\n" + ex.StackTrace);
 
                         }
 
