@@ -63,6 +63,8 @@ namespace Peldenor.Configuration.Platinum
                         e.Handled = true;
                         return;
                     }
+                    e.Handled = true;
+                    return;
                 }
                 IComboxCollectionViewModel comboBoxStyleLinearViewMode = datacontext.Instance as InputsViewModel;
                 comboBoxStyleLinearViewMode ??= datacontext.Instance as AuxiliaryInput;
