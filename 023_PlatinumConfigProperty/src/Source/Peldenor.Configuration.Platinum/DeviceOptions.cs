@@ -255,9 +255,9 @@ namespace Peldenor.Configuration.Platinum
 
         public ObservableObjects CreateObjectCollection(string propName, string propValue)
         {
-            if (propName.Equals("DecimalPoint") && DecimalPoints.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).First() != null)
+            if (propName.Equals("DecimalPoint") && DecimalPoints.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).FirstOrDefault() != null)
                 return DecimalPoints;
-            else if (propName.Equals("DisplayColor") && DisplayColors.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).First() != null)
+            else if (propName.Equals("DisplayColor") && DisplayColors.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).FirstOrDefault() != null)
                 return DisplayColors;
             return null;
         }
@@ -491,7 +491,7 @@ namespace Peldenor.Configuration.Platinum
 
         public ObservableObjects CreateObjectCollection(string propName, string propValue)
         {
-            if (propName.Equals("RunMode") && OpenRunModes.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).First() != null)
+            if (propName.Equals("RunMode") && OpenRunModes.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).FirstOrDefault() != null)
                 return OpenRunModes;
 
             return null;
