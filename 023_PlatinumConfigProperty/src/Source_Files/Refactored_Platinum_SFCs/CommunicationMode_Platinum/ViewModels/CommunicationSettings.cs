@@ -60,6 +60,7 @@ namespace Peldenor.Configuration.Platinum
                                                 where ((ObjectCodeName)qq).Name.Equals(value)
                                                 select ((ObjectCodeName)qq).Code).First(), out modbusMode))
                     DeviceVM.Proxy.Write<MB_Comm_Registers, UInt16>((MB_Comm_Registers)(_baseRegister + 14), (UInt16)modbusMode);
+                SetProperty(ref _modbusMode, value);
             }
         }
 
@@ -313,26 +314,26 @@ namespace Peldenor.Configuration.Platinum
 
         public ObservableObjects CreateObjectCollection(string propName, string propValue)
         {
-            if (propName.Equals("ModbusMode") && this.ModbusModes.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).First() != null)
+            if (propName.Equals("ModbusMode") && this.ModbusModes.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).FirstOrDefault() != null)
             {
                 return ModbusModes;
             }
-            else if (propName.Equals("BaudRate") && this.BaudRateCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).First() != null)
+            else if (propName.Equals("BaudRate") && this.BaudRateCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).FirstOrDefault() != null)
             {
                 return BaudRateCollection;
 
             }
-            else if (propName.Equals("Parity") && this.ParityCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).First() != null)
+            else if (propName.Equals("Parity") && this.ParityCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).FirstOrDefault() != null)
             {
                 return ParityCollection;
 
             }
-            else if (propName.Equals("DataBits") && this.DataBitCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).First() != null)
+            else if (propName.Equals("DataBits") && this.DataBitCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).FirstOrDefault() != null)
             {
                 return DataBitCollection;
 
             }
-            else if (propName.Equals("StopBits") && this.StopBitCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).First() != null)
+            else if (propName.Equals("StopBits") && this.StopBitCollection.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue)).FirstOrDefault() != null)
             {
                 return StopBitCollection;
 
