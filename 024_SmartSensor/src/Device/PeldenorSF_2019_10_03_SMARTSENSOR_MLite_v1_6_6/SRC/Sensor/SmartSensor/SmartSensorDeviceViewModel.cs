@@ -1039,9 +1039,14 @@ namespace Peldenor.Configuration.SmartSensor
 
             ushort status = 0x0000;
 
-            while ((status & 0x0200) == 0)
+            int timeOut = 120;
+            while ((status & 0x0200) == 0 && timeOut-- > 0)
             {
                 this.Proxy.Read<int, ushort>((int) SS_Modbus_Register.SYSTEM_STATUS, out status);
+                if ((status & 0x0200) == 0)
+                {
+                    Thread.Sleep(500);
+                }
             }
 
             this.UILogger.LogDebug("ExtractData", string.Format("Extract status {0}", status));
@@ -1089,9 +1094,14 @@ namespace Peldenor.Configuration.SmartSensor
             this.UILogger.LogDebug("ExtractData Clear All data", "...");
             SendExtractRequest(maxTime, maxTime, 3);
             ushort status = 0x0000;
-            while ((status & 0x0200) == 0)
+            int timeOut = 120;
+            while ((status & 0x0200) == 0 && timeOut-- > 0)
             {
                 this.Proxy.Read<int, ushort>((int) SS_Modbus_Register.SYSTEM_STATUS, out status);
+                if ((status & 0x0200) == 0)
+                {
+                    Thread.Sleep(500);
+                }
             }
 
             ReadCurrentDeviceStartEndTime();
@@ -1147,6 +1157,11 @@ namespace Peldenor.Configuration.SmartSensor
                     {
                         if (!await ReadDeviceData(extractTime & timeMask, token))
                         {
+                            if (this.ProgressStatus.UpdateStatusCheckTimeout(recordCount, 20) || token.IsCancellationRequested)
+                            {
+                                this.ProgressStatus.Progress = 100;
+                                next = false;
+                            }
                             continue;
                         }
                     }
@@ -1759,6 +1774,11 @@ namespace Peldenor.Configuration.SmartSensor
             ushort day = (ushort)(mDate & 0x1f);
             ushort month = (ushort)(mDate >> Peldenor.Sensor.SmartSensor.SmartSensor.MONTHFIELD_SHIFT & 0xf);
             ushort year = (ushort)((mDate >> Peldenor.Sensor.SmartSensor.SmartSensor.YEARFIELD_SHIFT & 0x7f) + 2000);
+            if (month < 1 || month > 12 || day < 1 || day > DateTime.DaysInMonth(year, month))
+            {
+                AddAttributes(name, string.Empty);
+                return;
+            }
 
             DateTime dateTime = new DateTime(year, month, day);
             AddAttributes(name, dateTime.ToDateString("MM/dd/yyyy"));
