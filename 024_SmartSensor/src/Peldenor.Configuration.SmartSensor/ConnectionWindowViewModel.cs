@@ -181,7 +181,8 @@ namespace Peldenor.Configuration.SmartSensor
             ClearError();
             if (ComportVisible)
                 WriteInterfaceDeviceComport();
-            CloseIt();
+            if (string.IsNullOrEmpty(ErrorMessage))
+                CloseIt();
         }
 
         public void Close()
@@ -210,7 +211,7 @@ namespace Peldenor.Configuration.SmartSensor
 
             temp = 0;
             DeviceVM.Proxy.Read(SS_Interface_Registers.MODBUS_ADDRESS, out temp);
-            temp &= (0xF7);
+            temp &= (0xFF);
             SelectedEndAddress = temp.ToString();
 
             DeviceVM.Proxy.Read(SS_Interface_Registers.MODBUS_ADDR_RANGE, out temp);
@@ -229,9 +230,11 @@ namespace Peldenor.Configuration.SmartSensor
             value |= (1 << 5); // 8 data bits always
 
             temp = ushort.Parse(value.ToString());
-            DeviceVM.Proxy.Write(SS_Interface_Registers.SERIAL_CONFIG, temp);
+            if (DeviceVM.Proxy.Write(SS_Interface_Registers.SERIAL_CONFIG, temp) != 0)
+                ErrorMessage = "Device interface settings could not be saved";
             temp = ushort.Parse(SelectedEndAddress);
-            DeviceVM.Proxy.Write(SS_Interface_Registers.MODBUS_ADDRESS, temp);
+            if (DeviceVM.Proxy.Write(SS_Interface_Registers.MODBUS_ADDRESS, temp) != 0)
+                ErrorMessage = "Device interface settings could not be saved";
         }
 
         private void ClearError()
