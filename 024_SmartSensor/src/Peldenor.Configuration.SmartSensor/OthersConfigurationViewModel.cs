@@ -101,10 +101,20 @@ namespace Peldenor.Configuration.SmartSensor
             }
             IsBusy = true;
             Message = "Importing configuration.  Please wait...";
-            await importExport.Import();
-            DeviceVM.RefreshDevice();
-            Message = "Configuration imported";
-            IsBusy = false;
+            try
+            {
+                await importExport.Import();
+                DeviceVM.RefreshDevice();
+                Message = "Configuration imported";
+            }
+            catch (Exception)
+            {
+                Message = "Import failed";
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>
