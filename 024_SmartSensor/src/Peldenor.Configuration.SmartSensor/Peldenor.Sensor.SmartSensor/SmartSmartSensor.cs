@@ -657,7 +657,7 @@ namespace Peldenor.Sensor.SmartSensor
         BIT_AND,
         BIT_OR,
         BIT_XOR,
-        SHFT_L              = 0xff,
+        SHFT_L              = 0xef,
         SHFT_R              = 0xf0,		/* Stack Operations */
 
         // stack comparison operators
