@@ -478,7 +478,7 @@ namespace Peldenor.Configuration.SmartSensor
             set
             {
                 _type = value;
-                SetOptions();
+                SetOptions().GetAwaiter().GetResult();
                 RetrieveDefinitions();
                 RetrieveSensorSpaceInfo();
             }
@@ -739,7 +739,7 @@ namespace Peldenor.Configuration.SmartSensor
                 // write sensor's option bits to the device at 
                 ushort _newsensorDesc = SmartSensorUtil.GetSensorConfig(_listOfConfigurableOptions, new string[] { SensorRangeType, Option1, Option2, Option3 }, _sensorConfig);
                 base.DeviceVM.Proxy.Write((int)SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _sensorIndex + 1, _newsensorDesc, (byte)0);
-            });
+            }).ConfigureAwait(false);
         }
 
         public async Task ApplyParameters()
