@@ -233,7 +233,7 @@ namespace Peldenor.Configuration.SmartSensor
             }
             else
             {
-                NewAlarm();
+                NewAlarm(parameters, UnavailableOutputs);
                 EditorEnabled = false;
             }
         }
