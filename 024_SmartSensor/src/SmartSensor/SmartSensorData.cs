@@ -56,7 +56,7 @@ namespace Peldenor.Sensor.SmartSensor
         USER_PASSWORD_PENDING = 0x0800,
         PASSWORD_ACTIVE = 0x1000,
         POWER_FAULT = 0x2000,
-        PROBE_ENUMERATING = 0x0400,
+        PROBE_ENUMERATING = 0x4000,
         EXTENDED_STATUS_VALID = 0x8000
     }
     public enum Enum_SmartModule_Address : int
