@@ -73,16 +73,16 @@ namespace Peldenor.Configuration.SmartSensor
 
     public float GetFormattedValue(float val)
     {
-      int index = Step.ToString().IndexOf(".");
+      int index = Step.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".");
       if (index < 0)
       {
         decimal dec;
-        decimal.TryParse(Step.ToString(), System.Globalization.NumberStyles.Float, null, out dec);
-        index = dec.ToString().IndexOf(".");
-        index = index < 0 ? 0 : dec.ToString().Length - index - 1;
+        decimal.TryParse(Step.ToString(System.Globalization.CultureInfo.InvariantCulture), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dec);
+        index = dec.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".");
+        index = index < 0 ? 0 : dec.ToString(System.Globalization.CultureInfo.InvariantCulture).Length - index - 1;
         return (float)Math.Round(val, index);
       }
-      index = index < 0 ? 0 : Step.ToString().Length - index - 1;
+      index = index < 0 ? 0 : Step.ToString(System.Globalization.CultureInfo.InvariantCulture).Length - index - 1;
       return (float)Math.Round(val, index);
     }
 
