@@ -108,9 +108,11 @@ namespace Peldenor.Configuration.SmartSensor
                 }
                 GlobalSettings.Instance.DeviceRefreshDataPause = false;
             }
-            catch (Exception)
+            catch (Exception e)
             {
                 GlobalSettings.Instance.DeviceRefreshDataPause = false;
+                _dvm.UILogger.LogDebug("Import", "Failed: " + e.Message + "\r\n" + e.StackTrace);
+                return -1;
             }
             return int.MaxValue;
         }
