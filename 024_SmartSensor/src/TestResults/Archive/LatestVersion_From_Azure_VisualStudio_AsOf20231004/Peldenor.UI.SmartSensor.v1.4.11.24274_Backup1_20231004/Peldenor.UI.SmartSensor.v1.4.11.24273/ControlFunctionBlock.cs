@@ -560,7 +560,7 @@ namespace Peldenor.Configuration.SmartSensor
             this.ControlMethod = (FunctionWordList.Count > 2 && FunctionWordList[2] == 0) ? DeviceControlMethod.Equal : DeviceControlMethod.NotEquaL; 
 
 
-            SelectedActionIndex = (FunctionWordList[0] & BitFieldUInt32.Bit1) == 0 && ((FunctionWordList[1] & BitFieldUInt32.Bit1) != 0)  ? 1 : 0;
+            SelectedActionIndex = (FunctionWordList[0] & 0x80000000u) == 0 && ((FunctionWordList[1] & 0x80000000u) != 0)  ? 1 : 0;
 
             if (!IsDeadBandValue)
             {
@@ -570,6 +570,7 @@ namespace Peldenor.Configuration.SmartSensor
                 var getSensor = this.GetCurrentSensor();
                 float increment = SmartSensorUIHelper.GetUserParameterStep(getSensor.ipsoPrecision);
                 this._deadBandPercentP = ParameterFactory.Create("DeadBandPercentP", "DeadBandPercentP", ompReg, 0, 12.7f, increment, string.Empty);
+                this._deadBandValue = ParameterFactory.Create("DeadBandValue", "DeadBandValue", 0, 0, float.MaxValue, increment);
             }
         }
 
