@@ -24,8 +24,8 @@ namespace Peldenor.Configuration.SmartSensor
                     var item = (objVM.GetOutputValue() > 0) ? items.Where(qq => ((ObjectCodeName)qq).Code.Equals("1")).FirstOrDefault() :
                         items.Where(qq => ((ObjectCodeName)qq).Code.Equals("0")).FirstOrDefault();
                     comboBoxEditorTextBlock = new CustomComboBox<ObservableObjects>(items, "Name", "Code", "DataContext", item);
+                    comboBoxEditorTextBlock.SelectionChanged += Combox_SelectionChanged;
                 }
-                comboBoxEditorTextBlock.SelectionChanged += Combox_SelectionChanged;
             }
 
             return comboBoxEditorTextBlock;
@@ -45,7 +45,7 @@ namespace Peldenor.Configuration.SmartSensor
                     }
                 }
                 OutputViewModel objVM = propertyItem.Instance as OutputViewModel;
-                if (objVM != null)
+                if (objVM != null && e.AddedItems?.Count > 0)
                 {
                     var addedItem = e.AddedItems[0] as ObjectCodeName;
                     objVM.ValueCollection = addedItem.Code;                    
@@ -92,7 +92,7 @@ namespace Peldenor.Configuration.SmartSensor
                     }
                 }
                 OutputViewModel objVM = propertyItem.Instance as OutputViewModel;
-                if (objVM != null)
+                if (objVM != null && e.AddedItems?.Count > 0)
                 {
                     var addedItem = e.AddedItems[0] as ObjectCodeName;
                     objVM.MappingItem = addedItem.Code;
