@@ -220,10 +220,11 @@ namespace Peldenor.Configuration.SmartSensor
                 {
                     return def.Options[1].Name;
                 }
-                else
+                else if (def.Options.Count > 0)
                 {
                     return def.Options[0].Name;
                 }
+                return string.Empty;
             }
             else if (def.SelectedIndex > def.Options.Count)
             {
