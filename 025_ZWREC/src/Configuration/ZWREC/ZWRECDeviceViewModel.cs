@@ -59,7 +59,6 @@ namespace Peldenor.Configuration.ZWREC
             SetUserManualAttribute("");
 
             GlobalSettingOption();
-            StartTimer();
 
             uint appVersion;
             Proxy.Read(ZWRECModbusRegisters.MODBUS_REG_SYS_MAIN_APP_FW_VER, out appVersion);
@@ -71,6 +70,7 @@ namespace Peldenor.Configuration.ZWREC
 
             Children = new ObservableCollection<DeviceViewModel>();
             ConnectedDevices = new ConnectedDeviceCollection();
+            StartTimer();
             AttachedEndDevices();
         }
 
@@ -181,14 +181,17 @@ namespace Peldenor.Configuration.ZWREC
 
                 int panId = ReadPanId();
 
-                ConnectedDevices.Clear();
-                ConnectedDevices.Add(new ConnectedDevices()
+                lock (lockObj)
                 {
-                    Host = true,
-                    IPAddress = ip ?? "",
-                    PanId = panId,
-                    DeviceId = (-1),
-                });
+                    ConnectedDevices.Clear();
+                    ConnectedDevices.Add(new ConnectedDevices()
+                    {
+                        Host = true,
+                        IPAddress = ip ?? "",
+                        PanId = panId,
+                        DeviceId = (-1),
+                    });
+                }
 
                 // Connected to host by default
                 for (int i = 0; i < 128; i++)
@@ -424,9 +427,12 @@ namespace Peldenor.Configuration.ZWREC
             {
                 vm.HandleDeselectEvent();
             }
-            foreach (var d in ConnectedDevices)
+            lock (lockObj)
             {
-                d.IPAddress = string.Empty;
+                foreach (var d in ConnectedDevices)
+                {
+                    d.IPAddress = string.Empty;
+                }
             }
             messageAggregator?.Publish(ConnectedDevices);
 
