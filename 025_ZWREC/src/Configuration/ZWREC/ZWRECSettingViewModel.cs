@@ -228,10 +228,14 @@ namespace Peldenor.Configuration.ZWREC
                     byte[] nadx;
                     nadx = new byte[4] { byte.Parse(addr[3]), byte.Parse(addr[2]), byte.Parse(addr[1]), byte.Parse(addr[0]) };
                     int err = DeviceVM.Proxy.Write(ZWRECModbusRegisters.MODBUS_REG_ENET_IP_ADDR, nadx);
+                    if (err != (int)Sensor.ProtocolError.ERR_NONE)
+                        throw new Exception();
 
                     addr = NetworkMask.Split('.');
                     nadx = new byte[4] { byte.Parse(addr[3]), byte.Parse(addr[2]), byte.Parse(addr[1]), byte.Parse(addr[0]) };
                     err = DeviceVM.Proxy.Write(ZWRECModbusRegisters.MODBUS_REG_ENET_SUBNET_ADDR, nadx);
+                    if (err != (int)Sensor.ProtocolError.ERR_NONE)
+                        throw new Exception();
 
                     if (!string.IsNullOrEmpty(Gateway))
                     {
