@@ -209,6 +209,10 @@ namespace Peldenor.Daq.Daq2401
 			}
 
 			int rows = 0, index = 0;
+			// 5 second timeout as in EasyRead, plus one row period, restarted on each row received.
+			int rowTimeout = 5000 + (int)Math.Ceiling(1000.0 / scanRate);
+			Timeout timeout = new Timeout(rowTimeout);
+			timeout.Start();
 			while (rows < scanCount)
 			{
 				if (fifo.Count > 0)
@@ -222,10 +226,18 @@ namespace Peldenor.Daq.Daq2401
 						index++;
 					}
 					rows++;
+					timeout = new Timeout(rowTimeout);
+					timeout.Start();
 				}
 				else
 				{
 					Thread.Sleep(10);
+					if (timeout.Done)
+					{
+						EasyReadPost();
+						// Time ran out, abort the scan.
+						return DaqError.DataReadCommError;
+					}
 				}
 			}
 			
