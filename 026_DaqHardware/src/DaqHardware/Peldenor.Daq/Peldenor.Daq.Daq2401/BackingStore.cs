@@ -55,6 +55,7 @@ namespace Peldenor.Daq.Daq2401
 			_onOff = 0x0000; // Zero all on the device.
 			_seDiff = 0xFFFF; // This means disabled. 1 = Differential, 0 = Single-Ended
 			_dataParseNames.Clear();
+			_inputParameterList.Clear();
 			foreach (Channel channel in scanGroup)
 			{
 				ChannelInfo ci = ChannelInfo.Lookup(channel);
