@@ -462,6 +462,7 @@ namespace Peldenor.Infrastructure.ServiceManager
             byte[] byteArray = Request.Content.ReadAsByteArrayAsync().Result;
             try
             {
+                fileName = Path.GetFileName(fileName);
                 using (FileStream stream = new FileStream(fileName, FileMode.Create))
                 {
                     using (BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8))
@@ -473,6 +474,10 @@ namespace Peldenor.Infrastructure.ServiceManager
                 if (fileName.Contains(".zip"))
                 {
                     string[] verFileName = fileName.Substring(0, fileName.IndexOf(".zip")).Split(new char[] {'_'});
+                    if (verFileName.Take(2).Any(o => o.Trim('.', ' ').Length == 0))
+                    {
+                        return Json(new { Accepted = false });
+                    }
 
                     string destPath = Path.Combine(EnvUtil.GetCurrentExePath(), "firmware", verFileName[0]);
                     try
