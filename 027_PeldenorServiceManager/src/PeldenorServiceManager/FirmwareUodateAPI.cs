@@ -24,7 +24,14 @@ namespace Peldenor.Infrastructure.ServiceManager
 
             var listener = (HttpListener)appBuilder.Properties["System.Net.HttpListener"];
             listener.AuthenticationSchemes =
-                AuthenticationSchemes.Anonymous;
+                AuthenticationSchemes.IntegratedWindowsAuthentication;
+            listener.AuthenticationSchemeSelectorDelegate = request =>
+            {
+                IFileInfo fileInfo;
+                return fileSystem.TryGetFileInfo(System.Uri.UnescapeDataString(request.Url.AbsolutePath), out fileInfo) && !fileInfo.IsDirectory
+                    ? AuthenticationSchemes.Anonymous
+                    : AuthenticationSchemes.IntegratedWindowsAuthentication;
+            };
 
 
 

@@ -7,7 +7,16 @@ namespace Microsoft.Owin.FileSystems
 {
     public interface IFileSystem
     {
-        bool TryGetFileInfo(string subpath, out FileInfo fileInfo);
+        bool TryGetFileInfo(string subpath, out IFileInfo fileInfo);
+    }
+
+    public interface IFileInfo
+    {
+        string Name { get; }
+        long Length { get; }
+        DateTime LastModified { get; }
+        bool IsDirectory { get; }
+        Stream CreateReadStream();
     }
 
     public class PhysicalFileSystem : IFileSystem
@@ -21,11 +30,27 @@ namespace Microsoft.Owin.FileSystems
         public string Root { get; private set; }
 
         // subpath is a request path such as "/type/1.2/fw.bin"; files outside Root are never found.
-        public bool TryGetFileInfo(string subpath, out FileInfo fileInfo)
+        public bool TryGetFileInfo(string subpath, out IFileInfo fileInfo)
         {
             string full = Path.GetFullPath(Path.Combine(Root, subpath.TrimStart('/')));
-            fileInfo = full.StartsWith(Root, StringComparison.Ordinal) && File.Exists(full) ? new FileInfo(full) : null;
+            fileInfo = full.StartsWith(Root, StringComparison.Ordinal) && File.Exists(full) ? new PhysicalFileInfo(new FileInfo(full)) : null;
             return fileInfo != null;
+        }
+
+        private class PhysicalFileInfo : IFileInfo
+        {
+            private readonly FileInfo info;
+
+            public PhysicalFileInfo(FileInfo info)
+            {
+                this.info = info;
+            }
+
+            public string Name => info.Name;
+            public long Length => info.Length;
+            public DateTime LastModified => info.LastWriteTimeUtc;
+            public bool IsDirectory => false;
+            public Stream CreateReadStream() => info.OpenRead();
         }
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web;
+using Microsoft.Owin.FileSystems;
 
 namespace Microsoft.Owin.StaticFiles
 {
@@ -23,7 +24,7 @@ namespace Microsoft.Owin.StaticFiles
             if (req.HttpMethod != "GET" && req.HttpMethod != "HEAD")
                 return false;
             string path = Uri.UnescapeDataString(req.Url.AbsolutePath);
-            FileInfo file;
+            IFileInfo file;
             if (options.EnableDefaultFiles && path.EndsWith("/") && options.DefaultFilesOptions.FileSystem != null)
             {
                 foreach (string name in options.DefaultFilesOptions.DefaultFileNames)
@@ -44,10 +45,10 @@ namespace Microsoft.Owin.StaticFiles
             HttpListenerResponse res = context.Response;
             res.ContentType = contentType;
             res.ContentLength64 = file.Length;
-            res.AppendHeader("Last-Modified", file.LastWriteTimeUtc.ToString("R"));
+            res.AppendHeader("Last-Modified", file.LastModified.ToString("R"));
             if (req.HttpMethod == "GET")
             {
-                using (FileStream stream = file.OpenRead())
+                using (Stream stream = file.CreateReadStream())
                     await stream.CopyToAsync(res.OutputStream);
             }
             res.Close();
