@@ -183,8 +183,8 @@ namespace Peldenor.Infrastructure.ServiceManager.controllers
             string msg = "";
             try
             {
-                DashboardManager.Instance.GetDbSensorDataPanelsOnId(dashboardId);
-                return Json(new { success = true, msg = msg });
+                var data = DashboardManager.Instance.GetDbSensorDataPanelsOnId(dashboardId);
+                return Json(new { success = true, data = data, msg = msg });
             }
             catch (Exception e)
             {
