@@ -347,7 +347,14 @@ namespace Peldenor.ZALVATIA.Datatool
 
             foreach (var file in dlg.FileNames)
             {
-                await ImportFile(file);
+                try
+                {
+                    await ImportFile(file);
+                }
+                catch (Exception ex)
+                {
+                    tbResults.AppendText(ex.Message + ". \r\n");
+                }
             }
         }
 
@@ -485,7 +492,7 @@ namespace Peldenor.ZALVATIA.Datatool
                                 {
                                     valueList[kk] = item.V.ToString();
                                 }
-                                data[kk].RemoveAt(0);
+                                data[kk].Remove(item);
                             }
                             else
                                 valueList[kk] = "";
