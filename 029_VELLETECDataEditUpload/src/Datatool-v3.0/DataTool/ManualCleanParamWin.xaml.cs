@@ -4,7 +4,7 @@ using System.Windows;
 namespace Peldenor.ZALVATIA.Datatool
 {
     /// <summary>
-    /// Asks which values count as outliers: those above High, below Low, or between Low and High (OutOfRange).
+    /// Asks which values count as outliers: those above High, below Low, or outside Low..High (OutOfRange).
     /// </summary>
     public partial class ManualCleanParamWin : Window
     {

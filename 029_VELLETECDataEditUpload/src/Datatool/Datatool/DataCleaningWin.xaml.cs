@@ -338,7 +338,7 @@ namespace Peldenor.ZALVATIA.Datatool
                 case Mode.Below:
                     return series.FindAll(o => o.Y <= low);
                 case Mode.OutOfRange:
-                    return series.FindAll(o => o.Y >= low && o.Y <= high);
+                    return series.FindAll(o => o.Y <= low || o.Y >= high);
                 default:
                     return new List<DataPoint>();
             }
