@@ -146,8 +146,8 @@ namespace Peldenor.ZALVATIA.Datatool
 
 		public async Task UpdateDataPoints()
 		{
-			_dataPoints = new ObservableCollection<Measurement>();
-			await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+			ObservableCollection<Measurement> dataPoints = new ObservableCollection<Measurement>();
+			await Task.Run(() =>
 			{
 				FilterDefinitionBuilder<TimeValuePair> filterBuilder = Builders<TimeValuePair>.Filter;
 				FilterDefinition<TimeValuePair> filter = filterBuilder.Gte("T", StartTime.ToUniversalTime().Ticks) & filterBuilder.Lte("T", EndTime.ToUniversalTime().Ticks);
@@ -168,12 +168,13 @@ namespace Peldenor.ZALVATIA.Datatool
 					DateTime lastUpdateDateTime = new DateTime((long)lastUpdateTicks, DateTimeKind.Utc);
 					metaData.LastUpdate = lastUpdateDateTime.ToLocalTime().ToString("G");
 					metaData.TotalDataPoints = (int)totalDataPoints;
-					lock (_dataPoints)
+					lock (dataPoints)
 					{
-						_dataPoints.Add(metaData);
+						dataPoints.Add(metaData);
 					}
 				});
-			}));
+			});
+			DataPoints = dataPoints;
 		}
 
 		public void AddSchedule(IList<Measurement> datapoints)
