@@ -437,6 +437,7 @@ namespace Peldenor.Datatool
 
                     var list = MongoDB.GetCollection<TimeValuePair>(mcname)
                         .Find(filter)
+                        .Sort(Builders<TimeValuePair>.Sort.Ascending("T"))
                         .Project(Builders<TimeValuePair>.Projection.Exclude("_id")).ToList();
 
                     data.GetOrAdd(datakey, list);
@@ -528,12 +529,16 @@ namespace Peldenor.Datatool
 
                         Parallel.ForEach(data.Keys, kk =>
                         {
+                            while (data[kk].Count > 0 && ((long)data[kk][0].T / timeconstant) < key)
+                            {
+                                data[kk].RemoveAt(0);
+                            }
                             var data1 = data[kk].FirstOrDefault();
                             if (data1 != null)
                             {
                                 if (((long)data1.T / timeconstant) == key)
                                 {
-                                    if (selectedTypes.ContainsKey(kk))
+                                    if (selectedTypes.ContainsKey(kk) && PeldenorSFGlobalSettings.Instance.UnitSelections.ContainsKey(selectedTypes[kk]))
                                     {
                                         var selectedUnit = PeldenorSFGlobalSettings.Instance.UnitSelections[selectedTypes[kk]];
                                         var newValue = Sensor.Utils.MeasurementUtil.Instance.ConvertToSpecified((Single)data1.V, 2, selectedTypes[kk], selectedUnit,true);
@@ -613,7 +618,7 @@ namespace Peldenor.Datatool
                 Parallel.ForEach(dps, (dp) =>
                 {
                     string mcname = dp.Device + "_" + dp.Source + "_" + dp.Channel + "_Measurements";
-                    string datakey = dp.Device + "." + dp.Source + "." + dp.Channel + "."+dp.Type+"."+dp.Unit+".csv";
+                    string datakey = string.Join("_", (dp.Device + "." + dp.Source + "." + dp.Channel + "."+dp.Type+"."+dp.Unit+".csv").Split(Path.GetInvalidFileNameChars()));
 
                     var list = MongoDB.GetCollection<TimeValuePair>(mcname)
                         .Find(filter)
