@@ -31,7 +31,7 @@ namespace Peldenor.Sensor
             int start = -1;
             int end = -1;
 
-            if (_framingBufferPosition == 0)
+            if (_framingBufferPosition >= 0)
             {
                 for (int i = 0; i < data.Length; i++)
                 {
@@ -78,6 +78,10 @@ namespace Peldenor.Sensor
             byte[] buf = new byte[_framingBufferPosition];
             Array.Copy(_framingBuffer, 0, buf, 0, _framingBufferPosition);
             packets.Add(buf);
+            if (end >= 0)
+            {
+                _framingBufferPosition = 0;
+            }
 
             return packets;
         }
