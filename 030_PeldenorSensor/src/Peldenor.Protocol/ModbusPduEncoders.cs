@@ -329,6 +329,7 @@ namespace Peldenor.Sensor
                 case 0x03: // fall through....
                 case 0x04:
                 case 0x17:
+                case 0x18:
                     return 2 * len + 5;
                 case 0x05:
                 case 0x06:
