@@ -34,7 +34,7 @@ namespace Peldenor.Sensor
         {
             ExpectedDataType = type;
             int cmd = GetCommandWord();
-            int length = ObjectUtil.GetLengthFromType(ExpectedDataType);
+            int length = (data != null && data.GetType() == typeof(byte[])) ? (data as byte[]).Length >> 1 : ObjectUtil.GetLengthFromType(ExpectedDataType);
             byte[] data2 = this.EncodeModbusPDU(BusAddress, cmd, register, length, data);
             return EncodeRTU(data2, length, ref _expectedRspPacketLength);
         }
