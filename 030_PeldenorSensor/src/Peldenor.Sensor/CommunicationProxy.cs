@@ -355,15 +355,21 @@ namespace Peldenor.Sensor
         public bool Lock(int timeout)
         {
             int count = 0;
-            while(_isBusy)
+            while(true)
             {
+                lock (syncObj)
+                {
+                    if (!_isBusy)
+                    {
+                        _isBusy = true;
+                        return true;
+                    }
+                }
                 Thread.Sleep(20);
                 count += 1;
                 if (count > timeout / 20)
                     return false;
             }
-            _isBusy = true;
-            return true;
         }
 
         public void Release()
