@@ -8,7 +8,7 @@ namespace Peldenor.Sensor
         public static long ToUnixTimestampMs(this DateTime dt)
         {
             var d1 = new System.DateTime(1970, 1, 1);
-            return (long)dt.Subtract(d1).TotalMilliseconds;
+            return (long)(dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : dt).Subtract(d1).TotalMilliseconds;
         }
 
         public static DateTime FromUnixTimestampMs(this DateTime dt, long timestamp)
@@ -19,7 +19,7 @@ namespace Peldenor.Sensor
 
         public static string ToUniversalTimeString(this DateTime dt)
         {
-            return dt.ToString("yyyy-MM-ddTHH:mm:ss.ffffZ", CultureInfo.InvariantCulture);
+            return (dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : dt).ToString("yyyy-MM-ddTHH:mm:ss.ffffZ", CultureInfo.InvariantCulture);
         }
         public static string ToUtcStringFromTicks(this long ticks)
         {
