@@ -299,7 +299,7 @@ namespace Peldenor.Sensor.Utils
                 var t = _unitConversionTypes.FirstOrDefault(o => o.Value.Conversions.ContainsKey(unitstr) || o.Value.Conversions.ContainsKey(unitstr.ToLower()) || o.Value.Conversions.ContainsKey(unitstr.ToUpper()));
                 if (!t.Equals(default(KeyValuePair<string, UnitType>)) && t.Key != null)
                 {
-                    meta.Units = unitstr;
+                    meta.Units = t.Value.Conversions.ContainsKey(unitstr) ? unitstr : t.Value.Conversions.ContainsKey(unitstr.ToLower()) ? unitstr.ToLower() : unitstr.ToUpper();
                     meta.Type = t.Key;
                 }
             }
