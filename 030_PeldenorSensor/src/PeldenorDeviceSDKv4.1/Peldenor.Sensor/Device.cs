@@ -172,7 +172,8 @@ namespace Peldenor.Sensor
                 _alarmTracker = new ConcurrentDictionary<string, AlarmStatus>();
                 _alarmDelayTracker = new ConcurrentDictionary<string, int>();
                 _timer = new Timer();
-                _timer.Interval = settings.RuntimeParams.PullInterval * 1000;
+                if (settings.RuntimeParams.PullInterval > 0)
+                    _timer.Interval = settings.RuntimeParams.PullInterval * 1000;
                 _timer.Elapsed += PullDeviceData;
                 ConnectedDeviceIDs = new List<string>();
                 Settings = ObjectUtil.Clone(settings);
@@ -242,7 +243,7 @@ namespace Peldenor.Sensor
             if (this._commProxy.Encoder != null)
                 this._commProxy.Encoder.SetModel(settings.Model);
 
-            switch (this._commProxy.Encoder.Protocol)
+            switch (this._commProxy.Encoder?.Protocol)
             {
                 case ProtocolType.iSeries:
                 case ProtocolType.iServerEIT:
@@ -720,7 +721,14 @@ namespace Peldenor.Sensor
 
             _isBusy = true;
 
-            CheckDeviceConnectionAndTryReconnect();
+            try
+            {
+                CheckDeviceConnectionAndTryReconnect();
+            }
+            catch (Exception ex)
+            {
+                SDKLogger.Instance.Error($"OSD PullDeviceData reconnect check {ex.Message }  \r\n {ex.StackTrace}");
+            }
 
             if (this.Proxy == null || !this.Proxy.IsConnected)
             {
@@ -747,6 +755,7 @@ namespace Peldenor.Sensor
                 _timer.Start();
             }
 
+            bool lockHeld = Proxy.Shared;
             try
             {
                 if (Proxy.ThrottleTraffic) System.Threading.Thread.Sleep(1000);
@@ -806,8 +815,8 @@ namespace Peldenor.Sensor
                     if (readings == null || readings.Count == 0)
                     {
                         _isBusy = false;
-                        if (Proxy.Shared)
-                            Proxy.Release();
+                        if (lockHeld)
+                        { Proxy.Release(); lockHeld = false; }
                         return;
                     }
                 }
@@ -815,15 +824,15 @@ namespace Peldenor.Sensor
                 {
                     TriggerExceptionHandler($"OSD PullDeviceData try to get readings {ex.Message }  \r\n {ex.StackTrace}");
                     SDKLogger.Instance.Error($"OSD PullDeviceData try to get readings {ex.Message }  \r\n {ex.StackTrace}");
-                    if (Proxy.Shared)
-                        Proxy.Release();
+                    if (lockHeld)
+                    { Proxy.Release(); lockHeld = false; }
                     _isBusy = false;
                     return;
                 }
                 finally
                 {
-                    if (Proxy.Shared)
-                        Proxy.Release();
+                    if (lockHeld)
+                    { Proxy.Release(); lockHeld = false; }
                     _isBusy = false;
                 }
                 Console.Write(string.Format("{0}:  {1} complete cycle.\r\n", DateTime.Now.ToLongTimeString(), this.Settings.CommParams.EndPointAddress));
@@ -872,8 +881,8 @@ namespace Peldenor.Sensor
             }
             finally
             {
-                if (Proxy.Shared)
-                    Proxy.Release();
+                if (lockHeld)
+                { Proxy.Release(); lockHeld = false; }
 
                 _isBusy = false;
             }
@@ -1290,7 +1299,7 @@ namespace Peldenor.Sensor
 
             try
             {
-                var flv = (float)val;
+                var flv = Convert.ToSingle(val);
                 if (flv == 9998 || flv == -999
                     || flv == -9999 || flv == 9999)
                 {
@@ -1405,10 +1414,31 @@ namespace Peldenor.Sensor
                     DeviceID = this.ID,
                     Source = this.ID,
                     Event = "Exception",
-                    Message = "{" + $"\"Exception\":\"{msg}\"" + "}"
+                    Message = "{" + $"\"Exception\":\"{EscapeJson(msg)}\"" + "}"
                 };
                 OnDeviceEventReceived(this, evt);
             }
+        }
+
+        private static string EscapeJson(string s)
+        {
+            var sb = new System.Text.StringBuilder();
+            foreach (var c in s ?? "")
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    case '\n': sb.Append("\\n"); break;
+                    case '\r': sb.Append("\\r"); break;
+                    case '\t': sb.Append("\\t"); break;
+                    default:
+                        if (c < 0x20) sb.Append("\\u").Append(((int)c).ToString("x4"));
+                        else sb.Append(c);
+                        break;
+                }
+            }
+            return sb.ToString();
         }
 
         private bool StartTimer()
