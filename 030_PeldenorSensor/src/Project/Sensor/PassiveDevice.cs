@@ -366,7 +366,7 @@ namespace Peldenor.Sensor
             {
                 var pull = param.PullInterval;
                 pull = pull == 0 ? 5 : pull;
-                _changedDeviceEntries.Add(PassiveDeviceRegisters.PERIOD, pull.ToString());
+                _changedDeviceEntries[PassiveDeviceRegisters.PERIOD] = pull.ToString();
             }
 
             if (!string.IsNullOrEmpty(param.DeviceRuntimeName))
@@ -510,19 +510,19 @@ namespace Peldenor.Sensor
             {
                 if (sensorID == 0)
                 {
-                    _changedDeviceEntries.Add(PassiveDeviceRegisters.TC_TYPE1, sensorType.ToString());
+                    _changedDeviceEntries[PassiveDeviceRegisters.TC_TYPE1] = sensorType.ToString();
                 }
                 if (sensorID == 1)
                 {
-                    _changedDeviceEntries.Add(PassiveDeviceRegisters.TC_TYPE2, sensorType.ToString());
+                    _changedDeviceEntries[PassiveDeviceRegisters.TC_TYPE2] = sensorType.ToString();
                 }
             }
 
             var offsetReg = (PassiveDeviceRegisters)(PassiveDeviceRegisters.OFFSET1 + sensorID * 2);
             var scaleReg = (PassiveDeviceRegisters)(PassiveDeviceRegisters.OFFSET1 + sensorID * 2 + 1);
 
-            _changedDeviceEntries.Add(offsetReg, offset.ToString());
-            _changedDeviceEntries.Add(scaleReg, scale.ToString());
+            _changedDeviceEntries[offsetReg] = offset.ToString();
+            _changedDeviceEntries[scaleReg] = scale.ToString();
 
             var configs = new Dictionary<string, SensorConfiguration>();
             configs.Add(sensorID.ToString(), new SensorConfiguration()
@@ -573,7 +573,7 @@ namespace Peldenor.Sensor
                         {
                             units = "1";
                         }
-                        _changedDeviceEntries.Add(PassiveDeviceRegisters.TEMP_UNIT, units);
+                        _changedDeviceEntries[PassiveDeviceRegisters.TEMP_UNIT] = units;
                         break;
                     case "Pressure":
                     default:
