@@ -137,8 +137,8 @@ namespace Peldenor.Sensor
                 {
                     case 1:
                         seconds = (UInt32.Parse(tokens[0],System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) % 60;
-                        minutes = (UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60;
-                        hours = (UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (60 * 60);
+                        minutes = ((UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60) % 60;
+                        hours = ((UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (60 * 60)) % 24;
                         days = (UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (24*60 * 60);
                         break;
                     case 2:
