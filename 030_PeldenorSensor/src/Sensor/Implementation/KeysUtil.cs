@@ -7,7 +7,7 @@ namespace Peldenor.Sensor.Utils
     {
         public static string ConvertDeviceKeyToMQTTID(string deviceID, string measurementID)
         {
-            string id = measurementID.Replace(".0", "");
+            string id = measurementID.EndsWith(".0", StringComparison.Ordinal) ? measurementID.Substring(0, measurementID.Length - 2) : measurementID;
             int index = id.LastIndexOf(".");
              id = id.Substring(index+1, id.Length-index-1);
 
