@@ -36,7 +36,7 @@ namespace Peldenor.Sensor
 
             for (int i = 0; i < _tempDataLen; i++)
             {
-                if (_tempBuffer[i] == 0x7E && (_tempDataLen - i) >= 2) // means it might be the start byte of the frame
+                if (_tempBuffer[i] == 0x7E && (_tempDataLen - i) >= 1) // means it might be the start byte of the frame
                 {
                     flag = true;
                     int length = (_tempDataLen - i) >= 3 ? _tempBuffer[i + 1] * 256 + _tempBuffer[i + 2] + 4 : 0;   
