@@ -830,7 +830,7 @@ namespace Peldenor.Configuration.SmartSensor
         {
             // Update sensor configuration in runtime
             _sensorConfig = value ? (byte)(_sensorConfig | (byte)config) : (byte)(_sensorConfig & ~(byte)config);
-            byte[] _rBytes = new byte[] { 0, _sensorConfig };
+            byte[] _rBytes = new byte[] { _sensorByte, _sensorConfig };
             base.DeviceVM.Proxy.Write((SS_Modbus_Register)(SS_Modbus_Register.SENSOR_0_DEFINITION + 4 * _sensorIndex + 1), _rBytes, 0);
         }
 
