@@ -1085,7 +1085,7 @@ namespace Peldenor.Configuration.SmartSensor
             }
             if (setting.Type != DataExtractType.DeviceReset)
             {
-                ReadExtract(setting.Type, endTime, token);
+                ReadExtract(setting.Type, endTime, token).GetAwaiter().GetResult();
             }
         }
 
