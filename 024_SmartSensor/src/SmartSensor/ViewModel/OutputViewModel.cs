@@ -134,7 +134,10 @@ namespace Peldenor.Configuration.SmartSensor
       get { return _valueCollection; }
       set
       {
-        SetStringValue(value);
+        if (SetStringValue(value))
+        {
+          SetProperty(ref _valueCollection, value);
+        }
       }
     }
 
@@ -682,7 +685,7 @@ namespace Peldenor.Configuration.SmartSensor
 
     public bool FoundDisplayNamePrefixMatched(string prefix)
     {
-      return DisplayName.ToLower().Contains(prefix.ToLower());
+      return DisplayName != null && DisplayName.ToLower().Contains(prefix.ToLower());
     }
 
     public override int GetHashCode()
