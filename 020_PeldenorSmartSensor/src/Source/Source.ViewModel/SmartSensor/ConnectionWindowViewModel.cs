@@ -132,7 +132,7 @@ namespace Peldenor.SmartSensor
 
             base.DeviceVM.Proxy.Read<SS_Interface_Registers, ushort>((SS_Interface_Registers)61429, out register_value); // 61429
 
-            register_value = (ushort)(register_value & 0x00F7);
+            register_value = (ushort)(register_value & 0x00FF);
             SelectedEndAddress = register_value.ToString();
 
             base.DeviceVM.Proxy.Read<SS_Interface_Registers, ushort>((SS_Interface_Registers)61430, out register_value); // 61430

@@ -211,8 +211,9 @@ namespace Peldenor.SmartSensor
             {
                 if (def.Options.Count > 1)
                     return def.Options[1].Name;
-                else
+                else if (def.Options.Count > 0)
                     return def.Options[0].Name;
+                return string.Empty;
             }
             if (def.SelectedIndex > def.Options.Count)
             {

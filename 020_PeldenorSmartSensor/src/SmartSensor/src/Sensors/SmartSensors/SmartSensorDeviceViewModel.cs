@@ -967,9 +967,14 @@ namespace Peldenor.SmartSensor
             UILogger.LogDebug("ExtractData Clear All data", "...");
             SendExtractRequest(maxTime, maxTime, (int)SS_Trigger_Log.SH_TXRQ_ERASE);
             ushort SysStatus = 0;
-            while ((SysStatus & (ushort)SmartSensor_Status.SH_STATUS_LOG_RDY) == 0)
+            int timeOut = 120;
+            while ((SysStatus & (ushort)SmartSensor_Status.SH_STATUS_LOG_RDY) == 0 && timeOut-- > 0)
             {
                 Proxy.Read((int)SS_Modbus_Register.SS_SENSOR_SYSTEM_STATUS, out SysStatus);
+                if ((SysStatus & (ushort)SmartSensor_Status.SH_STATUS_LOG_RDY) == 0)
+                {
+                    Thread.Sleep(500);
+                }
             }
             ReadCurrentDeviceStartEndTime();
         }
