@@ -89,7 +89,7 @@ namespace Peldenor.Configuration.Platinum
         public ObservableObjects CreateObjectCollection(string propName, string propValue)
         {
             if (propName.Equals("Excitation") && Excitations.Where(qq => ((ObjectCodeName)qq).Name.Equals(propValue))
-                .First() != null)
+                .FirstOrDefault() != null)
             {
                 return Excitations;
             }
