@@ -384,7 +384,14 @@ namespace Peldenor.Datatool
 
             foreach (string file in openDialog.FileNames)
             {
-                await ImportFile(file);
+                try
+                {
+                    await ImportFile(file);
+                }
+                catch (Exception ex)
+                {
+                    tbResults.AppendText(ex.Message + ". \r\n");
+                }
             }
         }
 

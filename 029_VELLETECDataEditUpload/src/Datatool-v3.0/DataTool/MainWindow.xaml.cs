@@ -372,12 +372,19 @@ namespace Peldenor.ZALVATIA.Datatool
 
             if (dlg.SelectedDataPoints == null || dlg.SelectedDataPoints.Count == 0)
                 return;
-            if (!dlg.OneByOne)
-                await ExportData(dlg.SelectedDataPoints, dlg.StartTime.ToUniversalTime(), dlg.EndTime.ToUniversalTime(), dlg.FileName);
-            else
+            try
             {
-                var folder = Path.GetDirectoryName(dlg.FileName);
-                await ExportDataMultipleFile(dlg.SelectedDataPoints, dlg.StartTime.ToUniversalTime(), dlg.EndTime.ToUniversalTime(), folder);
+                if (!dlg.OneByOne)
+                    await ExportData(dlg.SelectedDataPoints, dlg.StartTime.ToUniversalTime(), dlg.EndTime.ToUniversalTime(), dlg.FileName);
+                else
+                {
+                    var folder = Path.GetDirectoryName(dlg.FileName);
+                    await ExportDataMultipleFile(dlg.SelectedDataPoints, dlg.StartTime.ToUniversalTime(), dlg.EndTime.ToUniversalTime(), folder);
+                }
+            }
+            catch (Exception ex)
+            {
+                tbResults.AppendText(ex.Message + ". \r\n");
             }
         }
 
