@@ -164,6 +164,8 @@ namespace Peldenor.DeviceManager
                 UsbParams p = param as UsbParams;
                 return new UsbParams()
                 {
+                    AsyncRead = p.AsyncRead,
+                    TransactionTimeout = p.TransactionTimeout,
                     CommandTimeout = p.CommandTimeout,
                     DeviceAddress = p.DeviceAddress,
                     EndPointAddress = p.EndPointAddress
@@ -174,6 +176,8 @@ namespace Peldenor.DeviceManager
                 USBConfiguration p = param as USBConfiguration;
                 return new UsbParams()
                 {
+                    AsyncRead = p.AsyncRead,
+                    TransactionTimeout = p.TransactionTimeout,
                     CommandTimeout = p.CommandTimeout,
                     DeviceAddress = p.DeviceAddress,
                     EndPointAddress = int.Parse(p.EndPointAddress)
