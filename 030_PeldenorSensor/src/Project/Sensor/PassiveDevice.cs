@@ -378,7 +378,7 @@ namespace Peldenor.Sensor
                     {
                         return false;
                     }
-                    _changedDeviceEntries.Add(PassiveDeviceRegisters.DEVICE_ID, name);
+                    _changedDeviceEntries[PassiveDeviceRegisters.DEVICE_ID] = name;
                     Settings.RuntimeParams.DeviceRuntimeName = param.DeviceRuntimeName;
                     _deviceStates.DeviceName = param.DeviceRuntimeName;
                 }
@@ -586,53 +586,53 @@ namespace Peldenor.Sensor
         {
             if (_deviceEntries[PassiveDeviceRegisters.SERVER_PORT] != settings.Port)
             {
-                _changedDeviceEntries.Add(PassiveDeviceRegisters.SERVER_PORT, settings.Port);
+                _changedDeviceEntries[PassiveDeviceRegisters.SERVER_PORT] = settings.Port;
             }
             if (_deviceEntries[PassiveDeviceRegisters.PROTOCOL] != settings.Protocol)
             {
-                _changedDeviceEntries.Add(PassiveDeviceRegisters.PROTOCOL, settings.Protocol);
+                _changedDeviceEntries[PassiveDeviceRegisters.PROTOCOL] = settings.Protocol;
             }
             if (_deviceEntries[PassiveDeviceRegisters.OTA_PORT] != settings.FirmwarePort)
             {
-                _changedDeviceEntries.Add(PassiveDeviceRegisters.OTA_PORT, settings.FirmwarePort);
+                _changedDeviceEntries[PassiveDeviceRegisters.OTA_PORT] = settings.FirmwarePort;
             }
             if (_deviceEntries[PassiveDeviceRegisters.SERVER_IP] != settings.Server)
             {
-                _changedDeviceEntries.Add(PassiveDeviceRegisters.SERVER_IP, settings.Server);
+                _changedDeviceEntries[PassiveDeviceRegisters.SERVER_IP] = settings.Server;
             }
             if (!settings.WPS)
             {
                 if (_deviceEntries[PassiveDeviceRegisters.PASSWORD] != settings.SecurityKey)
                 {
-                    _changedDeviceEntries.Add(PassiveDeviceRegisters.PASSWORD, settings.SecurityKey);
+                    _changedDeviceEntries[PassiveDeviceRegisters.PASSWORD] = settings.SecurityKey;
                 }
                 if (_deviceEntries[PassiveDeviceRegisters.AUTHENTICATION] != settings.SecurityType.ToString())
                 {
-                    _changedDeviceEntries.Add(PassiveDeviceRegisters.AUTHENTICATION, settings.SecurityType.ToString());
+                    _changedDeviceEntries[PassiveDeviceRegisters.AUTHENTICATION] = settings.SecurityType.ToString();
                 }
                 if (_deviceEntries[PassiveDeviceRegisters.SSID] != settings.SSID)
                 {
-                    _changedDeviceEntries.Add(PassiveDeviceRegisters.SSID, settings.SSID);
+                    _changedDeviceEntries[PassiveDeviceRegisters.SSID] = settings.SSID;
                 }
             }
 
             if (_deviceEntries[PassiveDeviceRegisters.DHCP] != (settings.DHCP == true ? "1" : "0"))
             {
-                _changedDeviceEntries.Add(PassiveDeviceRegisters.DHCP, settings.DHCP == true ? "1" : "0");
+                _changedDeviceEntries[PassiveDeviceRegisters.DHCP] = settings.DHCP == true ? "1" : "0";
             }
             if (!settings.DHCP)
             {
                 if (_deviceEntries[PassiveDeviceRegisters.GATEWAY] != settings.Gateway)
                 {
-                    _changedDeviceEntries.Add(PassiveDeviceRegisters.GATEWAY, settings.Gateway);
+                    _changedDeviceEntries[PassiveDeviceRegisters.GATEWAY] = settings.Gateway;
                 }
                 if (_deviceEntries[PassiveDeviceRegisters.STATIC_IP] != settings.IPAddress)
                 {
-                    _changedDeviceEntries.Add(PassiveDeviceRegisters.STATIC_IP, settings.IPAddress);
+                    _changedDeviceEntries[PassiveDeviceRegisters.STATIC_IP] = settings.IPAddress;
                 }
                 if (_deviceEntries[PassiveDeviceRegisters.NETMASK] != settings.Netmask)
                 {
-                    _changedDeviceEntries.Add(PassiveDeviceRegisters.NETMASK, settings.Netmask);
+                    _changedDeviceEntries[PassiveDeviceRegisters.NETMASK] = settings.Netmask;
                 }
             }
 
