@@ -1961,6 +1961,10 @@ namespace Peldenor.Sensor
             {
                 this._alarmTracker.Clear();
             }
+            if (this.Settings.RuntimeParams.PullInterval == 0)
+            {
+                this.Settings.RuntimeParams.PullInterval = 5;
+            }
             if (_timer.Interval != (Settings.RuntimeParams.PullInterval * 1000))
             {
                 _timer.Stop();
