@@ -143,21 +143,21 @@ namespace Peldenor.Sensor
                         break;
                     case 2:
                         seconds = (UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) % 60;
-                        minutes = (UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60;
-                        hours = (UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (60 * 60);
+                        minutes = ((UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60) % 60;
+                        hours = ((UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (60 * 60)) % 24;
                         days = (UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (24*60 * 60);
                         minutes += (UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) % 60;
-                        hours += (UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60;
+                        hours += ((UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60) % 24;
                         days += (UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (24*60);
                         break;
                     case 3:
                         seconds = (UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) % 60;
-                        minutes = (UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60;
-                        hours = (UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (60 * 60);
+                        minutes = ((UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60) % 60;
+                        hours = ((UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (60 * 60)) % 24;
                         days = (UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (24*60 * 60);
 
                         minutes += (UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) % 60;
-                        hours += (UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60;
+                        hours += ((UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60) % 24;
                         days += (UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (24*60);
 
                         hours += (UInt32.Parse(tokens[0], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) % 24;
@@ -165,12 +165,12 @@ namespace Peldenor.Sensor
                         break;
                     case 4:
                         seconds = (UInt32.Parse(tokens[3], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) % 60;
-                        minutes = (UInt32.Parse(tokens[3], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60;
-                        hours = (UInt32.Parse(tokens[3], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (60 * 60);
+                        minutes = ((UInt32.Parse(tokens[3], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60) % 60;
+                        hours = ((UInt32.Parse(tokens[3], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (60 * 60)) % 24;
                         days = (UInt32.Parse(tokens[3], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (24 * 60 * 60);
 
                         minutes += (UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) % 60;
-                        hours += (UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60;
+                        hours += ((UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / 60) % 24;
                         days += (UInt32.Parse(tokens[2], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) / (24 * 60);
 
                         hours += (UInt32.Parse(tokens[1], System.Globalization.NumberStyles.Any, CultureInfo.InvariantCulture)) % 24;
