@@ -202,7 +202,7 @@ namespace Peldenor.Pressure
 
         public override bool SetAdditionalDeviceConfig(string config)
         {
-            if (_commProxy != null && !_commProxy.IsConnected)
+            if (_commProxy == null || !_commProxy.IsConnected)
                 return false;
             var conf = JsonUtil.ParseJsonString<PressureSensorConfiguration>(config);
 
@@ -220,7 +220,7 @@ namespace Peldenor.Pressure
             if (rsp != null)
             {
                 var lines = rsp.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                if (!string.IsNullOrEmpty(busaddress_read)) rsp = lines[0].Replace(busaddress_read, "");
+                if (!string.IsNullOrEmpty(busaddress_read) && lines.Length > 0) rsp = lines[0].Replace(busaddress_read, "");
             }
 
             cmd = busaddress_write + string.Format("MFILTER {0}\r\n", conf.MVGFilter);
@@ -228,7 +228,7 @@ namespace Peldenor.Pressure
             if (rsp != null)
             {
                 var lines = rsp.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                if (!string.IsNullOrEmpty(busaddress_read)) rsp = lines[0].Replace(busaddress_read, "");
+                if (!string.IsNullOrEmpty(busaddress_read) && lines.Length > 0) rsp = lines[0].Replace(busaddress_read, "");
             }
 
             cmd = busaddress_write + string.Format("RATE {0}\r\n", conf.TransducerUpdateRate);
@@ -236,7 +236,7 @@ namespace Peldenor.Pressure
             if (rsp != null)
             {
                 var lines = rsp.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                if (!string.IsNullOrEmpty(busaddress_read)) rsp = lines[0].Replace(busaddress_read, "");
+                if (!string.IsNullOrEmpty(busaddress_read) && lines.Length > 0) rsp = lines[0].Replace(busaddress_read, "");
             }
 
             cmd = busaddress_write + string.Format("AVG {0}\r\n", conf.AVGPoints);
@@ -244,7 +244,7 @@ namespace Peldenor.Pressure
             if (rsp != null)
             {
                 var lines = rsp.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                if (!string.IsNullOrEmpty(busaddress_read)) rsp = lines[0].Replace(busaddress_read, "");
+                if (!string.IsNullOrEmpty(busaddress_read) && lines.Length > 0) rsp = lines[0].Replace(busaddress_read, "");
             }
 
             try
@@ -286,7 +286,7 @@ namespace Peldenor.Pressure
 
         private void RetriveDeviceConfig()
         {
-            if (_commProxy != null && !_commProxy.IsConnected)
+            if (_commProxy == null || !_commProxy.IsConnected)
                 return;
             string busaddress_write = "";
             string busaddress_read = "";
