@@ -1,5 +1,9 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Peldenor.Sensor;
+using Peldenor.Sensor.CommLib;
 using Xunit;
 
 namespace Peldenor.Core.Tests
@@ -35,6 +39,21 @@ namespace Peldenor.Core.Tests
             var frame = Assert.Single(frames);
             float value = 0;
             Assert.Equal(2, enc.Decode(frame, ref value));
+        }
+
+        [Fact]
+        public void TcpChannelIsDisconnectedWhenTheDeviceClosesIt()
+        {
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            var channel = new CommClientTcp();
+            channel.SetCommParams(new TCPCommParams { DeviceAddress = "127.0.0.1", Port = ((IPEndPoint)device.LocalEndpoint).Port });
+            channel.Open();
+            device.AcceptTcpClient().Close();
+            device.Stop();
+            for (int i = 0; i < 50 && channel.IsConnected; i++)
+                Thread.Sleep(100);
+            Assert.False(channel.IsConnected);
         }
 
         [Fact]
