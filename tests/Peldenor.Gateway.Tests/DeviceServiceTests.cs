@@ -84,6 +84,8 @@ namespace Peldenor.Gateway.Tests
                 peer.SetFloat(0, 50f);
                 peer.SetFloat(2, 5f);
                 var ds = new DeviceService("alarms");
+                var alarmEvents = 0;
+                ds.OnDeviceEventReceived += (d, e) => { if (e.EventType == "ALARM") Interlocked.Increment(ref alarmEvents); };
                 ds.Start();
                 WaitFor(() => ds.State, state => state == Peldenor.Infrastructure.Core.ServiceStates.STARTED);
                 var settings = GenericModbus(peer.Port, "alarms");
@@ -97,6 +99,8 @@ namespace Peldenor.Gateway.Tests
                     var alarms = WaitFor(() => dev.Alarms.Values.Count(a => a?.AlarmCategory == AlarmCategory.Alarm), n => n == 2);
                     Assert.Equal(2, alarms);
                     Assert.NotEmpty(ds.GetLastAlarms());
+                    // with no database the alarms still reach the services that listen to the device service (MQTT, OPC, mail)
+                    Assert.Equal(2, WaitFor(() => alarmEvents, n => n >= 2));
                     peer.SetFloat(0, 20f);
                     peer.SetFloat(2, 20f);
                     Assert.Equal(0, WaitFor(() => dev.Alarms.Values.Count(a => a?.AlarmCategory == AlarmCategory.Alarm), n => n == 0));
