@@ -10,7 +10,7 @@ namespace Peldenor.SmartSensor.Tests
 {
     public class ImportExportTests
     {
-        private class TestLogger : IUILogger
+        internal class TestLogger : IUILogger
         {
             public List<string> Lines = new List<string>();
             public Action<LogLevel, string, string> LogIt { get; set; }
