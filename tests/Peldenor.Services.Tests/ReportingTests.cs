@@ -142,7 +142,8 @@ namespace Peldenor.Services.Tests
         [Fact]
         public void ScheduledReportHoldsTheStoredValuesAndIsMailed()
         {
-            Assert.True(new ReportScheduler().SaveReportSchedule(new ObservableCollection<ActionTrigger> { Trigger(DateTime.Now.AddSeconds(1)) }));
+            // a one-time report two months ahead waits beside it
+            Assert.True(new ReportScheduler().SaveReportSchedule(new ObservableCollection<ActionTrigger> { Trigger(DateTime.Now.AddSeconds(1)), Trigger(DateTime.Now.AddDays(60)) }));
             var service = new ReportingService("Reporting");
             try
             {
