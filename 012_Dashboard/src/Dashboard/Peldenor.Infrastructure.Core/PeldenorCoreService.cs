@@ -155,7 +155,7 @@ namespace Peldenor.Infrastructure.Core
         };
 
         /// <summary>
-        /// Builds a service of the type; the licensed services are added here by their issues.
+        /// Builds a service of the type (null for a type it does not build).
         /// </summary>
         private PeldenorServiceBase NewService(string name, ServiceTypes type)
         {
