@@ -1,129 +1,127 @@
+using Newtonsoft.Json;
+using Peldenor.Logger;
+using Peldenor.Sensor;
 using System;
 using System.Collections.Generic;
-using System.Net.Sockets;
-using System.Runtime.InteropServices;
-using System.Net.NetworkInformation;
-
-using log4net;
-
-using Peldenor.Sensor;
-using Peldenor.Sensor.Utils;
-
 using System.Net.Http;
-using System.Net.Http.Headers;
+using System.Net.Http.Formatting;
+using System.Text;
+using Peldenor.Sensor.CommLib;
+using Peldenor.Sensor.SmartSensor;
+using Peldenor.LicensePack;
 
-using Newtonsoft.Json;
 
 namespace Peldenor.LayerN
 {
     public partial class LayerNGateway : SensingDevice
     {
-        private Dictionary<string, List<MeasuredValue>> DecodeReadings(dynamic data)
+        private Dictionary<string, MeasurePointExt> _measurementPoints;
+        private Dictionary<string, Dictionary<string, string>> _internalEndDeviceMeta;
+        private Dictionary<string, Dictionary<int, string>> _channelNames;
+        private Dictionary<string, Dictionary<string, MeasurementMeta>> _measurementMeta;
+        private Dictionary<string, List<LayerNKeyValuePair>> _endDeviceProperties;
+
+        private string _password;
+        private string _challenge;
+        private string _privateKey;
+        private string _urlheader;
+        private string _cookie;
+        bool _isAuthenticated = false;
+        bool _authenticatedOnline = false;
+
+        private const int _loginTryMax = 3;
+        private int _tryCount = 0;
+        private object _objLock = new Object();
+        public LayerNGateway() :base()
         {
-            float dummyval = 0;
-            DateTime baseTime = new DateTime(1970, 1, 1);
-            Dictionary<string, List<MeasuredValue>> mvs = new Dictionary<string, List<MeasuredValue>>();
+            MetaProvider = LayerNMetaProvider.Instance;
+            _deviceStates.IsCoordinator = true;
 
-            foreach (var nodes in data)
+            this._channelNames = new Dictionary<string, Dictionary<int, string>>();
+            this._measurementMeta = new Dictionary<string, Dictionary<string, MeasurementMeta>>();
+            this._endDeviceProperties = new Dictionary<string, List<LayerNKeyValuePair>>();
+        }
+        public LayerNGateway(DeviceSettings settings, CommunicationProxy proxy = null, DeviceDescripter meta = null)
+            : base(settings, proxy, meta)
+        {
+            MetaProvider = LayerNMetaProvider.Instance;
+            _deviceStates.IsCoordinator = true;
+            settings.FilterDuplicateReading = true;
+
+            this._channelNames = new Dictionary<string, Dictionary<int, string>>();
+            this._measurementMeta = new Dictionary<string, Dictionary<string, MeasurementMeta>>();
+            this._endDeviceProperties = new Dictionary<string, List<LayerNKeyValuePair>>();
+        }
+
+
+        public override void InitProxy(DeviceSettings settings, CommunicationProxy proxy = null)
+        {
+            if (proxy != null)
             {
-                string id = nodes.id;
-                List<MeasuredValue> mv = new List<MeasuredValue>();
-                Dictionary<int, string> channelNames = new Dictionary<int, string>();
-
-                if (!string.IsNullOrEmpty(nodes.data.Value))
-                {
-                    int j = 0;
-                    int suffix = 0;
-
-                    dynamic jObject = JsonConvert.DeserializeObject(nodes.data.Value);
-
-                    for (int i = 0; i < jObject.Values.Count; ++i)
-                    {
-                        dynamic value = jObject.Values[i];
-
-                        dynamic time = jObject.BaseTime.Value + value.Values[0].T.Value;
-
-                        if (!float.TryParse(value.Values[0].V.Value.ToString(), out dummyval))
-                        {
-                            dummyval = float.NaN;
-                        }
-
-                        MeasuredValue m = new MeasuredValue()
-                        {
-                            Value = dummyval,
-
-                            Timestamp = (long)(baseTime.Ticks + 10000L * time),
-                            IsValid = true
-                        };
-
-                        try
-                        {
-                            if (_measurementMeta.ContainsKey(id) && _measurementMeta[id].ContainsKey(value.Name.ToString()) && !value.Name.ToString().Equals(GenericMeasurement))
-                            {
-                                m.Meta = _measurementMeta[id][value.Name.ToString()];
-                            }
-                            else if (value.Name.ToString().Equals(GenericMeasurement))
-                            {
-                                string name;
-
-                                switch (j)
-                                {
-                                    case 0:
-                                        name = value.Name.ToString();
-                                        break;
-                                    case 1:
-                                        name = string.Format("{0}_{1}", value.Name.ToString(), (suffix++));
-                                        break;
-                                    default:
-                                        name = string.Format("{0}_{1}", value.Name.ToString(), (suffix++));
-                                        break;
-                                }
-
-                                if (_measurementMeta.ContainsKey(id) && _measurementMeta[id].ContainsKey(name))
-                                {
-                                    m.Meta = _measurementMeta[id][name];
-                                    j++;
-                                }
-                                else
-                                {
-                                    throw new Exception(string.Format("{0} - MeasurementMeta key({1}-{2}) not found.", "DecodeReadings", id, name));
-                                }
-                            }
-                            else
-                            {
-
-                                m.Meta = new MeasurementMeta()
-                                {
-                                    Type = value.Name.ToString(),
-                                    Units = MeasurementUtil.Instance.GetStandardUnit(value.Name.ToString(), "")
-                                };
-                            }
-                        }
-                        catch
-                        {
-                            m.Meta = new MeasurementMeta
-                            {
-                                Type = "Unknown",
-                                Units = "Unknown",
-                            };
-                        }
-
-                        channelNames.Add(i, !value.Name.ToString().Equals(GenericMeasurement) ? value.Name.ToString() : m.Meta.Type);
-                        mv.Add(m);
-                    }
-                    if (_channelNames.ContainsKey(id))
-                    {
-                        _channelNames[id] = channelNames;
-                    }
-                    else
-                    {
-                        _channelNames.Add(id, channelNames);
-                    }
-                    mvs.Add(id, mv);
-                }
+                _commProxy = proxy;
+            }
+            else
+            {
+                _commProxy = new CommunicationProxy(settings.CommParams);
             }
 
-            return mvs;
+            if (_commProxy != null)
+            {
+                SetCommandEncoder();
+                SetFrameAssembler();
+                if (_commProxy.Encoder != null)
+                {
+                    _commProxy.Encoder.SetModel(settings.Model);
+                }
+                _deviceStates.Protocol = _commProxy.Encoder.Protocol.ToString();
+
+                settings.RuntimeParams.MetaInterval = 60; //reading meta every minutes
+                settings.RuntimeParams.PullInterval = 60; //pull data every minutes
+                settings.FilterDuplicateReading = true;
+
+                if (!string.IsNullOrEmpty(settings.Credential.Password))
+                {
+                    _password = DecryptPassword(settings.Credential.Password);
+                }
+
+                _urlheader = settings.SecureConnection ? "https" : "http";
+            }
+        }
+
+        public override void SetCommandEncoder()
+        {
+            Proxy.Encoder = new ProtocolEncoder();
+        }
+        public override void SetFrameAssembler()
+        {
+        }
+
+
+        public override void InitMeta()
+        {
+            base.InitMeta();
+
+            this._measurementPoints = new Dictionary<string, MeasurePointExt>();
+            this._internalEndDeviceMeta = new Dictionary<string, Dictionary<string, string>>();
+            this._channelNames = new Dictionary<string, Dictionary<int, string>>();
+            this._measurementMeta = new Dictionary<string, Dictionary<string, MeasurementMeta>>();
+            this._endDeviceProperties = new Dictionary<string, List<LayerNKeyValuePair>>();
+
+            if (Meta == null)
+                Meta = new DeviceDescripter();
+
+            Meta.IsCoordinator = true;
+
+            Settings.RuntimeParams.IsCoordinator = true;
+            if (Settings.RuntimeParams.PullInterval == 5 && Settings.RuntimeParams.MetaInterval == 300)
+            {
+                Settings.RuntimeParams.PullInterval = 60;
+            }
+            Settings.FilterDuplicateReading = true;
+
+            _isAuthenticated = Login();
+            _authenticatedOnline = (_commProxy.CommChannel.IsConnected && _isAuthenticated);
+            _deviceStates.Locked = !_authenticatedOnline;
         }
     }
 }
