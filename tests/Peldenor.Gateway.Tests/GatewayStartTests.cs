@@ -36,6 +36,7 @@ namespace Peldenor.Gateway.Tests
             gp.FirmwareUpdatePort = FreePort().ToString();
             gp.PassiveReceiverPort = FreePort().ToString();
             gp.DBConnectionString = string.Format("mongodb://127.0.0.1:{0}", FreePort());
+            gp.AdminPassword = "n3w";
             var host = new PeldenorServiceHost();
             host.Start(null);
             try
@@ -50,6 +51,9 @@ namespace Peldenor.Gateway.Tests
                 {
                     var info = client.GetStringAsync(gp.GatewayURL + "ZalvatiaService/SystemInfo/0").Result;
                     Assert.Contains("memoryUsage", info);
+                    var login = gp.GatewayURL + "PeldenorService/Authenticate?userName=admin&password=";
+                    Assert.Equal("{\"Result\":true}", client.GetStringAsync(login + "n3w").Result);
+                    Assert.Equal("{\"Result\":false}", client.GetStringAsync(login + "secret").Result);
                     Assert.Equal(HttpStatusCode.BadRequest, client.GetAsync(gp.ServicesURL + "Service/Create?name=X&type=Bogus").Result.StatusCode);
                     var services = client.GetStringAsync(gp.ServicesURL + "Service/GetServices").Result;
                     Assert.Equal("[\"DeviceService\"]", services);

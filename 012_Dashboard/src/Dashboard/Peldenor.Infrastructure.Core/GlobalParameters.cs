@@ -59,6 +59,13 @@ namespace Peldenor.Infrastructure.Core
 
         public string FlexActivationID { get; set; }
 
+        /// <summary>
+        /// The account that the web API's Authenticate accepts.
+        /// </summary>
+        public string AdminUserName { get; set; } = "admin";
+
+        public string AdminPassword { get; set; } = "secret";
+
         public static string FilePath
         {
             get { return Path.Combine(EnvUtil.GetCurrentExePath(), "globalparameters.json"); }

@@ -1114,7 +1114,7 @@ namespace Peldenor.Infrastructure.ServiceManager
         [AllowAnonymous]
         public IHttpActionResult Authenticate(string userName, string password)
         {
-            if (userName == "admin" && password == "secret")
+            if (userName == GlobalParameters.Instance.AdminUserName && password == GlobalParameters.Instance.AdminPassword)
             {
                 return Json(new TransactionResultGUI<bool>(true));
             }
