@@ -851,8 +851,8 @@ namespace Peldenor.Platinum
             output.SERIAL_RECOGNITION_CHARAC = ReadIntValue(1601);
             output.SERIAL_DATA_FLOW = ReadIntValue(1602);
             output.SERIAL_ECHO_MODE = ReadIntValue(1603);
-            output.SERIAL_CONTINUOUS_DATA_PE = ReadIntValue(1604);
-            output.SERIAL_DATA_FORMAT_STATUS = ReadFloatValue(1606);
+            output.SERIAL_CONTINUOUS_DATA_PE = ReadFloatValue(1604);
+            output.SERIAL_DATA_FORMAT_STATUS = ReadIntValue(1606);
             output.SERIAL_DATA_FORMAT_READIN = ReadIntValue(1607);
             output.SERIAL_DATA_FORMAT_PEAK = ReadIntValue(1608);
             output.SERIAL_DATA_FORMAT_VALLEY = ReadIntValue(1609);
@@ -2140,11 +2140,11 @@ namespace Peldenor.Platinum
             {
                 return false;
             }
-            if (!WriteIntValue(1604, val.SERIAL_CONTINUOUS_DATA_PE))
+            if (!WriteFloatValue(1604, val.SERIAL_CONTINUOUS_DATA_PE))
             {
                 return false;
             }
-            if (!WriteFloatValue(1606, val.SERIAL_DATA_FORMAT_STATUS))
+            if (!WriteIntValue(1606, val.SERIAL_DATA_FORMAT_STATUS))
             {
                 return false;
             }

@@ -36,17 +36,17 @@ namespace Peldenor.Configuration.Platinum
             set { _serial_echo_mode = value; }
         }
 
-        private UInt16 _serial_continuous_data_pe;
+        private float _serial_continuous_data_pe;
 
-        public UInt16 SERIAL_CONTINUOUS_DATA_PE
+        public float SERIAL_CONTINUOUS_DATA_PE
         {
             get { return _serial_continuous_data_pe; }
             set { _serial_continuous_data_pe = value; }
         }
 
-        private float _serial_data_format_status;
+        private UInt16 _serial_data_format_status;
 
-        public float SERIAL_DATA_FORMAT_STATUS
+        public UInt16 SERIAL_DATA_FORMAT_STATUS
         {
             get { return _serial_data_format_status; }
             set { _serial_data_format_status = value; }

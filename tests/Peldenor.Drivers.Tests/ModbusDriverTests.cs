@@ -100,6 +100,14 @@ namespace Peldenor.Drivers.Tests
                 Assert.Equal(80f, r["SetPoint1"][0].Value);
                 Assert.True(dev.WriteDeviceParams("SetPoint1", "", 90.5f));
                 Assert.Equal(90.5f, peer.GetFloat(738));
+                peer.SetFloat(1604, 2.5f);
+                peer.Regs[1606] = 3;
+                peer.Regs[1607] = 4;
+                Assert.True(dev.Connect());
+                var serial = ((Platinum.PlatinumController)dev).GetSerialControl();
+                Assert.Equal(2.5f, serial.SERIAL_CONTINUOUS_DATA_PE);
+                Assert.Equal(3, serial.SERIAL_DATA_FORMAT_STATUS);
+                Assert.Equal(4, serial.SERIAL_DATA_FORMAT_READIN);
             }
         }
 

@@ -6,8 +6,8 @@ namespace Peldenor.Platinum
         private ushort _serial_recognition_charac;
         private ushort _serial_data_flow;
         private ushort _serial_echo_mode;
-        private ushort _serial_continuous_data_pe;
-        private float _serial_data_format_status;
+        private float _serial_continuous_data_pe;
+        private ushort _serial_data_format_status;
         private ushort _serial_data_format_readin;
         private ushort _serial_data_format_peak;
         private ushort _serial_data_format_valley;
@@ -44,13 +44,13 @@ namespace Peldenor.Platinum
             set { _serial_echo_mode = value; }
         }
 
-        public ushort SERIAL_CONTINUOUS_DATA_PE
+        public float SERIAL_CONTINUOUS_DATA_PE
         {
             get { return _serial_continuous_data_pe; }
             set { _serial_continuous_data_pe = value; }
         }
 
-        public float SERIAL_DATA_FORMAT_STATUS
+        public ushort SERIAL_DATA_FORMAT_STATUS
         {
             get { return _serial_data_format_status; }
             set { _serial_data_format_status = value; }
