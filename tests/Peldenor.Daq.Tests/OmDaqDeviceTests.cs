@@ -51,6 +51,8 @@ namespace Peldenor.Daq.Tests
             Assert.Equal("Celsius", tc.Meta.Units);
             Assert.Equal("V", volts.Meta.Units);
             Assert.True(device.Connect());
+            device.Disconnect();
+            Assert.False(device.Proxy.IsConnected);
         }
 
         [Fact]

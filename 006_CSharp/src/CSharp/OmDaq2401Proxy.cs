@@ -29,7 +29,7 @@ namespace Peldenor.OMDaq2401
             get {
                 if (Daq2401 != null)
                 {
-                    return true;
+                    return Daq2401.IsConnected;
                 }
                 return false;
             }

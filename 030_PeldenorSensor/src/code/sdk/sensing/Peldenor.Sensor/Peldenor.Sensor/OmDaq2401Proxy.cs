@@ -24,7 +24,7 @@ namespace Peldenor.Sensor
             get
             {
                 if (Daq2401 != null)
-                    return true;
+                    return Daq2401.IsConnected;
                 return false;
             }
 
