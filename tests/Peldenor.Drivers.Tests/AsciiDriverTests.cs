@@ -123,6 +123,12 @@ namespace Peldenor.Drivers.Tests
                 Assert.Equal(750f, ms[1].Value);
                 Assert.Equal("3", meta["4660"]["BatteryLevel"]);
                 Assert.Equal("UWTC_MWTC", meta["4660"]["Model"]);
+                var saved = System.IO.Path.Combine(Peldenor.Sensor.Utils.EnvUtil.GetCurrentExePath(), "devices", dev.Settings.GetDeviceID() + ".json");
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(saved));
+                Assert.True(dev.SetMeasureUnit("4660", "M1", "Fahrenheit"));
+                Assert.True(dev.SetMeasureUnit("4660", "M1", "Kelvin"));   // a unit change of a kept entry is saved too
+                Assert.Contains("Kelvin", System.IO.File.ReadAllText(saved));
+                System.IO.File.Delete(saved);
             }
         }
 }

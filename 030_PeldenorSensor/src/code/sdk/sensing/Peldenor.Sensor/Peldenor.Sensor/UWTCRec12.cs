@@ -173,8 +173,8 @@ namespace Peldenor.Sensor
                     Name = key
                 };
                 Settings.DevicePullDefs.RegisterRequestList.Add(rd);
-                Settings.Save();
             }
+            Settings.Save();
             string combkey = string.Format("{0}.{1}.{2}", ID, name, channel);
             if (_measurementPoints.ContainsKey(combkey))
             {
