@@ -301,7 +301,7 @@ namespace Peldenor.Configuration.SmartSensor
             {
                 error = true;
             }
-            if (((crc >> 8) & 0x40) != 0)
+            if (error || ((crc >> 8) & 0x40) != 0)
             {
                 System.Windows.MessageBox.Show("Firmware update failed: Expected CRC - 0x" + _expectedCRC.ToString("x4"), "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 // ugly way to stop the progressbar
