@@ -103,7 +103,8 @@ namespace Peldenor.Configuration.Platinum
 
     /// <summary>
     /// Reads a value of a board on the output I2C bus through the bridge registers: the request (device, register,
-    /// length) is written to I2C_INTERFACE, the answer read from I2C_DATA.
+    /// length) is written to I2C_INTERFACE, the answer read from I2C_DATA (a 32-bit word, given as the asked float or
+    /// signed type; other types get the word).
     /// </summary>
     public class I2CModbus
     {
@@ -121,7 +122,8 @@ namespace Peldenor.Configuration.Platinum
             uint data;
             ret = Proxy.Read<PlatinumRegisters, uint>(PlatinumRegisters.I2C_DATA, out data);
             if (ret == 0)
-                value = data;
+                value = type == Peldenor.Sensor.SmartSensor.I2C_Datatypes.FLOATTYPE ? System.BitConverter.ToSingle(System.BitConverter.GetBytes(data), 0)
+                    : type == Peldenor.Sensor.SmartSensor.I2C_Datatypes.S32TYPE ? (int)data : (object)data;
             return ret;
         }
     }
